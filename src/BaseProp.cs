@@ -5,7 +5,7 @@ namespace Briteto {
 	/// Template prop: SpawnProp is called on the prefab, which clones itself when all neighbour
 	/// checks pass.
 	/// </summary>
-	public class BaseProp : BritetoBehaviour {
+	public class BaseProp : TorusBehaviour {
 		public const float CHANCE_REDUCED_PER_SPAWN = .5f;
 		public const float PROP_BASE_Z_POS = 5f/2f;
 		public const float PROP_CALCULATION_AMPLITUDE = .5f;

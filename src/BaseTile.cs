@@ -3,7 +3,7 @@ using System;
 
 namespace Briteto
 {
-    public class BaseTile : BritetoBehaviour
+    public class BaseTile : TorusBehaviour
     {
         public Action onTileActivation;
         public bool Traversable { get; set; }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Briteto
 {
-	public class Character : BritetoBehaviour 
+	public class Character : TorusBehaviour 
 	{
 		public enum CharacterState
 		{
@@ -186,8 +186,8 @@ namespace Briteto
 			DontDestroyOnLoad(this);
 			nextDestinationPosition = transform.position;
 			flipperManager = FlipperManager.Instance;
-			BritetoBehaviourManager.AddUpdate(this);
-			BritetoBehaviourManager.AddLateUpdate(this);
+			TorusBehaviourManager.AddUpdate(this);
+			TorusBehaviourManager.AddLateUpdate(this);
             CharacterParent = transform.parent;
             CharacterPreviousPosition = transform.position;
 

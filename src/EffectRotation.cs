@@ -6,7 +6,7 @@ namespace Briteto
     /// <summary>
     /// Updates a rotating object (effect)
     /// </summary>
-    public class EffectRotation : BritetoBehaviour
+    public class EffectRotation : TorusBehaviour
     {
         /// <summary>
         /// How fast our rotation will run
@@ -41,12 +41,12 @@ namespace Briteto
         {
             // Updates come from BritetoBehaviourManager and not Unity's Update, so registration
             // follows the enabled state.
-            BritetoBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
         }
 
         protected override void OnDisable()
         {
-            BritetoBehaviourManager.RemoveUpdate(this);
+            TorusBehaviourManager.RemoveUpdate(this);
         }
     }
 }

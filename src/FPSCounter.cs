@@ -23,7 +23,7 @@ namespace Briteto
 
             Label = GetComponent<Text>();
 
-            BritetoBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
         }
 
         protected override void OnDestroy()

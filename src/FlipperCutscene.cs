@@ -1,5 +1,4 @@
 using UnityEngine;
-using Briteto.UI;
 using System;
 
 namespace Briteto

@@ -349,7 +349,7 @@ namespace Briteto
             {
                 case IAPManager.PaymentResult.Succeeded:
                 {
-                    SaveGameManager.Active.SetWorldUnlocked(purchasedTheme);
+                    SaveGameManager.Active.SetWorldUnlocked(purchasedTheme, true);
                     
                     if (unlockWorldCallback != null)
                         unlockWorldCallback(purchasedTheme);
@@ -376,7 +376,7 @@ namespace Briteto
             }
 
             //Add a message notifying this!
-            BritetoMessage mess = new BritetoMessage();
+            TorusMessage mess = new TorusMessage();
             mess.id = -1;
             mess.heading = LocalisationManager.Get("iap_restored");
             string messageAppend = string.Empty;

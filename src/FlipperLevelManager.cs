@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using TorusEditorCommons;
-using TorusEditorCommons.EditorHelpers;
 
 namespace Briteto
 {
@@ -308,7 +306,7 @@ namespace Briteto
             {
                 // Only the first start tile is removed, so the added level cannot bring in a
                 // second start position.
-                if (saveDataTiles[index].TileType == BaseTile.TileType.Start)
+                if (saveDataTiles[index].TileType == BaseTile.TileType.Start_Point)
                 {
                     // Strip out the start tile.
                     int offset = 0;

@@ -945,7 +945,7 @@ namespace Briteto
             // launch opens there.
             int nextWorld = (int)CurrentLevelTheme + 1;
 
-            if(nextWorld >= (int)FlipperLevelManager.LevelTheme.TOTAL_WORLDS)
+            if(nextWorld >= (int)FlipperLevelManager.LevelTheme.Count)
             {
                 LoadCreditsLevel();
             }
@@ -1055,7 +1055,7 @@ namespace Briteto
             if(ui != null)
             {
                 // The wipe must finish before any scene change, so the swap is hidden.
-                yield return StartCoroutine(ui.FadeInAndOut(isOut: true, foxWipeSound: foxWipeSound));
+                yield return StartCoroutine(ui.FadeInAndOut(fadeToBlack: true, stingSound: foxWipeSound));
             }
 
             PreviousLevelName = CurrentLevelName;
@@ -1127,7 +1127,7 @@ namespace Briteto
 
                     addWorldTheme++;
 
-                } while (addWorldTheme < FlipperLevelManager.LevelTheme.TOTAL_WORLDS);
+                } while (addWorldTheme < FlipperLevelManager.LevelTheme.Count);
             }
 
             // Create a coroutine that will delay the level being started until
@@ -1171,7 +1171,7 @@ namespace Briteto
                 }
             }
 
-            if (CurrentLevel.levelTutorial != Tutorial.TutorialType_Empty)
+            if (CurrentLevel.levelTutorial != Tutorial.eTutorial.None)
             {
                 // A tutorial is shown only if it has not been completed. A null list counts as
                 // none completed.
@@ -1287,8 +1287,8 @@ namespace Briteto
             cameraMoveInput.z = 1;
 
             // Grab the correct world positions.
-            Vector3 originWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, multiTouchOrigin);
-            Vector3 newWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, cameraMoveInput);
+            Vector3 originWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, multiTouchOrigin, 0f);
+            Vector3 newWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, cameraMoveInput, 0f);
 
             // Calculate the difference to determine the pan.
             Vector3 cameraTargetOffset = originWorldPos - newWorldPos + multiTouchOriginCameraOffset;
@@ -1391,8 +1391,8 @@ namespace Briteto
             cameraMoveInput.z = 1;
 
             // Grab the correct world positions.
-            Vector3 originWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, multiTouchOrigin);
-            Vector3 newWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, cameraMoveInput);
+            Vector3 originWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, multiTouchOrigin, 0f);
+            Vector3 newWorldPos = HelperFunctions.GetWorldPosAtInput(Camera.main, cameraMoveInput, 0f);
 
             // Calculate the difference to determine the pan.
             Vector3 cameraTargetOffset = originWorldPos - newWorldPos + multiTouchOriginCameraOffset;
@@ -1556,7 +1556,7 @@ namespace Briteto
         /// </summary>
         private IEnumerator PlayCutsceneCoroutine(string cutscenePath, System.Action OnCutsceneEndAction)
         {
-            yield return StartCoroutine(UI.Instance.FadeInAndOut(isOut: true, foxWipeSound: "MU_sting_neutral"));
+            yield return StartCoroutine(UI.Instance.FadeInAndOut(fadeToBlack: true, stingSound: "MU_sting_neutral"));
 
             GameObject cutsceneObject = Resources.Load<GameObject>("Cutscenes/" + cutscenePath);
 
@@ -1589,7 +1589,7 @@ namespace Briteto
         {
             UI.Instance.FoxWipe.SetActive(true);
 
-            yield return StartCoroutine(UI.Instance.FadeInAndOut(isOut: false));
+            yield return StartCoroutine(UI.Instance.FadeInAndOut(fadeToBlack: false));
 
             if (onEndAction != null)
             {

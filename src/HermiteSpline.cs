@@ -27,7 +27,7 @@ namespace Briteto {
 		/// <summary>
 		/// All the tensions
 		/// </summary>
-		[Range(0f, 1f), SerializeField]
+		[UnityEngine.Range(0f, 1f), SerializeField]
 		private float[] controlPointTensions;
 
 		/// <summary>

@@ -102,7 +102,7 @@ namespace Briteto
             {
                 if (destroyInstantly)
                 {
-                    stoneTileArt.DestroyTileInstantly(moveDirection);
+                    stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
                 }
                 else
                 {
@@ -117,7 +117,7 @@ namespace Briteto
         protected virtual void OnMouseDown()
         {
             // We want to make sure the player is directly above the tile as this is the reasonable way to jump on it
-            if (!currentLevel.IsPlayerAtArrayPosition(TilePosition + Vector2.up) || FlipperManager.Instance.PlayerCharacter.State != Character.CharacterState.NORMAL)
+            if (!currentLevel.IsPlayerAtArrayPosition(TilePosition + Vector2.up) || FlipperManager.Instance.PlayerCharacter.State != Character.CharacterState.IDLE)
             {
                 return;
             }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-using Torus.UI;
 
 namespace Briteto {
 	/// <summary>

@@ -152,7 +152,7 @@ namespace Briteto {
 			Character playerCharacter = FlipperManager.Instance.PlayerCharacter;
 			// Stops to idle only when the player is idle and within 4 units; otherwise resumes
 			// anchor following with new flutter values.
-			if (!Idling && playerCharacter.State == Character.CharacterState.Idle) {
+			if (!Idling && playerCharacter.State == Character.CharacterState.IDLE) {
 				if (Vector2.Distance (myTransform.position, playerCharacter.transform.position) < 4) {
 					Idling = true;
 					return;

@@ -7,7 +7,7 @@ namespace Briteto {
 	/// Holds the profile slots, loads them from disk and saves the active one when it is marked
 	/// dirty.
 	/// </summary>
-	public class SaveGameManager : BritetoBehaviour {
+	public class SaveGameManager : TorusBehaviour {
 		public const int MaxProfiles = 1;
 		public static int ActiveProfileIndex { get; private set; }
 		public static Profile[] Profiles { get; set; }

@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace Briteto
 {
-    public class ScreenLevelSelect : BritetoBehaviour
+    public class ScreenLevelSelect : TorusBehaviour
     {
         public const int LEVELS_WITHOUT_ADS = 3;
         private const int LEVELS_PER_PAGE = 15;
@@ -341,7 +341,7 @@ namespace Briteto
                                 // saves it under levelIndex + 1.
                                 curButton.SetToViewAd(true, delegate ()
                                 {
-                                    BritetoAds.Instance.ShowRewardedVideoAd(OnLevelUnlockAdvertisementComplete, levelIndex);
+                                    TorusAds.Instance.ShowRewardedVideoAd(OnLevelUnlockAdvertisementComplete, levelIndex);
                                 });
                             }
                         }
@@ -554,7 +554,7 @@ namespace Briteto
 
         protected override void OnEnable()
         {
-            BritetoBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
 
             // LeavingLevelSelect is true by default, so disabling this screen destroys the world
             // character unless other code clears the flag first.
@@ -569,7 +569,7 @@ namespace Briteto
             }
 
             StopAnimatingButtons();
-            BritetoBehaviourManager.RemoveUpdate(this);
+            TorusBehaviourManager.RemoveUpdate(this);
 
             swipeTimer = 0;
         }
@@ -607,7 +607,7 @@ namespace Briteto
             int worldSelected = (int)FlipperManager.Instance.CurrentLevelTheme;
             ScreenWorldSelect ws = UI.Instance.ScreenWorldSelect;
             worldBackground.sprite = worldBackgrounds[worldSelected];
-            WorldTitle.text = HelperFunctions.Localise(FlipperManager.Instance.CurrentLevelTheme.ToString(), "world_select_");
+            WorldTitle.text = HelperFunctions.Localise(FlipperManager.Instance.CurrentLevelTheme.ToString(), "world_select_", string.Empty);
             worldTitleGradient.topColor = ws.titleGradientTopColours[worldSelected];
             worldTitleGradient.bottomColor = ws.titleGradientBottomColours[worldSelected];
             worldTitleShadow.effectColor = ws.titleShadowColour[worldSelected];
@@ -898,14 +898,14 @@ namespace Briteto
             }
         }
 
-        public void OnLevelUnlockAdvertisementComplete(BritetoAds.AdResult result, object data)
+        public void OnLevelUnlockAdvertisementComplete(TorusAds.AdResult result, object data)
         {
             switch (result)
             {
-                case BritetoAds.AdResult.Finished:
-                case BritetoAds.AdResult.Unsupported:
+                case TorusAds.AdResult.Finished:
+                case TorusAds.AdResult.Unsupported:
                     {
-                        if (result == BritetoAds.AdResult.Unsupported)
+                        if (result == TorusAds.AdResult.Unsupported)
                         {
                             TDebug.Log("Ads currently unsupported");
                         }

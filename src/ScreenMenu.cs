@@ -6,7 +6,7 @@ namespace Briteto
 	/// In-game options menu: slides a panel in and out and wires each button to its action; sound
 	/// toggles show their state by swapping a button's sprite pair.
 	/// </summary>
-	public class ScreenMenu : BritetoBehaviour 
+	public class ScreenMenu : TorusBehaviour 
 	{
 		//contains all the options and controls for the in game menu
 		bool isMenuVisible = false;
@@ -225,7 +225,7 @@ namespace Briteto
 		public void OnRestoreTransactionsButtonClicked()
 		{
 			// show a message saying you don't need to wait anymore
-			BritetoMessage tempMessage = new BritetoMessage();
+			TorusMessage tempMessage = new TorusMessage();
 			tempMessage.heading = HelperFunctions.Localise("hud_restore_transactions_title");
 			tempMessage.body = HelperFunctions.Localise("hud_restore_transactions");
 			// The notice is queued and shown before the retry starts.

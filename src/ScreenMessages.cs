@@ -40,17 +40,17 @@ namespace Briteto
 				yield return DisplayAllMessages();
 		}
 
-		public void AddOfflineMessages(BritetoMessage msg)
+		public void AddOfflineMessages(TorusMessage msg)
 		{
             AddOfflineMessages(msg, true);
 		}
 
-        public void AddOfflineMessages(BritetoMessage msg, bool showMessagesImmediately)
+        public void AddOfflineMessages(TorusMessage msg, bool showMessagesImmediately)
         {
-            AddOfflineMessages(new BritetoMessage[] { msg }, showMessagesImmediately);
+            AddOfflineMessages(new TorusMessage[] { msg }, showMessagesImmediately);
         }
 
-        public void AddOfflineMessages(BritetoMessage[] messages, bool showMessagesImmediately = true)
+        public void AddOfflineMessages(TorusMessage[] messages, bool showMessagesImmediately = true)
         {
             BritetoMessageManager.Instance.AddBritetoMessageArray(messages);
             if (showMessagesImmediately)

@@ -7,7 +7,7 @@ using UnityEditor;
 
 namespace Briteto
 {
-	public class ScreenPartyRoom : BritetoBehaviour 
+	public class ScreenPartyRoom : TorusBehaviour 
 	{
 		#region Public Inspector variables
 		/// <summary>
@@ -96,7 +96,7 @@ namespace Briteto
 
 			if (SaveGameManager.Active.DoesLevelRequireAdvertisementUnlock(FlipperManager.Instance.CurrentLevelTheme, FlipperManager.Instance.LevelNumber + 1))
 			{
-				ButtonNext.onClick.AddListener(() => BritetoAds.Instance.ShowRewardedVideoAd(OnAdvertisementComplete));
+				ButtonNext.onClick.AddListener(() => TorusAds.Instance.ShowRewardedVideoAd(OnAdvertisementComplete));
 			}
 			else
 			{
@@ -117,14 +117,14 @@ namespace Briteto
 		/// </summary>
 		/// <param name="result">Result.</param>
 		/// <param name="data">Data.</param>
-		public void OnAdvertisementComplete(BritetoAds.AdResult result, object data)
+		public void OnAdvertisementComplete(TorusAds.AdResult result, object data)
 		{
 			switch (result)
 			{
-				case BritetoAds.AdResult.Finished:
-				case BritetoAds.AdResult.Unsupported:
+				case TorusAds.AdResult.Finished:
+				case TorusAds.AdResult.Unsupported:
 					{
-						if(result == BritetoAds.AdResult.Unsupported)
+						if(result == TorusAds.AdResult.Unsupported)
 						{
 							TDebug.Log("Ads currently unsupported");
 						}

@@ -506,7 +506,7 @@ public class ScreenPostGame : MonoBehaviour
 		}
 		else if (adRequired)
 		{
-			BritetoAds.Instance.ShowRewardedVideoAd(OnAdvertisementComplete);
+			TorusAds.Instance.ShowRewardedVideoAd(OnAdvertisementComplete);
 		}
 		else
 		{
@@ -518,16 +518,16 @@ public class ScreenPostGame : MonoBehaviour
 	/// Finished and Unsupported both unlock the next level; any other result re-enables the buttons
 	/// so the player can try again.
 	/// </summary>
-	void OnAdvertisementComplete(BritetoAds.AdResult result, object data)
+	void OnAdvertisementComplete(TorusAds.AdResult result, object data)
 	{
 		// Buttons are disabled first so no further press is taken while the level loads.
 		SetButtonsInteractable(false);
 		switch (result)
 		{
-			case BritetoAds.AdResult.Finished:
-			case BritetoAds.AdResult.Unsupported:
+			case TorusAds.AdResult.Finished:
+			case TorusAds.AdResult.Unsupported:
 				{
-					if (result == BritetoAds.AdResult.Unsupported)
+					if (result == TorusAds.AdResult.Unsupported)
 					{
 						TDebug.Log("Ads currently unsupported");
 					}

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Briteto.UI;
-using Briteto.Bundles;
 using UnityEngine.UI;
 
 namespace Briteto

@@ -2,14 +2,13 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Briteto.UI;
 
 namespace Briteto
 {
 	// Briteto standalone script which handles presenting user's with
 	// an on screen alert state of processing, failed, skipped or succeded after
 	// handing off purchase processing to FlipperIAPManager callbacks
-	public class ScreenPurchaseIAP : BritetoBehaviour
+	public class ScreenPurchaseIAP : TorusBehaviour
 	{
 		public Text HeadingText;
 		public Text BodyText;

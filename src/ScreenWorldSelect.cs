@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Torus.Utils.Maths;
 using System;
 using System.Collections.Generic;
 
@@ -387,7 +386,7 @@ namespace Briteto
 
 			titleBackground.sprite = titleBackgroundsPerWorld[worldSelected];
 
-			if(selectedLevelTheme == FlipperLevelManager.LevelTheme.Tutorial)
+			if(selectedLevelTheme == FlipperLevelManager.LevelTheme.World_00)
 			{
 				playGameText.text = LocalisationManager.Get("hud_learn");
 			}

@@ -165,7 +165,7 @@ namespace Briteto
             {
                 if (destroyInstantly)
                 {
-                    stoneTileArt.DestroyTileInstantly(moveDirection);
+                    stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
                 }
                 else
                 {

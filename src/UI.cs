@@ -1,6 +1,5 @@
 #region Using Statements
 using UnityEngine;
-using XInputDotNetPure;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;

@@ -10,7 +10,7 @@ namespace Briteto.CIMED
     /// it creates are flagged DontSave.
     /// </summary>
     [ExecuteInEditMode]
-    public class CIMMesh : BritetoBehaviour
+    public class CIMMesh : TorusBehaviour
     {
         [SerializeField]
         private TextAsset cimFile;
@@ -80,17 +80,17 @@ namespace Briteto.CIMED
 
             this.Initialise();
 
-            BritetoBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
         }
 
         protected override void OnEnable()
         {
-            BritetoBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
         }
 
         protected override void OnDisable()
         {
-            BritetoBehaviourManager.RemoveUpdate(this);
+            TorusBehaviourManager.RemoveUpdate(this);
         }
 
         protected override void OnDestroy()

@@ -9,7 +9,7 @@ namespace Briteto.CIMED
     [ExecuteInEditMode]
     [RequireComponent(typeof(MeshRenderer))]
     [RequireComponent(typeof(MeshFilter))]
-    public class CIMMeshPage : BritetoBehaviour
+    public class CIMMeshPage : TorusBehaviour
     {
         private MeshFilter myMeshFilter;
 

@@ -9,7 +9,7 @@ namespace Briteto.CIMED
     /// themselves.
     /// </summary>
     [ExecuteInEditMode]
-    public class PaletteManager : BritetoBehaviour
+    public class PaletteManager : TorusBehaviour
     {
         /// <summary>
         /// Set by the most recent Awake. The static methods return null or do nothing while it is

@@ -1,0 +1,113 @@
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour (Unity can't be had here): the
+// component's object, enabled state with OnEnable/OnDisable, coroutines and Invoke by method name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Component : Object
+    {
+        internal GameObject gameObjectValue;
+
+        public GameObject gameObject { get { return gameObjectValue; } }
+        public Transform transform { get { return gameObjectValue == null ? null : gameObjectValue.transform; } }
+        public override string name { get { return gameObjectValue.name; } set { gameObjectValue.name = value; } }
+        public string tag { get { return gameObjectValue.tag; } set { gameObjectValue.tag = value; } }
+        public bool CompareTag(string t) { return gameObjectValue.tag == t; }
+
+        public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
+        public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
+        public Component GetComponent(string type) { return gameObjectValue.GetComponent(type); }
+        public T[] GetComponents<T>() { return gameObjectValue.GetComponents<T>(); }
+        public T GetComponentInChildren<T>() { return gameObjectValue.GetComponentInChildren<T>(); }
+        public T GetComponentInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() { return gameObjectValue.GetComponentsInChildren<T>(); }
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObjectValue.GetComponentsInChildren<T>(includeInactive); }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return gameObjectValue.GetComponentsInChildren(type, includeInactive); }
+        public T GetComponentInParent<T>() { return gameObjectValue.GetComponentInParent<T>(); }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return gameObjectValue.GetComponentsInParent<T>(includeInactive); }
+    }
+
+    public partial class Behaviour : Component
+    {
+        bool enabledValue = true;
+        internal bool awoken;
+
+        public bool enabled
+        {
+            get { return enabledValue; }
+            set
+            {
+                if (enabledValue == value) return;
+                enabledValue = value;
+                if (awoken && gameObjectValue.activeInHierarchy)
+                {
+                    if (value) Engine.CallEnable(this);
+                    else Engine.CallDisable(this);
+                }
+            }
+        }
+
+        public bool isActiveAndEnabled { get { return enabledValue && gameObjectValue != null && gameObjectValue.activeInHierarchy; } }
+
+        /// <summary>The engine's own per-frame work of a built-in behaviour (an Animator's clips, a sound's time).</summary>
+        internal virtual void InternalUpdate() { }
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
+        internal bool started;
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new ArgumentNullException(nameof(routine));
+            if (!gameObjectValue.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            Coroutine c = new Coroutine(this, routine);
+            coroutines.Add(c);
+            c.Step();
+            return c;
+        }
+        public Coroutine StartCoroutine(string methodName)
+        {
+            return StartCoroutine((IEnumerator)Engine.FindMethod(GetType(), methodName).Invoke(this, null));
+        }
+
+        public void StopCoroutine(IEnumerator routine)
+        {
+            foreach (Coroutine c in coroutines.ToArray())
+                if (c.routine == routine) c.Stop();
+        }
+        public void StopCoroutine(Coroutine routine)
+        {
+            if (routine != null && routine.owner == this) routine.Stop();
+        }
+        public void StopCoroutine(string methodName)
+        {
+            foreach (Coroutine c in coroutines.ToArray())
+                if (c.methodName == methodName) c.Stop();
+        }
+        public void StopAllCoroutines()
+        {
+            foreach (Coroutine c in coroutines.ToArray()) c.Stop();
+        }
+
+        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        {
+            invocations.Add(new Engine.Invocation { methodName = methodName, at = Time.time + time, repeat = repeatRate });
+        }
+        public void CancelInvoke() { invocations.Clear(); }
+        public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.methodName == methodName); }
+        public bool IsInvoking() { return invocations.Count > 0; }
+        public bool IsInvoking(string methodName) { return invocations.Exists(i => i.methodName == methodName); }
+
+        public static void print(object message) { Debug.Log(message); }
+    }
+}

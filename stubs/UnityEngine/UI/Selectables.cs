@@ -1,0 +1,147 @@
+// Stand-in for UnityEngine.UI's Selectable and Button (Unity can't be had here): interactable (with the
+// CanvasGroups above it), colour block and sprite state kept as set, and Button.onClick; UIInput is the
+// host's and the tests' way to click a named active button as a player's tap on it would.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public struct ColorBlock
+    {
+        public Color disabledColor { get; set; }
+
+        internal static ColorBlock defaultColorBlock
+        {
+            get { return new ColorBlock { disabledColor = new Color(0.78431f, 0.78431f, 0.78431f, 0.50196f) }; }
+        }
+    }
+
+    public struct SpriteState
+    {
+        public Sprite disabledSprite { get; set; }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Selectable : UIBehaviour
+    {
+        bool m_Interactable = true;
+        ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        SpriteState m_SpriteState;
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set { m_Interactable = value; }
+        }
+
+        public ColorBlock colors
+        {
+            get { return m_Colors; }
+            set { m_Colors = value; }
+        }
+
+        public SpriteState spriteState
+        {
+            get { return m_SpriteState; }
+            set { m_SpriteState = value; }
+        }
+
+        /// <summary>Interactable, and no enabled CanvasGroup above it says otherwise (as Unity's
+        /// Selectable.IsInteractable).</summary>
+        internal bool IsInteractable()
+        {
+            return m_Interactable && CanvasGroup.AllowInteraction(transform);
+        }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+        public ButtonClickedEvent onClick { get { return m_OnClick; } }
+
+        /// <summary>What a completed tap on the button does (Button.Press): onClick, when the button is
+        /// active and interactable.</summary>
+        internal bool Press()
+        {
+            if (!IsActive() || !IsInteractable()) return false;
+            m_OnClick.Invoke();
+            return true;
+        }
+    }
+
+    /// <summary>UI clicks for the host and the tests.</summary>
+    public static class UIInput
+    {
+        /// <summary>
+        /// Clicks the first button that a tap could reach with this GameObject name (or a name path
+        /// ending in it, "ScreenMenu/ButtonPlay"): active in the hierarchy, enabled, interactable, under
+        /// an enabled canvas, with no CanvasGroup above it refusing interaction or raycasts. Its onClick
+        /// runs (an exception in it is logged, as Unity's event system does). False when none is found.
+        /// </summary>
+        public static bool Click(string buttonName)
+        {
+            foreach (Button button in ClickableButtons())
+                if (NameMatches(button.transform, buttonName)) return Click(button);
+            return false;
+        }
+
+        /// <summary>Clicks the given button if a tap could reach it.</summary>
+        public static bool Click(Button button)
+        {
+            if (!IsClickable(button)) return false;
+            try
+            {
+                return button.Press();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+                return true;
+            }
+        }
+
+        /// <summary>The names of the buttons a tap could reach now, in scene order.</summary>
+        public static string[] ClickableButtonNames()
+        {
+            List<string> names = new List<string>();
+            foreach (Button button in ClickableButtons()) names.Add(button.name);
+            return names.ToArray();
+        }
+
+        /// <summary>Whether a screen point lies over UI that takes taps (what IsPointerOverGameObject tests).</summary>
+        public static bool IsOverUI(Vector2 screenPoint)
+        {
+            return EventSystem.IsScreenPointOverUI(screenPoint);
+        }
+
+        static IEnumerable<Button> ClickableButtons()
+        {
+            foreach (Button button in Object.FindObjectsOfType<Button>())
+                if (IsClickable(button)) yield return button;
+        }
+
+        static bool IsClickable(Button button)
+        {
+            if (button == null || !button.isActiveAndEnabled || !button.IsInteractable()) return false;
+            Canvas canvas = button.GetComponentInParent<Canvas>();
+            if (canvas != null && !canvas.isActiveAndEnabled) return false;
+            return CanvasGroup.AllowRaycasts(button.transform);
+        }
+
+        static bool NameMatches(Transform t, string path)
+        {
+            string[] parts = path.Split('/');
+            for (int i = parts.Length - 1; i >= 0; i--)
+            {
+                if (t == null || t.name != parts[i]) return false;
+                t = t.parent;
+            }
+            return true;
+        }
+    }
+}
