@@ -79,6 +79,8 @@ namespace UnityEngine
             Time.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
+            Physics.Reset();
+            Input.Reset();
         }
 
         /// <summary>What Unity does when the player quits: OnApplicationQuit, then PlayerPrefs written.</summary>

@@ -239,6 +239,13 @@ namespace UnityEngine
             if (token.Type == JTokenType.Null) return type.IsValueType && underlying == null ? Activator.CreateInstance(type) : null;
             if (underlying != null) type = underlying;
 
+            if (typeof(Object).IsAssignableFrom(type) && token is JObject inline && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject))
+            {
+                // An asset written in place (a placeholder clip with its length and events).
+                Object asset = (Object)(current ?? Cloner.New(type, true));
+                ApplyFields(asset, inline, b, owner);
+                return asset;
+            }
             if (typeof(Object).IsAssignableFrom(type)) return ResolveObject(token, type, b);
             if (typeof(UnityEventBase).IsAssignableFrom(type) && token is JArray calls) return PersistentCalls(calls, type, current, b, owner);
             if (type == typeof(string)) return token.Type == JTokenType.String ? (string)token : token.ToString();

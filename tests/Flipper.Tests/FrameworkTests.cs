@@ -81,5 +81,27 @@ namespace Flipper.Tests
             Engine.Frame();
             Assert.True(rotation.transform.localEulerAngles.z > angle);
         }
+
+        [Fact]
+        public void ATweenWaitsForItsDelayThenEndsOnItsTarget()
+        {
+            GameObject mover = new GameObject("Mover");
+            TorusGUID parent = mover.AddComponent<TorusGUID>();
+            FlipperEffectManager.MoveTo(parent, mover, new Vector3(4f, 0f, 0f), 0.5f, delay: 1f);
+
+            Engine.Run(0.9f);
+            Assert.Equal(0f, mover.transform.position.x);
+
+            Engine.Run(0.8f);
+            Assert.Equal(4f, mover.transform.position.x, 4);
+        }
+
+        [Fact]
+        public void AProgressionEventReachesTheAnalyticsService()
+        {
+            GameAnalyticsSDK.GameAnalytics.Events.Clear();
+            FlipperAnalytics.LogProgressEvent(FlipperAnalytics.ProgressionType.Complete, "World_00", "Level_001", null, 42);
+            Assert.Contains(GameAnalyticsSDK.GameAnalytics.Events, e => e.StartsWith("progression Complete World_00:Level_001"));
+        }
     }
 }
