@@ -104,7 +104,7 @@ namespace Briteto {
                 timeOutDuration = -1;
             }
             if(!forceOverrideDeviceSettings) {
-                if(initialScreenTimeOut <= 0) {
+                if(initialScreenTimeOut == SleepTimeout.NeverSleep) {
                     // A device that never sleeps keeps that setting.
                     return;
                 }

@@ -168,7 +168,7 @@ namespace Briteto
             this.Stop(true);
             if (this.CachedTransform.parent != originalParent)
             {
-                this.CachedTransform.parent.SetParent(originalParent);
+                this.CachedTransform.SetParent(originalParent);
             }
             
             // Resets the pose so the next use starts at the origin with no rotation and unit

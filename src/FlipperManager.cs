@@ -178,6 +178,7 @@ namespace Briteto
             // this will be overwritten by anything load later so its a safe place to do it
             bool hasThemeKey = PlayerPrefs.HasKey("currentTheme");
             CurrentLevelTheme = (FlipperLevelManager.LevelTheme)PlayerPrefs.GetInt("currentTheme", (int)FlipperLevelManager.LevelTheme.World_00);
+            PlayerPrefs.SetInt("currentTheme", (int)CurrentLevelTheme);
 
             // The tutorial world has 10 levels and every other world has 60.
             LevelCount = CalculateNumberOfLevels(CurrentLevelTheme);

@@ -90,15 +90,9 @@ namespace Briteto
             get { return transformToAnimate; }
         }
 
-        /// <summary>
-        /// Registers for fixed update only once here, while the per-frame update registration
-        /// follows OnEnable and OnDisable.
-        /// </summary>
         protected override void Awake()
         {
             base.Awake();
-
-            TorusBehaviourManager.AddFixedUpdate(this);
 
             splineTime = startTimeOffset;
             splineTimeScale = 1;
@@ -120,11 +114,11 @@ namespace Briteto
         }
         protected override void OnEnable()
         {
-            TorusBehaviourManager.AddUpdate(this);
+            TorusBehaviourManager.AddFixedUpdate(this);
         }
         protected override void OnDisable()
         {
-            TorusBehaviourManager.RemoveUpdate(this);
+            TorusBehaviourManager.RemoveFixedUpdate(this);
         }
 
         /// <summary>
@@ -212,13 +206,9 @@ namespace Briteto
             LoopedCount = 0;
         }
 
-        /// <summary>
-        /// Calls base.UpdateScript, not base.FixedUpdateScript, before running the selected update
-        /// function.
-        /// </summary>
         public override void FixedUpdateScript()
         {
-            base.UpdateScript();
+            base.FixedUpdateScript();
             updateFunction();
         }
 

@@ -79,7 +79,7 @@ namespace Briteto
 
             TransitionManager.StartTransition(
                (object position) => myTransform.anchoredPosition = (Vector2)position,
-                new object[] { myTransform.anchoredPosition, originalPosition },
+                new object[] { originalPosition + effectTransform, originalPosition },
                 halfDuration,
                 curve,
                 startTime:halfDuration);

@@ -8,8 +8,8 @@ namespace Briteto
     /// <summary>
     /// Checks a store purchase with the game's receipt validation server before it is awarded.
     /// The transaction is kept in PlayerPrefs from the moment validation starts until the server
-    /// answers, so a purchase that was paid for but never validated (no connection, the game
-    /// closed) can be sent again later through IAPManager.RetryPendingTransactions.
+    /// accepts it, so a purchase that was paid for but not validated (refused, no connection, the
+    /// game closed) can be sent again later through IAPManager.RetryPendingTransactions.
     /// The server is asked with POST databaseURL and a JSON body
     /// { "productID": "...", "store": "google", "receipt": "..." } and answers
     /// { "valid": true } or { "valid": false }. The environment variable
@@ -51,7 +51,7 @@ namespace Briteto
         /// <summary>
         /// Stores the transaction as pending, asks the server and calls back with Succeeded (valid),
         /// ValidationFailed (refused) or ValidationTimeOut (no answer). The pending transaction is
-        /// cleared only when the server has answered.
+        /// cleared only when the server accepts it; a refused or unanswered one stays pending.
         /// </summary>
         public static void PerformValidation(string productID, ReceiptData receipt, IAPManager.PurchaseEndCallback callback, string databaseURL)
         {
@@ -96,11 +96,16 @@ namespace Briteto
             IAPManager.PaymentResult result = IAPManager.PaymentResult.ValidationTimeOut;
 
             bool? valid = request.queryFailed ? null : ReadAnswer(request.text);
-            if (valid.HasValue)
+            if (true == valid)
             {
-                // The server has decided, so the transaction is no longer pending either way.
                 ClearTransactionData();
-                result = valid.Value ? IAPManager.PaymentResult.Succeeded : IAPManager.PaymentResult.ValidationFailed;
+                result = IAPManager.PaymentResult.Succeeded;
+            }
+            else if (false == valid)
+            {
+                // A refused receipt stays pending, so RetryPendingTransactions sends it again.
+                Debug.LogWarning(string.Format("ReceiptValidationManager : The validation server refused {0}, it stays pending", productID));
+                result = IAPManager.PaymentResult.ValidationFailed;
             }
             else
             {

@@ -463,11 +463,11 @@ namespace Briteto.CIMED
 			}
 			
 			int tilesInLastTexturePage=numTiles%tilesInTexturePage;
-			// The last page is sized from the leftover tile count, e.g. 100 leftover tiles gives
-			// sqrt 10, rounded up to 16, times 16 gives 256 texels. When the count divides evenly
-			// the leftover is 0 and so is this size.
-			int texSize=System.Convert.ToInt32(Math.Sqrt(tilesInLastTexturePage));
-			texSize=(int)GetGreaterEqualPow2((uint)texSize)*tileWidth;
+			// The last page is the smallest power of two whose cells (borders included) hold the leftover
+			// tiles, e.g. 100 leftover 16x16 tiles need 10 cells of 18 a side, 180, so 256 texels. When the
+			// count divides evenly the last page is full.
+			int texSize=(int)Math.Ceiling(Math.Sqrt(tilesInLastTexturePage))*Math.Max(texPitch,texHeight);
+			texSize=(tilesInLastTexturePage==0)?maxTextureSize:Math.Min(maxTextureSize,(int)GetGreaterEqualPow2((uint)texSize));
 			
 			materials=new Material[numberOfTextures];
 			textures=new Texture2D[numberOfTextures];

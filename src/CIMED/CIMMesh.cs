@@ -242,7 +242,7 @@ namespace Briteto.CIMED
         {
             this.Finalise();
 
-            this.cimMeshPagePrefab = Resources.Load<GameObject>("CIMMeshPage");
+            this.cimMeshPagePrefab = Resources.Load<GameObject>("LibContent/CIM/CIMMeshPage");
         }
 
         /// <summary>

@@ -179,7 +179,7 @@ namespace UnityEngine
                 return copy;
             }
 
-            if (!serialized && value is IDictionary dictionary && t.GetConstructor(Type.EmptyTypes) != null)
+            if (value is IDictionary dictionary && t.GetConstructor(Type.EmptyTypes) != null)
             {
                 IDictionary copy = (IDictionary)Activator.CreateInstance(t);
                 ctx.copies[value] = copy;

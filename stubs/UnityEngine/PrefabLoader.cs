@@ -271,6 +271,15 @@ namespace UnityEngine
                 return items;
             }
             if (token is JArray numbers && type.IsValueType) return Numbers(numbers, type, b);
+            Type dictionary = Array.Find(type.GetInterfaces(), i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>));
+            if (dictionary != null && token is JObject pairs)
+            {
+                IDictionary entries = (IDictionary)(current ?? Cloner.New(type, true));
+                Type[] kv = dictionary.GetGenericArguments();
+                foreach (JProperty pair in pairs.Properties())
+                    entries[Convert(new JValue(pair.Name), kv[0], null, b, owner)] = Convert(pair.Value, kv[1], null, b, owner);
+                return entries;
+            }
             if (token is JObject members)
             {
                 object instance = current ?? Cloner.New(type, true);
@@ -474,6 +483,8 @@ namespace UnityEngine
             child.transform.SetParent(owner.transform, false);
             Object result = type == typeof(GameObject) ? (Object)child : child.AddComponent(type);
             foreach (Component c in child.components.ToArray()) FillDefaults(c, child, false, 0, new HashSet<Type>(), b);
+            // Missing art takes no touches: a placeholder image or text must not hide what lies under it.
+            foreach (UI.Graphic graphic in child.GetComponents<UI.Graphic>()) graphic.raycastTarget = false;
             return type.IsInstanceOfType(result) ? result : null;
         }
 
