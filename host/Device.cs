@@ -17,8 +17,13 @@ namespace Flipper.Host
             "  tap X Y | tap tile X Y                  a short touch\n" +
             "  drag X1 Y1 X2 Y2 | drag tile X Y DIR    a swipe (DIR: up, down, left, right)\n" +
             "  hold X Y SECONDS | hold tile X Y SECONDS\n" +
-            "  click BUTTON                            a tap on an active UI button by name (or Parent/Name)\n" +
+            "  pinch X Y FROM TO                       two fingers about X Y moved from FROM to TO pixels apart (a zoom)\n" +
+            "  pan X1 Y1 X2 Y2                         a finger moved to X2 Y2 and lifted there (a camera pan)\n" +
+            "  click BUTTON                            a tap on an active UI button by name (or Parent/Name, or a part inside it)\n" +
             "  buttons                                 the names of the buttons a tap can reach now\n" +
+            "  texts                                   the texts shown on the screen now (Parent/Name: text)\n" +
+            "  show NAME                               the active parts of an active object (e.g. a level button), with their texts\n" +
+            "  sounds                                  the sounds started since the last 'sounds' (clip names)\n" +
             "  wait SECONDS | state | help | quit";
 
         /// <summary>Frames a touch stays down in a tap; drags move over this many frames.</summary>
@@ -26,6 +31,8 @@ namespace Flipper.Host
 
         readonly TextWriter output;
         FlipperManager.GameState? lastState;
+        readonly List<string> sounds = new List<string>();
+        readonly Dictionary<AudioSource, AudioClip> playing = new Dictionary<AudioSource, AudioClip>();
 
         public Device(TextWriter output)
         {
@@ -36,10 +43,27 @@ namespace Flipper.Host
         public void Frame()
         {
             Engine.Frame();
+            TrackSounds();
             FlipperManager manager = FlipperManager.Instance;
             if (manager == null || manager.State == lastState) return;
             output.WriteLine("state " + (lastState.HasValue ? lastState.Value + " -> " : "") + manager.State);
             lastState = manager.State;
+        }
+
+        /// <summary>Notes each clip that one of the audio manager's sources starts playing.</summary>
+        void TrackSounds()
+        {
+            if (AudioManager.Instance == null) return;
+            foreach (AudioSource source in AudioManager.Instance.GetComponentsInChildren<AudioSource>(true))
+            {
+                if (!source.isPlaying)
+                {
+                    playing.Remove(source);
+                    continue;
+                }
+                if (!playing.TryGetValue(source, out AudioClip was) || was != source.clip) sounds.Add(source.clip.name);
+                playing[source] = source.clip;
+            }
         }
 
         public void Wait(float seconds)
@@ -74,13 +98,34 @@ namespace Flipper.Host
                         Vector2 from = Point(words, 1, out next);
                         Touch(from, words[1] == "tile" ? from + Direction(words[next]) : Point(words, next, out next), DragFrames * Engine.FrameStep);
                         break;
+                    case "pinch":
+                        Vector2 centre = Point(words, 1, out next);
+                        Vector2 apart = new Vector2(Number(words, next) * 0.5f, 0f), toApart = new Vector2(Number(words, next + 1) * 0.5f, 0f);
+                        Gesture(new[] { centre - apart, centre + apart }, new[] { centre - toApart, centre + toApart });
+                        break;
+                    case "pan":
+                        Vector2 panFrom = Point(words, 1, out next);
+                        Gesture(new[] { panFrom }, new[] { Point(words, next, out next) });
+                        break;
                     case "click":
                         string name = string.Join(" ", words, 1, words.Length - 1);
-                        output.WriteLine(UIInput.Click(name) ? "clicked " + name : "no active button " + name);
+                        output.WriteLine(Click(name) ? "clicked " + name : "no active button " + name);
                         Frame();
+                        break;
+                    case "sounds":
+                        output.WriteLine("sounds: " + string.Join(", ", sounds));
+                        sounds.Clear();
                         break;
                     case "buttons":
                         output.WriteLine("buttons: " + string.Join(", ", UIInput.ClickableButtonNames()));
+                        break;
+                    case "texts":
+                        foreach (string shown in Texts()) output.WriteLine(shown);
+                        break;
+                    case "show":
+                        string shownName = string.Join(" ", words, 1, words.Length - 1);
+                        GameObject shownObject = GameObject.Find(shownName);
+                        output.WriteLine(shownObject == null ? "no active object " + shownName : Show(shownObject.transform, ""));
                         break;
                     case "state":
                         output.WriteLine(State());
@@ -114,6 +159,20 @@ namespace Flipper.Host
             }
             Input.SetTouches(new UnityEngine.Touch(0, to, TouchPhase.Ended));
             Frame();
+        }
+
+        /// <summary>Fingers down at from, moved over DragFrames frames until they rest at to, then lifted there.</summary>
+        void Gesture(Vector2[] from, Vector2[] to)
+        {
+            UnityEngine.Touch[] touches = new UnityEngine.Touch[from.Length];
+            for (int i = 0; i <= DragFrames + 1; i++)
+            {
+                TouchPhase phase = i == 0 ? TouchPhase.Began : i > DragFrames ? TouchPhase.Ended : TouchPhase.Moved;
+                for (int f = 0; f < from.Length; f++)
+                    touches[f] = new UnityEngine.Touch(f, from[f] + (to[f] - from[f]) * Mathf.Min(1f, (float)i / DragFrames), phase);
+                Input.SetTouches(touches);
+                Frame();
+            }
         }
 
         /// <summary>"X Y" in screen pixels, or "tile X Y": where that level cell shows on the screen.</summary>
@@ -161,7 +220,93 @@ namespace Flipper.Host
             string level = manager.CurrentLevelName + (manager.LevelNumber > 0 ? " (level " + manager.LevelNumber + ")" : "");
             string coins = SaveGameManager.Profiles == null || SaveGameManager.ActiveProfileIndex < 0 ? "?" : SaveGameManager.Active.CurrentCoinAmount.ToString();
             return "state=" + manager.State + " level=" + level + " theme=" + manager.CurrentLevelTheme
-                + " coins=" + coins + " screens=" + string.Join(",", ActiveScreens());
+                + " coins=" + coins + " screens=" + string.Join(",", ActiveScreens()) + Play() + Audio() + Shown();
+        }
+
+        /// <summary>What shows over the game: a cutscene (a held touch skips it) and tutorial hands, a hand in the
+        /// level at its screen point.</summary>
+        static string Shown()
+        {
+            string shown = UnityEngine.Object.FindObjectOfType<SkipFingerDisplay>() != null ? " cutscene=playing (hold to skip)" : "";
+            foreach (TutorialHand hand in UnityEngine.Object.FindObjectsOfType<TutorialHand>())
+                shown += " tutorialHand=" + (hand.GetComponentInParent<Canvas>() != null ? "on " + hand.transform.parent.name
+                    : ((Vector2)Camera.main.WorldToScreenPoint(hand.transform.position)).ToString());
+            return shown;
+        }
+
+        /// <summary>What is heard: the music track playing (or off) and whether the SFX mixer volume is up.</summary>
+        static string Audio()
+        {
+            FlipperAudioManager audio = FlipperAudioManager.Instance;
+            if (audio == null || AudioManager.Instance == null) return "";
+            AudioSource music = audio.music;
+            return " music=" + (music != null && music.isPlaying ? music.clip.name : "off") + " sfx=" + (AudioManager.Instance.GetSFXVolume() > 0f ? "on" : "off");
+        }
+
+        /// <summary>In a level: the fox, the level's flips and coins with the HUD's counters; after it, the post-game badges shown and coins paid.</summary>
+        static string Play()
+        {
+            FlipperManager manager = FlipperManager.Instance;
+            FlipperLevelManager level = manager.CurrentLevel;
+            if (level == null || manager.LevelNumber <= 0) return "";
+            UI ui = UI.Instance;
+            string play = " fox=" + manager.PlayerCharacter.State + "@" + manager.PlayerCharacter.CurrentArrayPosition + " flips=" + level.CurrentFlips
+                + "/par " + level.ParFlips + " levelCoins=" + level.CollectedCoins + "/" + level.InitialCoins + " camera=" + Camera.main.transform.position;
+            if (ui.ScreenHUD.gameObject.activeInHierarchy)
+            {
+                Color32 panel = ui.ScreenHUD.FlipPanel.color;
+                play += " hud=[flips to par " + ui.ScreenHUD.TextFlipsLeft.text + string.Format(" #{0:X2}{1:X2}{2:X2}", panel.r, panel.g, panel.b)
+                    + ", coins left " + ui.ScreenHUD.TextCoinsLeft.text + "]";
+            }
+            if (!ui.ScreenPostGame.gameObject.activeInHierarchy) return play;
+            List<string> badges = new List<string>();
+            foreach (GameObject badge in ui.ScreenPostGame.Badges)
+                if (badge.activeInHierarchy) badges.Add(badge.name);
+            List<string> bonus = new List<string>();
+            foreach (Text text in ui.ScreenPostGame.BonusCoinsText)
+                if (text.gameObject.activeInHierarchy) bonus.Add(text.text);
+            return play + " badges=[" + string.Join(",", badges) + "] bonus=[" + string.Join(",", bonus) + "]";
+        }
+
+        /// <summary>A UI click by name; of several buttons with the name, one on the screen (a tap can't reach one that
+        /// has slid off it, such as a news message already answered).</summary>
+        static bool Click(string name)
+        {
+            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
+                if (button.name == name && OnScreen(button.transform) && UIInput.Click(button)) return true;
+            return UIInput.Click(name);
+        }
+
+        /// <summary>Whether a UI object's centre lies on the screen (overlay canvases place their parts in screen pixels).</summary>
+        static bool OnScreen(Transform t)
+        {
+            Vector3 at = t.position;
+            return t.GetComponentInParent<Canvas>() != null && at.x >= 0f && at.y >= 0f && at.x <= Screen.width && at.y <= Screen.height;
+        }
+
+        /// <summary>The active UI texts with something written whose centre lies on the screen, as Parent/Name: text.</summary>
+        public static List<string> Texts()
+        {
+            List<string> shown = new List<string>();
+            foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
+            {
+                if (!text.isActiveAndEnabled || string.IsNullOrEmpty(text.text) || !OnScreen(text.transform)) continue;
+                shown.Add(text.transform.parent.name + "/" + text.name + ": " + text.text.Replace("\n", " | "));
+            }
+            return shown;
+        }
+
+        /// <summary>An object and its shown children (active, their Image enabled), one a line and indented by depth, with an
+        /// Image's sprite name and a Text's text.</summary>
+        static string Show(Transform shown, string indent)
+        {
+            Text text = shown.GetComponent<Text>();
+            Image image = shown.GetComponent<Image>();
+            string line = indent + shown.name + (image != null && image.sprite != null && image.sprite.name != "" ? " [" + image.sprite.name + "]" : "")
+                + (text != null && text.enabled ? " \"" + text.text + "\"" : "");
+            foreach (Transform child in shown)
+                if (child.gameObject.activeSelf && (child.GetComponent<Image>() == null || child.GetComponent<Image>().enabled)) line += "\n" + Show(child, indent + "  ");
+            return line;
         }
 
         public static List<string> ActiveScreens()

@@ -18,8 +18,13 @@ namespace Flipper.Host
         public static void Build()
         {
             GameObject camera = MainCamera(out GameObject background);
+            // The UI camera looks at the overlay canvas, whose world space is screen pixels: a tap's ray
+            // through it meets the overlay's parts under the finger (the party pack's box).
             GameObject uiCamera = Make("UICamera");
-            uiCamera.AddComponent<Camera>().transform.position = new Vector3(0f, 0f, -1000f);
+            Camera uiCameraView = uiCamera.AddComponent<Camera>();
+            uiCameraView.orthographic = true;
+            uiCameraView.orthographicSize = Screen.height * 0.5f;
+            uiCamera.transform.position = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, -1000f);
             GameObject uiModelCamera = Make("UIModelCamera");
             uiModelCamera.AddComponent<Camera>().transform.position = new Vector3(0f, -1000f, -10f);
             GameObject manager = Manager(uiCamera.GetComponent<Camera>(), uiModelCamera.GetComponent<Camera>());
@@ -28,8 +33,10 @@ namespace Flipper.Host
             GameObject eventSystem = Make("EventSystem");
             eventSystem.AddComponent<EventSystem>();
             eventSystem.AddComponent<StandaloneInputModule>();
+            GameObject videoPlayer = Make("MobileVideoPlayer");
+            videoPlayer.AddComponent<MobileVideoPlayer>();
 
-            foreach (GameObject go in new[] { camera, uiCamera, uiModelCamera, background, manager, overlay, ui, eventSystem })
+            foreach (GameObject go in new[] { camera, uiCamera, uiModelCamera, background, manager, overlay, ui, eventSystem, videoPlayer })
                 go.SetActive(true);
         }
 
@@ -48,6 +55,8 @@ namespace Flipper.Host
             go.tag = "MainCamera";
             go.transform.position = new Vector3(0f, 0f, -672f);
             go.AddComponent<Camera>().fieldOfView = 1f;
+            // The attract video (StreamingAssets) plays after a minute without a touch; its script sits on the main camera.
+            go.AddComponent<MobilePlayVideoOnInactivity>().InactivityVideoName = new[] { "Attract.mp4" };
 
             // The camera's Background is the sky: FlipperBackgroundManager's own renderer carries the sky
             // material and one WorldBackgroundData per world sits under it in LevelTheme order (the game
@@ -69,6 +78,19 @@ namespace Flipper.Host
                 WorldBackgroundData data = Make(((FlipperLevelManager.LevelTheme)world).ToString(), background.transform).AddComponent<WorldBackgroundData>();
                 data.skyTopColor = skies[world];
                 data.skyBottomColor = Color.white;
+                // Each world's parallax layers (the nearer one with drifting clouds) and sun halves start hidden;
+                // a theme change fades them in.
+                data.ParalaxGroup = Make("ParalaxGroup", data.transform);
+                data.ParalaxGroup2 = Make("ParalaxGroup2", data.transform);
+                Make("Clouds", data.ParalaxGroup2.transform).AddComponent<Clouds>();
+                data.Sun = Make("Sun", data.transform);
+                data.SunBottom = Make("SunBottom", data.transform);
+                data.SunRotationSpeed = 5f;
+                foreach (GameObject part in new[] { data.ParalaxGroup, data.ParalaxGroup2, data.Sun, data.SunBottom })
+                {
+                    part.AddComponent<MeshRenderer>();
+                    part.SetActive(false);
+                }
             }
 
             SmoothCameraFollow follow = go.AddComponent<SmoothCameraFollow>();
@@ -76,6 +98,7 @@ namespace Flipper.Host
             follow.BackgroundScale = Vector3.one;
             follow.BackgroundLocation = new Vector3(0f, 0f, 655f);
             follow.targetZoom = -672f;
+            follow.cutsceneCameraLocatorPrefab = Resources.Load<GameObject>("Cutscenes/CutsceneCameraLocator");
             return go;
         }
 

@@ -200,6 +200,7 @@ namespace Briteto
             audioManager.ReleaseSound(music);
 
             music = newMusic;
+            if (!playMusic) music.Stop();
         }
 
         public AudioSource PlaySound(string s)
@@ -228,7 +229,7 @@ namespace Briteto
             string soundName = s + "_" + soundNo.ToString("00");
 
             AudioSource sound = audioManager.PlayAutoReleaseSound(soundName, "Global");
-            sound.volume = 0.3f;
+            if (null != sound) sound.volume = 0.3f;
 
             return sound;
         }

@@ -217,8 +217,10 @@ namespace Briteto
                 }
             }
 
-            // Reached only once product data has arrived.
-            priceTextElement.text = originalText + IAPManager.Instance.GetProductCost(productID);
+            // Reached only once product data has arrived; a product the store does not list has no
+            // cost and shows the unavailable text.
+            string cost = IAPManager.Instance.GetProductCost(productID);
+            priceTextElement.text = cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
         }
 
         private string GetLoadingSuffix(int displayDots, int displayAlternate, bool flip)
@@ -248,7 +250,8 @@ namespace Briteto
                 yield return new WaitForSeconds(15);
                 if (IAPInitialised)
                 {
-                    priceTextElement.text = originalText + IAPManager.Instance.GetProductCost(productID);
+                    string cost = IAPManager.Instance.GetProductCost(productID);
+                    priceTextElement.text = cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
                     break;
                 }
 

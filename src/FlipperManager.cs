@@ -520,7 +520,11 @@ namespace Briteto
             {
                 if (Input.touchCount > 0 || Input.GetMouseButton(0) || Input.GetAxis("Mouse ScrollWheel") != 0)
                 {
-                    MultiTouchHandler();
+                    // With no touch down (the mouse wheel alone) the mouse version runs, as the touch one reads touches[0].
+                    if (Input.touchCount > 0)
+                        MultiTouchHandler();
+                    else
+                        MultiTouchHandlerPC();
                 }
             }
         }
@@ -1314,8 +1318,9 @@ namespace Briteto
             if(cameraMoveInputDistance > 20 || cameraIsPanning)
             {
                 // Clamp the camera offset value to prevent the user seeing past the level dimensions.
-                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + 10, CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - 10);
-                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + 10, CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - 10);
+                // A margin is at most half the level, so a level under 20 units holds the camera at its middle.
+                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + Mathf.Min(10, CurrentLevel.midPosition.transform.position.x), CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - Mathf.Min(10, CurrentLevel.midPosition.transform.position.x));
+                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + Mathf.Min(10, CurrentLevel.midPosition.transform.position.y), CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - Mathf.Min(10, CurrentLevel.midPosition.transform.position.y));
 
                 smoothCamera.ResetFollowPlayer();
                 cameraIsPanning = true;
@@ -1403,8 +1408,9 @@ namespace Briteto
             if (cameraMoveInputDistance > 20 || cameraIsPanning)
             {
                 // Clamp the camera offset value to prevent the user seeing past the level dimensions.
-                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + 10, CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - 10);
-                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + 10, CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - 10);
+                // A margin is at most half the level, so a level under 20 units holds the camera at its middle.
+                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + Mathf.Min(10, CurrentLevel.midPosition.transform.position.x), CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - Mathf.Min(10, CurrentLevel.midPosition.transform.position.x));
+                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + Mathf.Min(10, CurrentLevel.midPosition.transform.position.y), CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - Mathf.Min(10, CurrentLevel.midPosition.transform.position.y));
 
                 smoothCamera.ResetFollowPlayer();
                 cameraIsPanning = true;

@@ -71,6 +71,7 @@ namespace Briteto
 
         private bool canMakePurchases = false;
         private bool hasReadInventory = false;
+        private string purchasingProductID;
 
         //////////////////////////////////////////////////////////////////////////////////////////
         public static IAPManager Create()
@@ -236,6 +237,7 @@ namespace Briteto
         protected override void PurchaseProduct(string productID, bool consumable)
         {
             string developerPayload = consumable ? CONSUMABLE_PAYLOAD : NON_CONSUMABLE_PAYLOAD;
+            purchasingProductID = productID;
             GoogleIAB.purchaseProduct(productID, developerPayload);
         }
 
@@ -356,7 +358,8 @@ namespace Briteto
 
         private void PurchaseFailedEvent(string error, int response)
         {
-            PaymentComplete("Purchase Failed: " + error + "(" + response + ")", new ReceiptData("InvalidReceipt"), PaymentResult.Failed);
+            Debug.Log("Purchase Failed: " + error + "(" + response + ")");
+            PaymentComplete(purchasingProductID, new ReceiptData("InvalidReceipt"), PaymentResult.Failed);
         }
 
         void ConsumePurchaseSucceededEvent(GooglePurchase purchase)
@@ -366,7 +369,8 @@ namespace Briteto
 
         private void ConsumePurchaseFailedEvent(string error)
         {
-            PaymentComplete("Consume Failed: " + error, new ReceiptData("InvalidReceipt"), PaymentResult.Failed);
+            Debug.Log("Consume Failed: " + error);
+            PaymentComplete(purchasingProductID, new ReceiptData("InvalidReceipt"), PaymentResult.Failed);
         }
     }
 }

@@ -299,7 +299,7 @@ namespace Briteto
 			var collectablesSaveData = SaveGameManager.Active.Collectables;
 			foreach (KeyValuePair<string, CharacterCustomisationItemSet> pair in this.characterCustomisationSets) {
 				if (!collectablesSaveData.IsItemSetUnlocked(pair.Value.itemSetName, false)) {
-					if (!includeDeluxeItemSets || pair.Value.deluxeSet) {
+					if (includeDeluxeItemSets || !pair.Value.deluxeSet) {
 						availableCustomisations.Add(pair.Value);
 					}
 				}
@@ -929,6 +929,7 @@ namespace Briteto
 			UnityEngine.UI.Text btnText = null;
 
 			//Assign party pack button first because it is special.
+			buttonsMoving = 0;
 			StartCoroutine(SetUpPartyPackPreview(customisationItemButtons[0].GetComponent<UnityEngine.UI.Button>(), 0));
 
 			//If it is time to wait for the sets to load, wait.
@@ -953,7 +954,6 @@ namespace Briteto
 
 			//then assign them to their respective buttons 
 			int i = 1; //Start at 1 because the first button is a special party pack preview
-			buttonsMoving = 0;
 			// Unlocked sets are listed before locked ones, keeping the relative order from the
 			// queue.
 			foreach (var customisationItemSet in unlockedItemSets.Concat(lockedItemSets)) {
@@ -1419,9 +1419,9 @@ namespace Briteto
 			//Retrieve its settings.
 			ObjectData btnData = button.GetComponent<ObjectData>();
 			((UnityEngine.UI.Text)btnData.data[3]).enabled = false;
-			// The party pack is offered only while at least one set, deluxe or not, is still
-			// locked.
-			bool partyPackAvailable = GetNumberOfLockedCustomisationSets() > 0; //has at least something to reveal
+			// The party pack is offered only while at least one set that a pack can hold (not a
+			// deluxe one) is still locked.
+			bool partyPackAvailable = GetAvailableCustomisationSets().Length > 0; //has at least something to reveal
 			StartCoroutine(SetPartyPackAvailability(partyPack, button, btnData, partyPackAvailable));
 
 			//Position it correctly...

@@ -416,8 +416,8 @@ namespace Briteto
             // built. For example, 20 levels gives ceil(20/15) = 2 pages to wrap between.
             int maxLevelsSelectPages = (int)(Mathf.Ceil(manager.LevelCount / (float)LEVELS_PER_PAGE));
 
-            // No need to do anything if we have no pages
-            if (maxLevelsSelectPages <= 0)
+            // No need to do anything if we have no other page to go to
+            if (maxLevelsSelectPages <= 1)
             {
                 return;
             }

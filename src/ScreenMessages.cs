@@ -96,8 +96,8 @@ namespace Briteto
 				Background.SetActive(true);
 
 			// While a run is in progress, the popups just added are picked up by the OK buttons
-			// calling ShowNextMessage, so no new run is started.
-			if (!displayingMessages)
+			// calling ShowNextMessage, so no new run is started; with no popups none is started.
+			if (!displayingMessages && 0 < messageManager.MessagePopups.Count)
 			{
 				FlipperAudioManager.Instance.PlaySound(NOTIFICATION_SOUND_NAME);
 				ShowNextMessage();

@@ -453,6 +453,12 @@ namespace Briteto
 			{
 				CreateWorldCharacters();
 				displayCoroutine = StartCoroutine(DisplayWorldSelect());
+
+				// The game intro is asked for until it has played once (IntroCutsceneEnd sets the flag).
+				if(!SaveGameManager.Active.GameIntroCutscenePlayed)
+				{
+					PlayGameIntroCutscene();
+				}
 			}
 		}
 
@@ -614,14 +620,14 @@ namespace Briteto
 
 			yield return new WaitForSeconds(0.5f);
 
-			FlipperEffectManager.MoveTo(this, buttonPurchaseWorld.gameObject, purchaseBtnPosition, 0.15f, effectTransitionType);
+			FlipperEffectManager.MoveTo(this, buttonPurchaseWorld.gameObject, purchaseBtnPosition, 0.15f, effectTransitionType, null, true);
 			FlipperEffectManager.MoveTo(this, buttonContinueWithTrailers.gameObject, enterWorldBtnPosition, 0.15f, effectTransitionType, null, true, 0.1f);
 
 			// Only the badge move is awaited. The other moves run alongside it.
 			yield return FlipperEffectManager.MoveTo(this, badgesHolder.gameObject, badgesPosition, 0.15f, effectTransitionType, null, true, 0.15f);
 
-			FlipperEffectManager.MoveTo(this, nextWorldArrow.gameObject, nextWorldBtnPosition, 0.25f, effectTransitionType);
-			FlipperEffectManager.MoveTo(this, prevWorldArrow.gameObject, prevWorldBtnPosition, 0.25f, effectTransitionType);
+			FlipperEffectManager.MoveTo(this, nextWorldArrow.gameObject, nextWorldBtnPosition, 0.25f, effectTransitionType, null, true);
+			FlipperEffectManager.MoveTo(this, prevWorldArrow.gameObject, prevWorldBtnPosition, 0.25f, effectTransitionType, null, true);
 			
 			// Clearing the handle re-enables swipes.
 			displayCoroutine = null;

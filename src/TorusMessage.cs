@@ -9,7 +9,7 @@ namespace Briteto
     [Serializable]
     public class TorusMessage
     {
-        public int id = 0;
+        public int id = -1;
         public string heading;
         public string body;
         public string imageUrl;

@@ -29,12 +29,6 @@ namespace UnityEngine
             set { m_Camera = value; UpdateRoot(); }
         }
 
-        public float planeDistance
-        {
-            get { return m_PlaneDistance; }
-            set { m_PlaneDistance = value; UpdateRoot(); }
-        }
-
         /// <summary>A canvas with no canvas above it: its RectTransform is driven by the screen.</summary>
         internal bool isRootCanvas
         {

@@ -1,7 +1,7 @@
 // Stand-in for Unity's player loop (Unity can't be had here). The host and the tests drive it: Frame()
 // advances the simulated clock by one fixed step and runs fixed updates, Start, Update, coroutines,
 // Invoke, LateUpdate, end of frame and the deferred destroys, as Unity orders them; Reset() clears the
-// scene and the clock. Messages (Awake, Update, OnTriggerEnter...) are found by name, private ones too.
+// scene and the clock. Messages (Awake, Update, OnTriggerEnter, OnMouseDown/Drag/Up...) are found by name, private ones too.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -50,6 +50,7 @@ namespace UnityEngine
             }
 
             RunStarts();
+            SendMouseEvents();
             SendToAll("Update");
             ResumeCoroutines(Coroutine.Phase.Update);
             RunInvocations();
@@ -76,6 +77,7 @@ namespace UnityEngine
             behaviours.Clear();
             destroyQueue.Clear();
             fixedAccumulator = 0f;
+            mouseDownTarget = null;
             Time.Reset();
             Resources.ClearCache();
             PlayerPrefs.Reload();
@@ -204,12 +206,19 @@ namespace UnityEngine
         static void DestroyGameObject(GameObject go)
         {
             if (go.destroyed) return;
-            bool wasActive = go.activeInHierarchy;
-            foreach (Transform child in go.transform.children.ToArray())
-                DestroyGameObject(child.gameObjectValue);
-            foreach (Component c in go.components.ToArray())
-                if (!(c is Transform)) DestroyComponent(c, wasActive);
+            // As in Unity, the whole hierarchy is disabled first, so OnDisable still reaches the
+            // children's parts; then every part gets OnDestroy.
+            if (go.activeInHierarchy) SleepHierarchy(go);
+            DestroyTree(go);
             go.transform.SetParent(null, false);
+        }
+
+        static void DestroyTree(GameObject go)
+        {
+            foreach (Component c in go.components.ToArray())
+                if (!(c is Transform)) DestroyComponent(c, false);
+            foreach (Transform child in go.transform.children.ToArray())
+                DestroyTree(child.gameObjectValue);
             go.destroyed = true;
             go.transform.destroyed = true;
             sceneObjects.Remove(go);
@@ -272,6 +281,30 @@ namespace UnityEngine
             foreach (Behaviour b in behaviours.ToArray())
                 if (b.awoken && !b.destroyed && b.isActiveAndEnabled && (!(b is MonoBehaviour mb) || mb.started || message == "FixedUpdate" || message == "OnApplicationQuit"))
                     Send(b, message);
+        }
+
+        static GameObject mouseDownTarget;
+
+        /// <summary>Unity's mouse messages before Update: OnMouseDown to the collider under the
+        /// pointer (first hit of the main camera's ray), OnMouseDrag to it while the button stays
+        /// down, OnMouseUp to it when the button is let go.</summary>
+        static void SendMouseEvents()
+        {
+            if (Input.GetMouseButtonDown(0))
+            {
+                mouseDownTarget = null;
+                Camera cam = Camera.main;
+                if (cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
+                    mouseDownTarget = hit.collider.gameObject;
+                if (mouseDownTarget != null) SendToObject(mouseDownTarget, "OnMouseDown");
+            }
+            else if (Input.GetMouseButton(0) && mouseDownTarget != null)
+                SendToObject(mouseDownTarget, "OnMouseDrag");
+            if (Input.GetMouseButtonUp(0) && mouseDownTarget != null)
+            {
+                SendToObject(mouseDownTarget, "OnMouseUp");
+                mouseDownTarget = null;
+            }
         }
 
         static void RunStarts()

@@ -2,8 +2,8 @@
 // casts against the enabled colliders of the scene's active objects, honouring the layer mask (a
 // collider that holds the ray's origin is not hit, triggers are hit, as Unity's defaults do); and,
 // each fixed step, OnTriggerEnter/Stay/Exit between a trigger and another collider when one of the two
-// has a Rigidbody. Layer names are the engine's built-in ones plus the game's "World" (8) and
-// "UIOverlay" (9).
+// has a Rigidbody. Layer names are the engine's built-in ones plus the game's "World" (8),
+// "UIOverlay" (9) and "3DUI" (10).
 using System;
 using System.Collections.Generic;
 
@@ -23,7 +23,7 @@ namespace UnityEngine
         static readonly string[] layerNames =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-            "World", "UIOverlay", "", "", "", "", "", "",
+            "World", "UIOverlay", "3DUI", "", "", "", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "",
         };
 

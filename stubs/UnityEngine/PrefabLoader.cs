@@ -2,9 +2,10 @@
 // outside the scene) from the plain JSON format of a .prefab file under Resources:
 // {"name", "active", "tag", "layer", "components": {"TypeName": {"field": value}}, "children": [...]}.
 // Values: numbers, bools, strings, enum names, [x,y(,z(,w))] vectors and colors, arrays, objects for
-// serializable classes, "#Name" for a part of the same prefab, "@path" for an asset loaded through
-// Resources, and [{"target", "method", "arg"}] for a UnityEvent's persistent calls. Serialized fields the
-// file leaves null then get what Unity's serializer gives, and engine art types a blank placeholder.
+// serializable classes, "#Name" for a part of the same prefab ("#Name:Type" for its component of that type),
+// "@path" for an asset loaded through Resources, and [{"target", "method", "arg"}] for a UnityEvent's
+// persistent calls. Serialized fields the file leaves null then get what Unity's serializer gives, and
+// engine art types a blank placeholder.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -337,20 +338,23 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>"#Name": the object of that name in this prefab (or its component of the type); "@path" or
-        /// "@Resources/path": an asset loaded through Resources.</summary>
+        /// <summary>"#Name": the object of that name in this prefab (or its component of the type), "#Name:Type"
+        /// its component of that type (for a slot typed Object); "@path" or "@Resources/path": an asset loaded
+        /// through Resources.</summary>
         static Object ResolveObject(JToken token, Type type, Build b)
         {
             string text = token.Type == JTokenType.String ? (string)token : null;
             if (string.IsNullOrEmpty(text)) return null;
             if (text.StartsWith("#"))
             {
-                GameObject go = FindInPrefab(b.root, text.Substring(1));
+                string[] parts = text.Substring(1).Split(':');
+                GameObject go = FindInPrefab(b.root, parts[0]);
                 if (go == null)
                 {
-                    Warn(b, "no object named " + text.Substring(1) + " in the prefab");
+                    Warn(b, "no object named " + parts[0] + " in the prefab");
                     return null;
                 }
+                if (parts.Length > 1) type = FindComponentType(parts[1]) ?? type;
                 Object found = AsType(go, type);
                 if (found == null) Warn(b, text + " has no " + type.Name);
                 return found;

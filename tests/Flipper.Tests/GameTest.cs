@@ -24,6 +24,9 @@ namespace Flipper.Tests
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             Engine.Reset();
+            Prime31.GoogleIABTestControls.Reset();
+            SupersonicTestControls.Reset();
+            GameAnalyticsSDK.GameAnalytics.Events.Clear();
             Application.logMessageReceived += OnLog;
         }
 

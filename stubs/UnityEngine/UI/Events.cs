@@ -116,11 +116,6 @@ namespace UnityEngine.Events
             if (call != null) listeners.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            listeners.RemoveAll(l => l == call);
-        }
-
         /// <summary>Removes the runtime listeners; the persistent calls stay.</summary>
         public void RemoveAllListeners()
         {

@@ -81,12 +81,17 @@ namespace UnityEngine.UI
         /// Clicks the first button that a tap could reach with this GameObject name (or a name path
         /// ending in it, "ScreenMenu/ButtonPlay"): active in the hierarchy, enabled, interactable, under
         /// an enabled canvas, with no CanvasGroup above it refusing interaction or raycasts. Its onClick
-        /// runs (an exception in it is logged, as Unity's event system does). False when none is found.
+        /// runs (an exception in it is logged, as Unity's event system does). Failing a button of that
+        /// name, a tap on an active object of that name inside a button (its picture) clicks the button.
+        /// False when none is found.
         /// </summary>
         public static bool Click(string buttonName)
         {
             foreach (Button button in ClickableButtons())
                 if (NameMatches(button.transform, buttonName)) return Click(button);
+            foreach (Button button in ClickableButtons())
+                foreach (Transform part in button.GetComponentsInChildren<Transform>())
+                    if (NameMatches(part, buttonName)) return Click(button);
             return false;
         }
 

@@ -1,0 +1,140 @@
+using System.IO;
+using Briteto;
+using Flipper.Host;
+using UnityEngine;
+using Xunit;
+
+namespace Flipper.Tests
+{
+    public class TutorialCutsceneTests : GameTest
+    {
+        static Device Start()
+        {
+            StartScene.Build();
+            Device device = new Device(new StringWriter());
+            device.Wait(4f);
+            return device;
+        }
+
+        /// <summary>A first launch: the game intro plays over world select; a held touch skips it.</summary>
+        static Device StartAndSkipGameIntro()
+        {
+            Device device = Start();
+            Assert.NotNull(Object.FindObjectOfType<FlipperCutscene>());
+            device.Execute("hold 960 540 1");
+            device.Wait(1f);
+            Assert.Null(Object.FindObjectOfType<FlipperCutscene>());
+            return device;
+        }
+
+        static void Restart()
+        {
+            Engine.Quit();
+            Engine.Reset();
+        }
+
+        static bool Skippable() { return Object.FindObjectOfType<SkipFingerDisplay>() != null; }
+
+        static TutorialHand[] Hands() { return Object.FindObjectsOfType<TutorialHand>(); }
+
+        static bool Tutorial01Saved()
+        {
+            return SaveGameManager.Active.CompleteTutorials != null && SaveGameManager.Active.CompleteTutorials.Contains(Tutorial.eTutorial.Tutorial01);
+        }
+
+        [Fact]
+        public void FirstLevelTutorialHandStaysUntilEachMoveIsMadeThenIsSavedAndNotShownAgain()
+        {
+            Device device = StartAndSkipGameIntro();
+            device.Execute("click ButtonPlay");
+            device.Wait(4f);
+            device.Execute("click levelSelectButton_0");
+            device.Wait(4f);
+            // The first step points at the cell the fox should walk to, and stays until it gets there.
+            Assert.Single(Hands());
+            Assert.Equal(new Vector2(6f, 1f), (Vector2)Hands()[0].transform.position);
+
+            // A restart before the moves drops the tutorial with its hand and starts it again, unsaved.
+            Tutorial first = Object.FindObjectOfType<Tutorial>();
+            device.Execute("click ButtonRestart");
+            device.Wait(4f);
+            Assert.True(first == null);
+            Assert.NotNull(Object.FindObjectOfType<Tutorial>());
+            Assert.Single(Hands());
+            Assert.False(Tutorial01Saved());
+
+            device.Execute("tap tile 3 1");
+            device.Wait(2f);
+            // The second step shows the swipe of the flip tile.
+            Assert.Single(Hands());
+            Assert.Equal(10f, Hands()[0].transform.position.x);
+            Assert.False(Tutorial01Saved());
+
+            device.Execute("drag tile 5 2 up");
+            device.Wait(1f);
+            Assert.Empty(Hands());
+            Assert.Null(Object.FindObjectOfType<Tutorial>());
+            Assert.True(Tutorial01Saved());
+
+            Restart();
+            device = Start();
+            device.Execute("click levelSelectButton_0");
+            device.Wait(4f);
+            Assert.Equal(1, FlipperManager.Instance.LevelNumber);
+            Assert.Null(Object.FindObjectOfType<Tutorial>());
+            Assert.Empty(Hands());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void GameIntroPlaysOnFirstLaunchUntilItsClipEndsAndNotOnTheNext()
+        {
+            Device device = Start();
+            Assert.NotNull(Object.FindObjectOfType<FlipperCutscene>());
+            Assert.Equal(Character.CharacterState.INVALID, FlipperManager.Instance.PlayerCharacter.State);
+            Assert.False(SaveGameManager.Active.GameIntroCutscenePlayed);
+
+            device.Wait(8f);
+            Assert.Null(Object.FindObjectOfType<FlipperCutscene>());
+            Assert.False(Skippable());
+            Assert.True(SaveGameManager.Active.GameIntroCutscenePlayed);
+            Assert.Equal(Character.CharacterState.IDLE, FlipperManager.Instance.PlayerCharacter.State);
+
+            Restart();
+            Start();
+            Assert.Null(Object.FindObjectOfType<FlipperCutscene>());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void WorldIntroPlaysOnFirstEntryOnlyAndAHoldSkipsItButATapDoesNot()
+        {
+            Device device = StartAndSkipGameIntro();
+            device.Execute("click ButtonNextWorld");
+            device.Wait(2f);
+            device.Execute("click ButtonPlay");
+            device.Wait(3f);
+            Assert.True(Skippable());
+            Assert.False(UI.Instance.ScreenMenu.gameObject.activeSelf);
+
+            device.Execute("tap 960 540");
+            device.Wait(1f);
+            Assert.True(Skippable());
+            Assert.False(SaveGameManager.Active.GetWorldIntroPlayed(FlipperLevelManager.LevelTheme.World_01));
+
+            // The intro's clips run 8 s: well before that, a hold of the skip time ends it.
+            device.Execute("hold 960 540 1");
+            device.Wait(0.5f);
+            Assert.False(Skippable());
+            Assert.True(UI.Instance.ScreenMenu.gameObject.activeSelf);
+            Assert.True(SaveGameManager.Active.GetWorldIntroPlayed(FlipperLevelManager.LevelTheme.World_01));
+
+            Restart();
+            Start();
+            Assert.Equal(FlipperLevelManager.LevelTheme.World_01, FlipperManager.Instance.CurrentLevelTheme);
+            Assert.False(Skippable());
+            Assert.True(UI.Instance.ScreenMenu.gameObject.activeSelf);
+            Assert.Empty(Errors);
+        }
+    }
+}
