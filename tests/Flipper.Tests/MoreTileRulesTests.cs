@@ -13,65 +13,9 @@ namespace Flipper.Tests
 {
     /// <summary>The tile families of the shipped levels 4 of World_01..03, played through the device stand-in,
     /// at their rule's edge.</summary>
-    public class MoreTileRulesTests : GameTest
+    public class MoreTileRulesTests : TileLevelTest
     {
-        readonly Device device = new Device(TextWriter.Null);
-        readonly ITestOutputHelper log;
-        public MoreTileRulesTests(ITestOutputHelper log) { this.log = log; }
-
-        static FlipperManager Game { get { return FlipperManager.Instance; } }
-        static Character Fox { get { return Game.PlayerCharacter; } }
-        static FlipperLevelManager Level { get { return Game.CurrentLevel; } }
-
-        static bool RunUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
-            return done();
-        }
-
-        /// <summary>A returning player who finished the world's earlier levels opens the level from its button.</summary>
-        void Play(int world, int level)
-        {
-            PlayerPrefs.SetInt("currentTheme", world);
-            PlayerPrefs.Save();
-            StartScene.Build();
-            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
-            Assert.True(RunUntil(() => SaveGameManager.Active.GetWorldIntroPlayed((FlipperLevelManager.LevelTheme)world), 20f));
-            for (int n = 1; n < level; n++)
-                SaveGameManager.Active.SaveLevelData((FlipperLevelManager.LevelTheme)world, n, new LevelSaveData(n, true, false, false, 10, 3, 0));
-            UI.Instance.ScreenLevelSelect.UpdateLevelSelect((FlipperLevelManager.LevelTheme)world);
-            Engine.Run(1f);
-            Assert.True(UIInput.Click("levelSelectButton_" + (level - 1)));
-            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Fox.State == State.IDLE), Game.State + " " + Fox.State + " " + string.Join("\n", Errors));
-            Assert.Equal("World_0" + world + "/World_0" + world + "_Level_" + level.ToString("D3"), Game.CurrentLevelName);
-            Vector2 fox = Camera.main.WorldToScreenPoint(Fox.CenterPosition);
-            Do("tap " + fox.x + " " + fox.y, 2f);
-        }
-
-        /// <summary>A level's own cell (x, y) is array cell (x + 6, y + 6).</summary>
-        const int B = 6;
-        BaseTile At(int x, int y) { return Level.GetLevelTileAtPosition(new Vector2(x + B, y + B)); }
-        Vector2 Cell(int x, int y) { return new Vector2(x + B, y + B); }
-        void Drag(int x, int y, string direction)
-        {
-            Vector2 from = Camera.main.WorldToScreenPoint(At(x, y).transform.position);
-            Vector2 way = direction == "up" ? Vector2.up : direction == "down" ? Vector2.down : direction == "left" ? Vector2.left : Vector2.right;
-            Vector2 to = from + way * Screen.height * 0.125f;
-            Do("drag " + from.x + " " + from.y + " " + to.x + " " + to.y);
-        }
-        void Do(string command, float seconds = 1f)
-        {
-            device.Execute(command);
-            Engine.Run(seconds);
-            log.WriteLine(Time.time.ToString("0.00") + " " + command + ": " + Fox.State + " at " + Fox.CurrentArrayPosition + " flips " + Level.CurrentFlips);
-        }
-        void Walk(int x, int y) { Do("tap tile " + (x + B) + " " + (y + B), 3f); }
-        void Finish(int x, int y)
-        {
-            Do("tap tile " + (x + B) + " " + (y + B));
-            Assert.True(RunUntil(() => Level.IsLevelFinished), "the fox did not reach the end: " + Fox.State + " at " + Fox.CurrentArrayPosition);
-        }
-        string[] RealErrors() { return Errors.Where(e => !e.Contains("No Props defined")).ToArray(); }
+        public MoreTileRulesTests(ITestOutputHelper log) : base(log) { }
 
         [Fact]
         public void APlatformCarriesTheFoxButNotIntoAWallAndACountingOneStopsWhenSpent()

@@ -11,26 +11,25 @@ using State = Briteto.Character.CharacterState;
 
 namespace Flipper.Tests
 {
-    /// <summary>Each tile family in a shipped level of World_01..03, played through the device stand-in,
-    /// at its rule's edge.</summary>
-    public class TileRulesTests : GameTest
+    /// <summary>Plays a shipped level of World_01..03 through the device stand-in.</summary>
+    public abstract class TileLevelTest : GameTest
     {
-        readonly Device device = new Device(TextWriter.Null);
-        readonly ITestOutputHelper log;
-        public TileRulesTests(ITestOutputHelper log) { this.log = log; }
+        protected readonly Device device = new Device(TextWriter.Null);
+        protected readonly ITestOutputHelper log;
+        protected TileLevelTest(ITestOutputHelper log) { this.log = log; }
 
-        static FlipperManager Game { get { return FlipperManager.Instance; } }
-        static Character Fox { get { return Game.PlayerCharacter; } }
-        static FlipperLevelManager Level { get { return Game.CurrentLevel; } }
+        protected static FlipperManager Game { get { return FlipperManager.Instance; } }
+        protected static Character Fox { get { return Game.PlayerCharacter; } }
+        protected static FlipperLevelManager Level { get { return Game.CurrentLevel; } }
 
-        static bool RunUntil(Func<bool> done, float seconds = 30f)
+        protected static bool RunUntil(Func<bool> done, float seconds = 30f)
         {
             for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
             return done();
         }
 
-        /// <summary>A returning player's launch opens the world's level select; the level's button loads it.</summary>
-        void Play(int world, int level)
+        /// <summary>A returning player who finished the world's earlier levels opens the level from its button.</summary>
+        protected void Play(int world, int level)
         {
             PlayerPrefs.SetInt("currentTheme", world);
             PlayerPrefs.Save();
@@ -38,6 +37,9 @@ namespace Flipper.Tests
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
             // A world's first visit plays its intro; the level buttons come after it.
             Assert.True(RunUntil(() => SaveGameManager.Active.GetWorldIntroPlayed((FlipperLevelManager.LevelTheme)world), 20f));
+            for (int n = 1; n < level; n++)
+                SaveGameManager.Active.SaveLevelData((FlipperLevelManager.LevelTheme)world, n, new LevelSaveData(n, true, false, false, 10, 3, 0));
+            UI.Instance.ScreenLevelSelect.UpdateLevelSelect((FlipperLevelManager.LevelTheme)world);
             Engine.Run(1f);
             Assert.True(UIInput.Click("levelSelectButton_" + (level - 1)));
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Fox.State == State.IDLE), Game.State + " " + Fox.State + " " + string.Join("\n", Errors));
@@ -48,38 +50,47 @@ namespace Flipper.Tests
         }
 
         /// <summary>The levels keep the editor's border of six cells: a level's own cell (x, y) is array cell (x + 6, y + 6).</summary>
-        const int B = 6;
-        BaseTile At(int x, int y)
+        protected const int B = 6;
+        protected BaseTile At(int x, int y)
         {
             BaseTile tile = Level.GetLevelTileAtPosition(new Vector2(x + B, y + B));
             return tile == null ? null : tile; // a destroyed tile left in the grid is none
         }
         /// <summary>A short swipe from a tile (an eighth of the screen height), so that one ending near the HUD is not taken by it.</summary>
-        void Drag(int x, int y, string direction)
+        protected void Drag(int x, int y, string direction)
         {
             Vector2 from = Camera.main.WorldToScreenPoint(At(x, y).transform.position);
             Vector2 way = direction == "up" ? Vector2.up : direction == "down" ? Vector2.down : direction == "left" ? Vector2.left : Vector2.right;
             Vector2 to = from + way * Screen.height * 0.125f;
             Do("drag " + from.x + " " + from.y + " " + to.x + " " + to.y);
         }
-        void Hold(int x, int y, float seconds) { Do("hold tile " + (x + B) + " " + (y + B) + " " + seconds, 0.2f); }
+        protected Vector2 Cell(int x, int y) { return new Vector2(x + B, y + B); }
+        protected void Walk(int x, int y) { Do("tap tile " + (x + B) + " " + (y + B), 3f); }
+        protected void Hold(int x, int y, float seconds) { Do("hold tile " + (x + B) + " " + (y + B) + " " + seconds, 0.2f); }
 
-        void Do(string command, float seconds = 1f)
+        protected void Do(string command, float seconds = 1f)
         {
             device.Execute(command);
             Engine.Run(seconds);
-            log.WriteLine(Time.time.ToString("0.00") + " " + command + ": " + (At(4, 1) as StoneTile)?.UsesLeft + " " + Fox.State + " at " + Fox.CurrentArrayPosition + " flips " + Level.CurrentFlips);
+            log.WriteLine(Time.time.ToString("0.00") + " " + command + ": " + Fox.State + " at " + Fox.CurrentArrayPosition + " flips " + Level.CurrentFlips);
         }
 
         /// <summary>Walks the fox to the end tile and waits for the level to finish.</summary>
-        void Finish(int x, int y = 1)
+        protected void Finish(int x, int y = 1)
         {
             Do("tap tile " + (x + B) + " " + (y + B));
             Assert.True(RunUntil(() => Level.IsLevelFinished), "the fox did not reach the end: " + Fox.State + " at " + Fox.CurrentArrayPosition);
         }
 
         /// <summary>Logged errors, less the missing props of the worlds whose props are not shipped yet.</summary>
-        string[] RealErrors() { return Errors.Where(e => !e.Contains("No Props defined")).ToArray(); }
+        protected string[] RealErrors() { return Errors.Where(e => !e.Contains("No Props defined")).ToArray(); }
+    }
+
+    /// <summary>Each tile family in a shipped level of World_01..03, played through the device stand-in,
+    /// at its rule's edge.</summary>
+    public class TileRulesTests : TileLevelTest
+    {
+        public TileRulesTests(ITestOutputHelper log) : base(log) { }
 
         [Fact]
         public void ACounterTileFlipsUntilItsCountIsSpent()
