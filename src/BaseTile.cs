@@ -80,6 +80,7 @@ namespace Briteto
             Picture,
             Counter_Target,
             Lock,
+            MovableDeath,
             /// <summary>
             /// Count has to stay last if it is used as the number of tile types, so new types
             /// belong above it.

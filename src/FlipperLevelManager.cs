@@ -385,7 +385,7 @@ namespace Briteto
             NewTiles = new BaseTile[saveTiles.Length];
 
             // Load resources up front
-            ResourceRequest[][] tileRequests = new ResourceRequest[33][];
+            ResourceRequest[][] tileRequests = new ResourceRequest[(int)BaseTile.TileType.Count][];
 
             for (int index = 0; index < NewTiles.Length; index++)
             {

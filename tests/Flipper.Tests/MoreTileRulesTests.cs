@@ -95,5 +95,57 @@ namespace Flipper.Tests
             Finish(8, 1);
             Assert.Empty(RealErrors());
         }
+    
+
+        [Fact]
+        public void ARailCarriesTheFoxInItsVehicleAlongItsAxisToItsStop()
+        {
+            Play(2, 5);
+            RailTile rail = Assert.IsType<RailTile>(At(2, 0));
+            Walk(2, 0);
+            Assert.Equal(Cell(2, 1), Fox.CurrentArrayPosition);
+            Assert.True(Fox.IsInsideVehicle);
+            // Free cells across the rail's axis: refused.
+            Drag(2, 0, "up");
+            Assert.Same(rail, At(2, 0));
+            Drag(2, 0, "right");
+            Assert.True(RunUntil(() => At(6, 0) == rail && Fox.State == State.IDLE, 5f), "rail at " + rail.TilePosition);
+            // It stops at its fourth cell although the next one is free.
+            Engine.Run(1f);
+            Assert.Same(rail, At(6, 0));
+            Assert.Null(At(7, 0));
+            Assert.Equal(Cell(6, 1), Fox.CurrentArrayPosition);
+            Assert.Equal(1, Level.CurrentFlips);
+            Walk(8, 0);
+            Assert.Equal(Cell(8, 1), Fox.CurrentArrayPosition);
+            Assert.False(Fox.IsInsideVehicle);
+            // The movable death tile is flipped out of the fox's way.
+            Drag(9, 1, "up");
+            Assert.IsType<MovableDeathTile>(At(9, 2));
+            Finish(10, 1);
+            Assert.Equal(2, Level.CurrentFlips);
+            Assert.Empty(RealErrors());
+        }
+
+        [Fact]
+        public void AMovableDeathTileIsNotFlippedOntoTheFoxAndKillsItWhenWalkedInto()
+        {
+            Play(2, 5);
+            Walk(2, 0);
+            Drag(2, 0, "right");
+            Assert.True(RunUntil(() => At(6, 0) is RailTile && Fox.State == State.IDLE, 5f));
+            Walk(8, 0);
+            MovableDeathTile death = Assert.IsType<MovableDeathTile>(At(9, 1));
+            Drag(9, 1, "left");
+            Assert.Same(death, At(9, 1));
+            Assert.Equal(1, Level.CurrentFlips);
+            FlipperLevelManager first = Level;
+            device.Execute("tap tile " + (10 + B) + " " + (1 + B));
+            Assert.True(RunUntil(() => Fox.State == State.DEAD, 5f), Fox.State + " at " + Fox.CurrentArrayPosition);
+            Assert.True(RunUntil(() => Level != first && Fox.State == State.IDLE, 10f));
+            Assert.IsType<MovableDeathTile>(At(9, 1));
+            Assert.IsType<RailTile>(At(2, 0));
+            Assert.Empty(RealErrors());
+        }
     }
 }

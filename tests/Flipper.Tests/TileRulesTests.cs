@@ -109,7 +109,7 @@ namespace Flipper.Tests
             Finish(8);
             Assert.Empty(RealErrors());
         }
-            [Fact]
+        [Fact]
         public void LineTilesMoveOnlyAlongTheirAxis()
         {
             Play(1, 2);
@@ -150,7 +150,7 @@ namespace Flipper.Tests
             Finish(11);
             Assert.Empty(RealErrors());
         }
-            [Fact]
+        [Fact]
         public void AHeldStompCracksTheStoneUnderTheFoxAndTheLastUseBreaksIt()
         {
             Play(2, 1);
@@ -197,7 +197,7 @@ namespace Flipper.Tests
             Finish(9);
             Assert.Empty(RealErrors());
         }
-            [Fact]
+        [Fact]
         public void ATeleporterWithoutPowerDoesNothingAndWithPowerMovesTheFoxForOneFlip()
         {
             Play(2, 3);
@@ -218,7 +218,7 @@ namespace Flipper.Tests
             Finish(11);
             Assert.Empty(RealErrors());
         }
-            [Fact]
+        [Fact]
         public void MeatGivesAFlipBackAndASignShowsItsMessage()
         {
             Play(3, 1);
