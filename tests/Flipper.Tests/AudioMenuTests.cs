@@ -14,16 +14,9 @@ namespace Flipper.Tests
     {
         static FlipperManager Manager { get { return FlipperManager.Instance; } }
 
-        /// <summary>Runs frames until the condition holds (at most 15 s of game time).</summary>
-        static void RunUntil(Func<bool> done)
-        {
-            for (float t = 0f; t < 15f && !done(); t += Engine.FrameStep) Engine.Frame();
-            Assert.True(done());
-        }
-
         static void RunUntilState(FlipperManager.GameState state, string levelName)
         {
-            RunUntil(() => Manager.State == state && Manager.CurrentLevelName == levelName && !Manager.LoadingLevel);
+            Assert.True(RunUntil(() => Manager.State == state && Manager.CurrentLevelName == levelName && !Manager.LoadingLevel, 15f));
         }
 
         static void LoadTestLevel(FlipperLevelManager.LevelTheme theme)
@@ -37,7 +30,7 @@ namespace Flipper.Tests
         {
             foreach (string button in buttons)
             {
-                RunUntil(() => UIInput.ClickableButtonNames().Contains(button));
+                Assert.True(RunUntil(() => UIInput.ClickableButtonNames().Contains(button), 15f));
                 Engine.Run(0.3f);
                 Assert.True(UIInput.Click(button), button);
                 Engine.Run(0.2f);

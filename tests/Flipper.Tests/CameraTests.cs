@@ -12,7 +12,6 @@ namespace Flipper.Tests
         readonly Device device = new Device(new StringWriter());
 
         static FlipperManager Manager { get { return FlipperManager.Instance; } }
-        static Character Fox { get { return Manager.PlayerCharacter; } }
 
         /// <summary>A first launch: the game's intro skipped with a hold, then world select's Play into level select.</summary>
         void OpenLevelSelect()

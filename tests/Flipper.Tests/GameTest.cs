@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using Briteto;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +21,9 @@ namespace Flipper.Tests
         protected readonly string DataPath;
         protected readonly List<string> Errors = new List<string>();
 
+        protected static FlipperManager Game { get { return FlipperManager.Instance; } }
+        protected static Character Fox { get { return Game.PlayerCharacter; } }
+
         protected GameTest()
         {
             DataPath = Path.Combine(Path.GetTempPath(), "flipper-tests", Guid.NewGuid().ToString("N"));
@@ -33,6 +39,26 @@ namespace Flipper.Tests
         void OnLog(string message, string stackTrace, LogType type)
         {
             if (type == LogType.Error || type == LogType.Exception) Errors.Add(message);
+        }
+
+        /// <summary>Runs frames until done, for at most the seconds of game time given; says whether it came.</summary>
+        protected static bool RunUntil(Func<bool> done, float seconds = 30f)
+        {
+            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
+            return done();
+        }
+
+        /// <summary>Runs frames until done, giving the stand-in servers' answers real time to arrive.</summary>
+        protected static bool RunUntilAnswered(Func<bool> done, double realSeconds = 30)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed.TotalSeconds > realSeconds) return false;
+                Engine.Frame();
+                Thread.Sleep(1);
+            }
+            return true;
         }
 
         public void Dispose()

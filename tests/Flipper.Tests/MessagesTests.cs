@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Briteto;
 using Flipper.Host;
 using Servers;
@@ -17,32 +15,20 @@ namespace Flipper.Tests
     /// </summary>
     public class MessagesTests : GameTest
     {
-        static bool RunUntil(Func<bool> done, double realSeconds = 30)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.Elapsed.TotalSeconds > realSeconds) return false;
-                Engine.Frame();
-                Thread.Sleep(1);
-            }
-            return true;
-        }
-
         /// <summary>A launch of the game, after the previous one (if any) has quit.</summary>
         static void Launch()
         {
             Engine.Quit();
             Engine.Reset();
             StartScene.Build();
-            Assert.True(RunUntil(() => FlipperManager.Instance.State != FlipperManager.GameState.LOADING));
+            Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State != FlipperManager.GameState.LOADING));
         }
 
         /// <summary>The popup on screen once the download is in and it has slid in; null when none comes.</summary>
         static BritetoMessagePopup Shown(MessagesServer server, int requests)
         {
             BritetoMessageManager messages = BritetoMessageManager.Instance;
-            Assert.True(RunUntil(() => server.RequestCount == requests && messages.messagesReady && messages.www != null && messages.www.isDone));
+            Assert.True(RunUntilAnswered(() => server.RequestCount == requests && messages.messagesReady && messages.www != null && messages.www.isDone));
             Engine.Run(0.5f);
             int index = messages.messageDisplayedIndex - 1;
             return index >= 0 && UI.Instance.ScreenMessages.Background.activeSelf ? messages.MessagePopups[index].GetComponent<BritetoMessagePopup>() : null;
@@ -100,7 +86,7 @@ namespace Flipper.Tests
 
             Launch();
             BritetoMessageManager messages = BritetoMessageManager.Instance;
-            Assert.True(RunUntil(() => messages.www != null && messages.www.isDone));
+            Assert.True(RunUntilAnswered(() => messages.www != null && messages.www.isDone));
             Engine.Run(2f);
             Assert.True(messages.www.queryFailed);
             Assert.Empty(messages.MessagePopups);
@@ -124,7 +110,7 @@ namespace Flipper.Tests
             // On to world select, whose menu has the restore button, while the news message is still up.
             Engine.Run(3f);
             Assert.True(UIInput.Click("ButtonWorldSelect"));
-            Assert.True(RunUntil(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
+            Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
             Engine.Run(3f);
             Assert.True(UIInput.Click("ButtonMenu"));
             Assert.True(UIInput.Click("ButtonRestoreTransactions"));

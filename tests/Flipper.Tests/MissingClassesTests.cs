@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Threading;
 using Briteto;
 using Prime31;
 using Servers;
@@ -24,19 +22,6 @@ namespace Flipper.Tests
         static GameObject Spawn(string prefabPath)
         {
             return UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefabPath));
-        }
-
-        /// <summary>Runs frames until done, giving the servers' answers real time to arrive.</summary>
-        static bool RunUntil(Func<bool> done, double realSeconds = 10)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.Elapsed.TotalSeconds > realSeconds) return false;
-                Engine.Frame();
-                Thread.Sleep(2);
-            }
-            return true;
         }
 
         [Fact]
@@ -107,20 +92,20 @@ namespace Flipper.Tests
             {
                 Spawn("LibContent/Managers/IAPManager");
                 Spawn("Managers/FlipperIAPManager");
-                Assert.True(RunUntil(() => FlipperIAPManager.Instance.IAPInitialised));
+                Assert.True(RunUntilAnswered(() => FlipperIAPManager.Instance.IAPInitialised, 10));
                 ReceiptValidationManager validation = ReceiptValidationManager.Instance;
                 List<IAPManager.PaymentResult> results = new List<IAPManager.PaymentResult>();
 
                 // As FlipperIAPManager.PurchaseCustomisationItem pays, once its purchase screen is in.
                 IAPManager.Instance.MakePayment(DeluxeSetProductID, false, (productID, result) => results.Add(result));
-                Assert.True(RunUntil(() => results.Count == 1));
+                Assert.True(RunUntilAnswered(() => results.Count == 1, 10));
                 Assert.Equal(IAPManager.PaymentResult.ValidationFailed, results[0]);
                 Assert.True(validation.HasPendingTransaction());
                 Assert.Equal(DeluxeSetProductID, validation.GetPendingTransactionProductID());
 
                 server.AcceptReceipts(true);
                 Assert.True(IAPManager.Instance.RetryPendingTransactions((productID, result) => results.Add(result)));
-                Assert.True(RunUntil(() => results.Count == 2));
+                Assert.True(RunUntilAnswered(() => results.Count == 2, 10));
                 Assert.Equal(IAPManager.PaymentResult.Succeeded, results[1]);
                 Assert.False(validation.HasPendingTransaction());
                 Assert.Equal(new[] { DeluxeSetProductID, DeluxeSetProductID }, server.ReceivedProductIDs);
@@ -157,7 +142,7 @@ namespace Flipper.Tests
                 BritetoMessageManager messages = BritetoMessageManager.Instance;
 
                 screen.GetMessages();
-                Assert.True(RunUntil(() => messages.messageDisplayedIndex == 1));
+                Assert.True(RunUntilAnswered(() => messages.messageDisplayedIndex == 1, 10));
                 Engine.Run(0.3f);
 
                 Assert.Equal(1, server.RequestCount);

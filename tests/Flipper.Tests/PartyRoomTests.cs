@@ -15,14 +15,6 @@ namespace Flipper.Tests
     {
         readonly Device device = new Device(TextWriter.Null);
 
-        static FlipperManager Game { get { return FlipperManager.Instance; } }
-
-        static bool RunUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
-            return done();
-        }
-
         /// <summary>A player who has reached World_01 relaunches into its level select.</summary>
         static void LevelSelect()
         {

@@ -15,15 +15,7 @@ namespace Flipper.Tests
     {
         readonly Device device = new Device(TextWriter.Null);
 
-        static FlipperManager Game { get { return FlipperManager.Instance; } }
-        static Character Fox { get { return Game.PlayerCharacter; } }
         static ScreenPostGame PostGame { get { return UI.Instance.ScreenPostGame; } }
-
-        static bool RunUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
-            return done();
-        }
 
         /// <summary>A returning player's launch opens World_00's level select; the level's button loads it.</summary>
         static void Play(int level)

@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Briteto;
 using Flipper.Host;
 using Prime31;
@@ -28,24 +26,11 @@ namespace Flipper.Tests
             return new GoogleSkuInfo { productId = productID, title = productID, price = price, priceCurrencyCode = "GBP", priceAmountMicros = 990000 };
         }
 
-        /// <summary>Runs frames until done, giving the servers' answers real time to arrive.</summary>
-        static bool RunUntil(Func<bool> done, double realSeconds = 30)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (watch.Elapsed.TotalSeconds > realSeconds) return false;
-                Engine.Frame();
-                Thread.Sleep(1);
-            }
-            return true;
-        }
-
         /// <summary>A first launch, swiped on to World_01 (not bought) on world select.</summary>
         static ScreenWorldSelect AtWorld1()
         {
             StartScene.Build();
-            Assert.True(RunUntil(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
+            Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
             Engine.Run(3f);
             Assert.True(UIInput.Click("ButtonNextWorld"));
             Engine.Run(2f);
@@ -69,15 +54,15 @@ namespace Flipper.Tests
 
             // The billing stand-in answers unpaid: the screen tells the failure and nothing is unlocked.
             Assert.True(UIInput.Click("ButtonPurchaseWorld"));
-            Assert.True(RunUntil(() => ScreenSays("Purchase Failed")));
+            Assert.True(RunUntilAnswered(() => ScreenSays("Purchase Failed")));
             Assert.Equal("Frosty Peaks", PurchaseScreen.BodyText.text);
             Assert.False(SaveGameManager.Active.IsWorldPurchased(Theme.World_01));
             Assert.True(UIInput.Click("ButtonFailed"));
-            Assert.True(RunUntil(() => !PurchaseScreen.gameObject.activeSelf));
+            Assert.True(RunUntilAnswered(() => !PurchaseScreen.gameObject.activeSelf));
             // A deluxe set bought as the customisation screen buys it is told of the failure.
             bool? setBought = null;
             FlipperIAPManager.Instance.PurchaseCustomisationItem(DeluxeSet, bought => setBought = bought);
-            Assert.True(RunUntil(() => setBought.HasValue));
+            Assert.True(RunUntilAnswered(() => setBought.HasValue));
             Assert.False(setBought.Value);
             Assert.False(SaveGameManager.Active.Collectables.IsItemSetUnlocked("set_005", false));
             Assert.Empty(validation.ReceivedProductIDs);
@@ -85,7 +70,7 @@ namespace Flipper.Tests
             GoogleIABTestControls.SetPays(true);
             validation.AcceptReceipts(true);
             Assert.True(UIInput.Click("ButtonPurchaseWorld"));
-            Assert.True(RunUntil(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
+            Assert.True(RunUntilAnswered(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
             Assert.True(ScreenSays("Purchase Successful"));
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
             Engine.Run(1f);
@@ -109,7 +94,7 @@ namespace Flipper.Tests
             AtWorld1();
 
             Assert.True(UIInput.Click("ButtonPurchaseWorld"));
-            Assert.True(RunUntil(() => ScreenSays("Purchase Failed")));
+            Assert.True(RunUntilAnswered(() => ScreenSays("Purchase Failed")));
             Assert.True(ReceiptValidationManager.Instance.HasPendingTransaction());
             Assert.False(SaveGameManager.Active.IsWorldPurchased(Theme.World_01));
             Assert.True(UIInput.Click("ButtonFailed"));
@@ -117,7 +102,7 @@ namespace Flipper.Tests
             validation.AcceptReceipts(true);
             Assert.True(UIInput.Click("ButtonMenu"));
             Assert.True(UIInput.Click("ButtonRestoreTransactions"));
-            Assert.True(RunUntil(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
+            Assert.True(RunUntilAnswered(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
             Assert.Equal(new[] { World1, World1 }, validation.ReceivedProductIDs);
 

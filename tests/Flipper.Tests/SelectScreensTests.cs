@@ -14,20 +14,10 @@ namespace Flipper.Tests
     {
         readonly Device device = new Device(TextWriter.Null);
 
-        static bool RunUntil(Func<bool> done, float seconds = 10f)
-        {
-            for (float t = 0f; t < seconds; t += Engine.FrameStep)
-            {
-                if (done()) return true;
-                Engine.Frame();
-            }
-            return done();
-        }
-
         /// <summary>Runs until the game reaches the state, then lets its screen come in.</summary>
         static bool InState(FlipperManager.GameState state)
         {
-            bool reached = RunUntil(() => FlipperManager.Instance.State == state);
+            bool reached = RunUntil(() => FlipperManager.Instance.State == state, 10f);
             Engine.Run(4f);
             return reached;
         }
@@ -51,7 +41,7 @@ namespace Flipper.Tests
             StartScene.Build();
             Assert.True(InState(FlipperManager.GameState.WORLDSELECT));
             // World select asks for the game intro on the first visit; its end sets the save flag.
-            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FlipperCutscene>() != null));
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FlipperCutscene>() != null, 10f));
             Assert.True(RunUntil(() => SaveGameManager.Active.GameIntroCutscenePlayed, 30f));
 
             // A player who has finished World_01's levels 1-5 (level 2 perfect) swipes to it.
@@ -82,7 +72,7 @@ namespace Flipper.Tests
             // Level 6 is behind an ad: the ad's reward unlocks it in the save and the game goes on to load it
             // (World_01's level files are not shipped, so that load fails: its errors are not this test's).
             Assert.True(UIInput.Click("levelSelectButton_5"));
-            Assert.True(RunUntil(() => SaveGameManager.Active.GetLevelData(Theme.World_01, 6) != null));
+            Assert.True(RunUntil(() => SaveGameManager.Active.GetLevelData(Theme.World_01, 6) != null, 10f));
             Assert.Equal(6, FlipperManager.Instance.LevelNumber);
 
             Engine.Quit();

@@ -18,15 +18,7 @@ namespace Flipper.Tests
         protected readonly ITestOutputHelper log;
         protected TileLevelTest(ITestOutputHelper log) { this.log = log; }
 
-        protected static FlipperManager Game { get { return FlipperManager.Instance; } }
-        protected static Character Fox { get { return Game.PlayerCharacter; } }
         protected static FlipperLevelManager Level { get { return Game.CurrentLevel; } }
-
-        protected static bool RunUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
-            return done();
-        }
 
         /// <summary>A returning player who finished the world's earlier levels opens the level from its button.</summary>
         protected void Play(int world, int level)

@@ -11,14 +11,6 @@ namespace Flipper.Tests
     /// and plays on with nothing logged as an error.</summary>
     public class WorldsTests : GameTest
     {
-        static FlipperManager Game { get { return FlipperManager.Instance; } }
-
-        static bool RunUntil(Func<bool> done, float seconds = 30f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += Engine.FrameStep) Engine.Frame();
-            return done();
-        }
-
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
