@@ -217,10 +217,18 @@ namespace Briteto
                 }
             }
 
-            // Reached only once product data has arrived; a product the store does not list has no
-            // cost and shows the unavailable text.
+            // Reached only once product data has arrived.
+            priceTextElement.text = GetPriceText(productID, originalText);
+        }
+
+        /// <summary>
+        /// The product's price after the original text; a product the store does not list has no
+        /// cost and shows the unavailable text.
+        /// </summary>
+        private string GetPriceText(string productID, string originalText)
+        {
             string cost = IAPManager.Instance.GetProductCost(productID);
-            priceTextElement.text = cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
+            return cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
         }
 
         private string GetLoadingSuffix(int displayDots, int displayAlternate, bool flip)
@@ -250,8 +258,7 @@ namespace Briteto
                 yield return new WaitForSeconds(15);
                 if (IAPInitialised)
                 {
-                    string cost = IAPManager.Instance.GetProductCost(productID);
-                    priceTextElement.text = cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
+                    priceTextElement.text = GetPriceText(productID, originalText);
                     break;
                 }
 

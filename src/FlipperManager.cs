@@ -1225,6 +1225,23 @@ namespace Briteto
         }
         
         /// <summary>
+        /// Keeps the camera offset at least 10 units inside the level's edges around the player. A
+        /// margin is at most half the level, so a level under 20 units holds the camera at its middle.
+        /// </summary>
+        private Vector3 ClampCameraTargetOffset(Vector3 cameraTargetOffset)
+        {
+            Vector3 playerPosition = PlayerCharacter.transform.position;
+            Vector3 levelMiddle = CurrentLevel.midPosition.transform.position;
+            float marginX = Mathf.Min(10, levelMiddle.x);
+            float marginY = Mathf.Min(10, levelMiddle.y);
+
+            cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -playerPosition.x + marginX, levelMiddle.x * 2 - playerPosition.x - marginX);
+            cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -playerPosition.y + marginY, levelMiddle.y * 2 - playerPosition.y - marginY);
+
+            return cameraTargetOffset;
+        }
+
+        /// <summary>
         /// Touch pan and pinch zoom. The pan is measured from an origin that is set again whenever
         /// a finger is added or lifted, so the camera does not jump when the number of fingers
         /// changes.
@@ -1318,9 +1335,7 @@ namespace Briteto
             if(cameraMoveInputDistance > 20 || cameraIsPanning)
             {
                 // Clamp the camera offset value to prevent the user seeing past the level dimensions.
-                // A margin is at most half the level, so a level under 20 units holds the camera at its middle.
-                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + Mathf.Min(10, CurrentLevel.midPosition.transform.position.x), CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - Mathf.Min(10, CurrentLevel.midPosition.transform.position.x));
-                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + Mathf.Min(10, CurrentLevel.midPosition.transform.position.y), CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - Mathf.Min(10, CurrentLevel.midPosition.transform.position.y));
+                cameraTargetOffset = ClampCameraTargetOffset(cameraTargetOffset);
 
                 smoothCamera.ResetFollowPlayer();
                 cameraIsPanning = true;
@@ -1408,9 +1423,7 @@ namespace Briteto
             if (cameraMoveInputDistance > 20 || cameraIsPanning)
             {
                 // Clamp the camera offset value to prevent the user seeing past the level dimensions.
-                // A margin is at most half the level, so a level under 20 units holds the camera at its middle.
-                cameraTargetOffset.x = Mathf.Clamp(cameraTargetOffset.x, -PlayerCharacter.transform.position.x + Mathf.Min(10, CurrentLevel.midPosition.transform.position.x), CurrentLevel.midPosition.transform.position.x * 2 - PlayerCharacter.transform.position.x - Mathf.Min(10, CurrentLevel.midPosition.transform.position.x));
-                cameraTargetOffset.y = Mathf.Clamp(cameraTargetOffset.y, -PlayerCharacter.transform.position.y + Mathf.Min(10, CurrentLevel.midPosition.transform.position.y), CurrentLevel.midPosition.transform.position.y * 2 - PlayerCharacter.transform.position.y - Mathf.Min(10, CurrentLevel.midPosition.transform.position.y));
+                cameraTargetOffset = ClampCameraTargetOffset(cameraTargetOffset);
 
                 smoothCamera.ResetFollowPlayer();
                 cameraIsPanning = true;
