@@ -104,7 +104,7 @@ namespace Briteto {
                 timeOutDuration = -1;
             }
             if(!forceOverrideDeviceSettings) {
-                if(initialScreenTimeOut == SleepTimeout.NeverSleep) {
+                if(initialScreenTimeOut <= 0) {
                     // A device that never sleeps keeps that setting.
                     return;
                 }

@@ -24,21 +24,11 @@ namespace Briteto
         private bool loop;
 
         /// <summary>
-        /// A looping spline ends where it starts. Turning it on moves the last point onto the
-        /// first.
+        /// A looping spline ends where it starts.
         /// </summary>
         public bool Loop
         {
             get { return loop; }
-            set
-            {
-                loop = value;
-
-                if (value && null != points && 0 < points.Length)
-                {
-                    points[points.Length - 1] = points[0];
-                }
-            }
         }
 
         public int CurveCount

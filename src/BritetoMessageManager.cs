@@ -110,7 +110,7 @@ namespace Briteto
             }
             else
             {
-                TorusMessage[] messages = ReadMessages(request.text, lastMessageID);
+                TorusMessage[] messages = ReadMessages(request.text);
 
                 if (null == messages)
                 {
@@ -144,10 +144,10 @@ namespace Briteto
         }
 
         /// <summary>
-        /// The messages in the server's JSON array that are newer than lastMessageID, oldest
-        /// first, or null when the text is not such an array.
+        /// The messages in the server's JSON array, oldest first, or null when the text is not
+        /// such an array.
         /// </summary>
-        private static TorusMessage[] ReadMessages(string json, int lastMessageID)
+        private static TorusMessage[] ReadMessages(string json)
         {
             JArray array;
             try
@@ -160,14 +160,8 @@ namespace Briteto
             }
 
             List<TorusMessage> messages = new List<TorusMessage>();
-            foreach (JToken token in array)
+            foreach (JObject item in array)
             {
-                JObject item = token as JObject;
-                if (null == item)
-                {
-                    continue;
-                }
-
                 TorusMessage message = new TorusMessage();
                 message.id = (int?)item["id"] ?? 0;
                 message.heading = (string)item["heading"] ?? string.Empty;
@@ -176,11 +170,7 @@ namespace Briteto
                 message.url = (string)item["url"] ?? string.Empty;
                 message.data = (string)item["data"] ?? string.Empty;
 
-                // The server is asked for newer messages only, but an old one is never shown twice.
-                if (message.id > lastMessageID)
-                {
-                    messages.Add(message);
-                }
+                messages.Add(message);
             }
 
             messages.Sort((a, b) => a.id.CompareTo(b.id));
@@ -196,21 +186,9 @@ namespace Briteto
         /// </summary>
         public void AddBritetoMessageArray(TorusMessage[] messages)
         {
-            if (null != messages)
+            for (int i = 0; i < messages.Length; ++i)
             {
-                for (int i = 0; i < messages.Length; ++i)
-                {
-                    if (null == messages[i])
-                    {
-                        continue;
-                    }
-
-                    GameObject popup = CreatePopup(messages[i]);
-                    if (null != popup)
-                    {
-                        MessagePopups.Add(popup);
-                    }
-                }
+                MessagePopups.Add(CreatePopup(messages[i]));
             }
 
             messagesReady = true;
@@ -218,25 +196,11 @@ namespace Briteto
 
         private GameObject CreatePopup(TorusMessage message)
         {
-            if (null == MessagePopupPrefab)
-            {
-                Debug.LogError("BritetoMessageManager : No MessagePopupPrefab set, message dropped: " + message.heading);
-                return null;
-            }
-
             GameObject popupObject = Instantiate(MessagePopupPrefab, transform);
             popupObject.name = "MessagePopup_" + message.id;
             popupObject.SetActive(false);
 
-            BritetoMessagePopup popup = popupObject.GetComponent<BritetoMessagePopup>();
-            if (null == popup)
-            {
-                Debug.LogError("BritetoMessageManager : MessagePopupPrefab has no BritetoMessagePopup, message dropped: " + message.heading);
-                Destroy(popupObject);
-                return null;
-            }
-
-            popup.SetMessage(message);
+            popupObject.GetComponent<BritetoMessagePopup>().SetMessage(message);
 
             return popupObject;
         }

@@ -4,8 +4,8 @@ using UnityEngine.UI;
 namespace Briteto
 {
     /// <summary>
-    /// One message popup. A message without a link shows ButtonOK; one with a link shows ButtonURL
-    /// (opens the link, then carries on as ButtonURLNoThanks) and ButtonURLNoThanks.
+    /// One message popup. A message without a link shows ButtonOK; one with a link shows
+    /// ButtonURLNoThanks.
     /// ScreenMessages wires ButtonOK and ButtonURLNoThanks to show the next message.
     /// </summary>
     public class BritetoMessagePopup : MonoBehaviour
@@ -15,7 +15,6 @@ namespace Briteto
         public Text Body;
 
         public Button ButtonOK;
-        public Button ButtonURL;
         public Button ButtonURLNoThanks;
 
         /// <summary>
@@ -49,23 +48,6 @@ namespace Briteto
             if (null != ButtonURLNoThanks)
             {
                 ButtonURLNoThanks.gameObject.SetActive(hasURL);
-            }
-
-            if (null != ButtonURL)
-            {
-                ButtonURL.gameObject.SetActive(hasURL);
-                ButtonURL.onClick.RemoveAllListeners();
-                ButtonURL.onClick.AddListener(OpenURL);
-            }
-        }
-
-        private void OpenURL()
-        {
-            Application.OpenURL(BritetoMsg.url);
-
-            if (null != ButtonURLNoThanks)
-            {
-                ButtonURLNoThanks.onClick.Invoke();
             }
         }
         #endregion

@@ -37,7 +37,6 @@ namespace Briteto
         }
 
         public bool queryFailed { get; private set; }
-        public int statusCode { get; private set; }
         public string text { get; private set; }
         public string error { get; private set; }
         #endregion
@@ -96,13 +95,12 @@ namespace Briteto
 
                     using (HttpResponseMessage response = await GetClient(uri).SendAsync(request, timeOut.Token).ConfigureAwait(false))
                     {
-                        statusCode = (int)response.StatusCode;
                         text = await response.Content.ReadAsStringAsync(timeOut.Token).ConfigureAwait(false);
 
                         if (!response.IsSuccessStatusCode)
                         {
                             queryFailed = true;
-                            error = string.Format("HTTP {0} {1}", statusCode, response.ReasonPhrase);
+                            error = string.Format("HTTP {0} {1}", (int)response.StatusCode, response.ReasonPhrase);
                         }
                     }
                 }

@@ -33,7 +33,10 @@ namespace Briteto
 
         protected static string[][] ReadCSV(string csvText)
         {
-            string[] csvLines = csvText.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+            // Splits on carriage return only. The line feed left at the start of the next line is
+            // skipped by the value pattern, but text with bare line-feed endings reads as one
+            // line.
+            string[] csvLines = csvText.Split("\r"[0]);
             int lines = csvLines.Length;
             int columns = 0;
 
@@ -48,14 +51,14 @@ namespace Briteto
             for (int l = 0; l < lines; l++)
             {
                 string[] values = SplitCSVLine(csvLines[l]);
-                // A line with no values leaves its row null, and the row is left out below.
+                // A line with no values leaves its row null.
                 if (values.Length > 0)
                 {
                     stringData[l] = values;
                 }
             }
 
-            return stringData.Where(row => row != null).ToArray();
+            return stringData;
         }
 
         protected static string[] SplitCSVLine(string line)

@@ -229,7 +229,7 @@ namespace Briteto
             string soundName = s + "_" + soundNo.ToString("00");
 
             AudioSource sound = audioManager.PlayAutoReleaseSound(soundName, "Global");
-            if (null != sound) sound.volume = 0.3f;
+            sound.volume = 0.3f;
 
             return sound;
         }

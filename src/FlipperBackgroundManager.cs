@@ -91,8 +91,8 @@ namespace Briteto
             //Fade any pre-existing paralax groups, towards alpha 0!
             if (paralaxGroup != null)
             {
-                // StartCoroutine runs this body up to its first yield before ChangeToTheme
-                // stores the new theme's groups, so this fades out the old theme's layers.
+                // The fade-out is keyed on the stored paralaxGroup, which ChangeToTheme has
+                // already pointed at the new theme before this coroutine body runs.
                 AlphaFade(paralaxGroup, 1, 0, 0.25f);
 
                 // The second layer is only touched when a first layer exists.

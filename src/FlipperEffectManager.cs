@@ -314,11 +314,6 @@ namespace Briteto
         /// <returns>IEnumerator.</returns>
         private static IEnumerator Shake(GameObject gameObject, float intensity, float duration, bool local, float delay)
         {
-            if (delay > 0)
-            {
-                yield return new WaitForSeconds(delay);
-            }
-
             Vector3 initialPosition = local ? gameObject.transform.localPosition : gameObject.transform.position;
             // Intensity falls to zero in a straight line over the duration; with intensity 0.5 and
             // duration 2, it falls by 0.25 per second. A duration of zero gives no decay.
@@ -1377,7 +1372,9 @@ namespace Briteto
             float t = 0;
             while (true)
             {
-                t += Time.deltaTime / duration;
+                // The factor 2 means the fade ends in half of the duration given: duration 1
+                // reaches the target after 0.5 seconds.
+                t += 2 * Time.deltaTime / duration;
                 if (t > 1)
                 {
                     t = 1;

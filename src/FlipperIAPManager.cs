@@ -218,17 +218,7 @@ namespace Briteto
             }
 
             // Reached only once product data has arrived.
-            priceTextElement.text = GetPriceText(productID, originalText);
-        }
-
-        /// <summary>
-        /// The product's price after the original text; a product the store does not list has no
-        /// cost and shows the unavailable text.
-        /// </summary>
-        private string GetPriceText(string productID, string originalText)
-        {
-            string cost = IAPManager.Instance.GetProductCost(productID);
-            return cost != string.Empty ? originalText + cost : LocalisationManager.Get("iap_unavailable");
+            priceTextElement.text = originalText + IAPManager.Instance.GetProductCost(productID);
         }
 
         private string GetLoadingSuffix(int displayDots, int displayAlternate, bool flip)
@@ -258,7 +248,7 @@ namespace Briteto
                 yield return new WaitForSeconds(15);
                 if (IAPInitialised)
                 {
-                    priceTextElement.text = GetPriceText(productID, originalText);
+                    priceTextElement.text = originalText + IAPManager.Instance.GetProductCost(productID);
                     break;
                 }
 

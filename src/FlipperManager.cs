@@ -520,11 +520,7 @@ namespace Briteto
             {
                 if (Input.touchCount > 0 || Input.GetMouseButton(0) || Input.GetAxis("Mouse ScrollWheel") != 0)
                 {
-                    // With no touch down (the mouse wheel alone) the mouse version runs, as the touch one reads touches[0].
-                    if (Input.touchCount > 0)
-                        MultiTouchHandler();
-                    else
-                        MultiTouchHandlerPC();
+                    MultiTouchHandler();
                 }
             }
         }

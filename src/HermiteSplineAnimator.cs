@@ -90,9 +90,15 @@ namespace Briteto
             get { return transformToAnimate; }
         }
 
+        /// <summary>
+        /// Registers for fixed update only once here, while the per-frame update registration
+        /// follows OnEnable and OnDisable.
+        /// </summary>
         protected override void Awake()
         {
             base.Awake();
+
+            TorusBehaviourManager.AddFixedUpdate(this);
 
             splineTime = startTimeOffset;
             splineTimeScale = 1;
@@ -114,11 +120,11 @@ namespace Briteto
         }
         protected override void OnEnable()
         {
-            TorusBehaviourManager.AddFixedUpdate(this);
+            TorusBehaviourManager.AddUpdate(this);
         }
         protected override void OnDisable()
         {
-            TorusBehaviourManager.RemoveFixedUpdate(this);
+            TorusBehaviourManager.RemoveUpdate(this);
         }
 
         /// <summary>
@@ -206,9 +212,13 @@ namespace Briteto
             LoopedCount = 0;
         }
 
+        /// <summary>
+        /// Calls base.UpdateScript, not base.FixedUpdateScript, before running the selected update
+        /// function.
+        /// </summary>
         public override void FixedUpdateScript()
         {
-            base.FixedUpdateScript();
+            base.UpdateScript();
             updateFunction();
         }
 

@@ -106,7 +106,9 @@ namespace Briteto {
 		/// <returns>The localised text keyed by lowercase id.</returns>
 		/// <param name="csvText">Localisation CSV file contents.</param>
 		private static Dictionary<string, string> ReadCSV(string csvText, string language) {
-            string[] lines = csvText.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+            // Splits on carriage returns only. With CRLF endings each following line starts with
+            // "\n", which the field pattern skips because it never matches \r or \n.
+            string[] lines = csvText.Split("\r"[0]);
 
             int max = lines.Length;
             int maxRowLength = 0;

@@ -9,8 +9,8 @@ namespace Briteto
     /// a frame with the value reached at the eased time, always ends by setting the last keyframe
     /// exactly, and then runs its onComplete callback.
     /// Keyframes are spread evenly over the duration: { a, b, c } over 1 second reaches b at 0.5 s
-    /// and c at 1 s. Supported values are float, Vector2, Vector3 and Color (and Color32); every
-    /// keyframe is read as the type of the first one and the setter receives that type.
+    /// and c at 1 s. Supported values are float, Vector2, Vector3 and Color; the keyframes are all
+    /// of one type and the setter receives that type.
     /// The transitions run as coroutines on this manager (loaded from
     /// LibContent/Managers/TransitionManager by FlipperManager), so they keep going when the
     /// object that started them is disabled; stop one with StopTransition.
@@ -77,7 +77,7 @@ namespace Briteto
         /// <param name="keyframes">Two or more values to pass through, evenly spaced in time.</param>
         /// <param name="duration">Seconds of game time for one play.</param>
         /// <param name="curve">Maps normalised time to progress through the keyframes; linear when null.</param>
-        /// <param name="playCount">Plays back to back, each restarting from the first keyframe; 0 repeats until stopped.</param>
+        /// <param name="playCount">Plays back to back, each restarting from the first keyframe.</param>
         /// <param name="startTime">Seconds to wait before the first value is set.</param>
         /// <param name="onComplete">Run after the last keyframe of the last play has been set.</param>
         public static Coroutine StartTransition(Action<object> setter, object[] keyframes, float duration, AnimationCurve curve = null, int playCount = 1, float startTime = 0f, Action onComplete = null)
@@ -94,22 +94,6 @@ namespace Briteto
             }
 
             TransitionManager manager = Instance;
-
-            // Without a manager nothing can run over time, so the end state is applied at once
-            // rather than leaving the value where it started.
-            if (null == manager || !manager.isActiveAndEnabled)
-            {
-                Debug.LogWarning("TransitionManager : No active TransitionManager (LibContent/Managers/TransitionManager), jumping to the end of the transition");
-
-                setter(GetEndValue(keyframes));
-
-                if (null != onComplete)
-                {
-                    onComplete();
-                }
-
-                return null;
-            }
 
             return manager.StartCoroutine(manager.TransitionCoroutine(setter, keyframes, duration, curve, playCount, startTime, onComplete));
         }
@@ -136,9 +120,9 @@ namespace Briteto
                 yield return new WaitForSeconds(startTime);
             }
 
-            object endValue = GetEndValue(keyframes);
+            object endValue = keyframes[keyframes.Length - 1];
 
-            for (int playIndex = 0; playCount <= 0 || playIndex < playCount; ++playIndex)
+            for (int playIndex = 0; playIndex < playCount; ++playIndex)
             {
                 float timer = 0f;
 
@@ -152,12 +136,6 @@ namespace Briteto
                 }
 
                 setter(endValue);
-
-                // An endless transition with no length still gives the frame back between plays.
-                if (playCount <= 0 && duration <= 0f)
-                {
-                    yield return null;
-                }
             }
 
             if (null != onComplete)
@@ -181,22 +159,14 @@ namespace Briteto
             float position = progress * segmentCount;
             int segment = Mathf.Clamp((int)Math.Floor(position), 0, segmentCount - 1);
 
-            return Interpolate(keyframes[0], keyframes[segment], keyframes[segment + 1], position - segment);
-        }
-
-        private static object GetEndValue(object[] keyframes)
-        {
-            return ConvertTo(keyframes[0], keyframes[keyframes.Length - 1]);
+            return Interpolate(keyframes[segment], keyframes[segment + 1], position - segment);
         }
 
         /// <summary>
-        /// Unclamped blend from one keyframe to the next, as the type of the first keyframe.
+        /// Unclamped blend from one keyframe to the next.
         /// </summary>
-        private static object Interpolate(object first, object from, object to, float t)
+        private static object Interpolate(object from, object to, float t)
         {
-            from = ConvertTo(first, from);
-            to = ConvertTo(first, to);
-
             if (from is float)
             {
                 float a = (float)from, b = (float)to;
@@ -216,10 +186,6 @@ namespace Briteto
             {
                 return LerpColor((Color)from, (Color)to, t);
             }
-            if (from is Color32)
-            {
-                return (Color32)LerpColor((Color32)from, (Color32)to, Mathf.Clamp01(t));
-            }
 
             // Any other type cannot be blended: it holds the earlier keyframe until the next one
             // is reached.
@@ -233,41 +199,6 @@ namespace Briteto
                 a.g + (b.g - a.g) * t,
                 a.b + (b.b - a.b) * t,
                 a.a + (b.a - a.a) * t);
-        }
-
-        /// <summary>
-        /// Reads a keyframe as the type of the first keyframe, so { Vector2, Vector3 } or
-        /// { float, int } still give the setter one type.
-        /// </summary>
-        private static object ConvertTo(object first, object value)
-        {
-            if (null == first || null == value || first.GetType() == value.GetType())
-            {
-                return value;
-            }
-
-            if (first is float && value is IConvertible)
-            {
-                return Convert.ToSingle(value);
-            }
-            if (first is Vector2 && value is Vector3)
-            {
-                return (Vector2)(Vector3)value;
-            }
-            if (first is Vector3 && value is Vector2)
-            {
-                return (Vector3)(Vector2)value;
-            }
-            if (first is Color && value is Color32)
-            {
-                return (Color)(Color32)value;
-            }
-            if (first is Color32 && value is Color)
-            {
-                return (Color32)(Color)value;
-            }
-
-            return value;
         }
         #endregion
     }

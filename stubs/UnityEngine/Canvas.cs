@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Canvas and CanvasGroup (Unity can't be had here): a root canvas sizes and
-// places its RectTransform each frame from the screen size, its CanvasScaler and its render mode (screen
-// pixels for an overlay, a plane in front of its camera for a camera canvas), as Unity does; a
+// places its RectTransform each frame from the screen size and its CanvasScaler (screen pixels, for a
+// screen-space canvas), as Unity does; a
 // CanvasGroup keeps alpha, interactable and blocksRaycasts, which clicks and pointer tests honour.
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -13,20 +13,12 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
-        Camera m_Camera;
-        float m_PlaneDistance = 100f;
         internal float scaleFactor = 1f;
 
         public RenderMode renderMode
         {
             get { return m_RenderMode; }
             set { m_RenderMode = value; UpdateRoot(); }
-        }
-
-        public Camera worldCamera
-        {
-            get { return m_Camera; }
-            set { m_Camera = value; UpdateRoot(); }
         }
 
         /// <summary>A canvas with no canvas above it: its RectTransform is driven by the screen.</summary>
@@ -46,9 +38,7 @@ namespace UnityEngine
             get
             {
                 Canvas root = RootCanvas();
-                if (root.m_RenderMode == RenderMode.ScreenSpaceOverlay) return null;
-                if (root.m_RenderMode == RenderMode.ScreenSpaceCamera) return root.m_Camera;
-                return root.m_Camera != null ? root.m_Camera : Camera.main;
+                return root.m_RenderMode == RenderMode.WorldSpace ? Camera.main : null;
             }
         }
 
@@ -85,22 +75,9 @@ namespace UnityEngine
             rect.anchorMax = Vector2.zero;
             rect.pivot = new Vector2(0.5f, 0.5f);
             rect.sizeDelta = new Vector2(width / scaleFactor, height / scaleFactor);
-            if (m_RenderMode == RenderMode.ScreenSpaceCamera && m_Camera != null)
-            {
-                Vector3 center = m_Camera.ScreenToWorldPoint(new Vector3(width * 0.5f, height * 0.5f, m_PlaneDistance));
-                Vector3 bottom = m_Camera.ScreenToWorldPoint(new Vector3(width * 0.5f, 0f, m_PlaneDistance));
-                Vector3 top = m_Camera.ScreenToWorldPoint(new Vector3(width * 0.5f, height, m_PlaneDistance));
-                float scale = (top - bottom).magnitude / height * scaleFactor;
-                rect.position = center;
-                rect.rotation = m_Camera.transform.rotation;
-                rect.localScale = new Vector3(scale, scale, scale);
-            }
-            else
-            {
-                rect.position = new Vector3(width * 0.5f, height * 0.5f, 0f);
-                rect.rotation = Quaternion.identity;
-                rect.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
-            }
+            rect.position = new Vector3(width * 0.5f, height * 0.5f, 0f);
+            rect.rotation = Quaternion.identity;
+            rect.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
         }
 
         /// <summary>Brings every root canvas up to date with the screen (before a pointer test).</summary>

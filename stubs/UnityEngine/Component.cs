@@ -14,8 +14,6 @@ namespace UnityEngine
         public Transform transform { get { return gameObjectValue == null ? null : gameObjectValue.transform; } }
         public override string name { get { return gameObjectValue.name; } set { gameObjectValue.name = value; } }
         public string tag { get { return gameObjectValue.tag; } set { gameObjectValue.tag = value; } }
-        public bool CompareTag(string t) { return gameObjectValue.tag == t; }
-
         public T GetComponent<T>() { return gameObjectValue.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObjectValue.GetComponent(type); }
         public Component GetComponent(string type) { return gameObjectValue.GetComponent(type); }
@@ -98,16 +96,9 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray()) c.Stop();
         }
 
-        public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
+        public void Invoke(string methodName, float time)
         {
-            invocations.Add(new Engine.Invocation { methodName = methodName, at = Time.time + time, repeat = repeatRate });
+            invocations.Add(new Engine.Invocation { methodName = methodName, at = Time.time + time });
         }
-        public void CancelInvoke() { invocations.Clear(); }
-        public void CancelInvoke(string methodName) { invocations.RemoveAll(i => i.methodName == methodName); }
-        public bool IsInvoking() { return invocations.Count > 0; }
-        public bool IsInvoking(string methodName) { return invocations.Exists(i => i.methodName == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

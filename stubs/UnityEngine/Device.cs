@@ -1,6 +1,6 @@
 // Stand-in for Unity's device statics, QualitySettings, SystemInfo, Handheld, WWW and Gizmos, and the
-// UnityEngine.SceneManagement and UnityEngine.Assertions namespaces (Unity can't be had here). The device is a mid-range phone with fixed
-// figures; quality settings keep what is set; Handheld.PlayFullScreenMovie records what it was asked to play;
+// UnityEngine.Assertions namespace (Unity can't be had here). The device is a mid-range phone with fixed
+// figures; quality settings are taken and do nothing; Handheld.PlayFullScreenMovie records what it was asked to play;
 // WWW reads a local file; gizmos draw nothing.
 using System;
 using System.Collections.Generic;
@@ -10,17 +10,11 @@ namespace UnityEngine
 {
     public static class QualitySettings
     {
-        static int level = 3;
-
         /// <summary>Unity's default quality levels.</summary>
         public static string[] names { get { return new[] { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" }; } }
         public static int vSyncCount { get; set; } = 1;
 
-        public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true)
-        {
-            level = Mathf.Clamp(index, 0, names.Length - 1);
-        }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 
     /// <summary>A mid-range phone: eight cores, 2 GB of memory, 512 MB of graphics memory, a fixed device id.</summary>
@@ -72,12 +66,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
-}
-
-namespace UnityEngine.SceneManagement
-{
-    /// <summary>The scripts import this namespace but call nothing in it; the one scene is built by the host.</summary>
-    public static class SceneManager { }
 }
 
 namespace UnityEngine.Assertions

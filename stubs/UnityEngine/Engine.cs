@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        internal class Invocation { public string methodName; public float at; public float repeat; }
+        internal class Invocation { public string methodName; public float at; }
 
         /// <summary>Seconds of game time that one Frame() adds.</summary>
         public static float FrameStep = 1f / 60f;
@@ -331,8 +331,7 @@ namespace UnityEngine
                 foreach (Invocation i in mb.invocations.ToArray())
                 {
                     if (i.at > Time.time || !mb.invocations.Contains(i)) continue;
-                    if (i.repeat > 0f) i.at += i.repeat;
-                    else mb.invocations.Remove(i);
+                    mb.invocations.Remove(i);
                     Send(mb, i.methodName);
                 }
             }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input, Touch and TouchPhase (Unity can't be had here): the device is a touch
-// screen that the host feeds (SetTouches, SetAxis). As Unity does on phones, the first touch also
+// screen that the host feeds (SetTouches); it has no axes. As Unity does on phones, the first touch also
 // drives the mouse: button 0 is down while it lasts, GetMouseButtonDown in the frame it began,
 // GetMouseButtonUp in the frame it ended, and mousePosition follows it (kept after it ends).
 using System.Collections.Generic;
@@ -27,8 +27,6 @@ namespace UnityEngine
         static Touch[] given = new Touch[0];
         static int givenFrame;
         static Vector3 lastMousePosition;
-        static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-
         /// <summary>
         /// Puts the fingers on the screen; call it between frames (before Engine.Frame()). The phases given
         /// are what the next frame sees; after that frame the stand-in moves them on by itself: a Began or
@@ -43,16 +41,12 @@ namespace UnityEngine
             if (given.Length > 0) lastMousePosition = given[0].position;
         }
 
-        /// <summary>Sets an axis (e.g. "Mouse ScrollWheel"); it holds until set again, so set it back to 0 after the frame.</summary>
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
-
-        /// <summary>Lifts every finger and zeroes every axis (for a fresh scene).</summary>
+        /// <summary>Lifts every finger (for a fresh scene).</summary>
         internal static void Reset()
         {
             given = new Touch[0];
             givenFrame = 0;
             lastMousePosition = Vector3.zero;
-            axes.Clear();
         }
 
         // The touches of this frame, moving the phases on once the frame that showed them has passed.
@@ -100,9 +94,7 @@ namespace UnityEngine
         /// <summary>True in the frame a finger touches down.</summary>
         public static bool anyKeyDown { get { return GetMouseButtonDown(0); } }
 
-        public static float GetAxis(string axisName)
-        {
-            return axes.TryGetValue(axisName, out float value) ? value : 0f;
-        }
+        /// <summary>A touch screen has no axes: every axis (the mouse wheel too) reads 0.</summary>
+        public static float GetAxis(string axisName) { return 0f; }
     }
 }

@@ -71,16 +71,11 @@ namespace UnityEngine
         public Texture GetTexture(string propertyName) { return textures.TryGetValue(propertyName, out Texture t) ? t : null; }
 
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+        public Vector2 mainTextureScale { get; set; } = Vector2.one;
         public void SetTextureOffset(string propertyName, Vector2 value) { vectors[propertyName + "_ST.offset"] = new Vector4(value.x, value.y, 0f, 0f); }
         public Vector2 GetTextureOffset(string propertyName)
         {
             return vectors.TryGetValue(propertyName + "_ST.offset", out Vector4 v) ? new Vector2(v.x, v.y) : Vector2.zero;
-        }
-        public void SetTextureScale(string propertyName, Vector2 value) { vectors[propertyName + "_ST.scale"] = new Vector4(value.x, value.y, 0f, 0f); }
-        public Vector2 GetTextureScale(string propertyName)
-        {
-            return vectors.TryGetValue(propertyName + "_ST.scale", out Vector4 v) ? new Vector2(v.x, v.y) : Vector2.one;
         }
     }
 
@@ -141,41 +136,6 @@ namespace UnityEngine
 
         public Color32[] GetPixels32() { return (Color32[])m_Pixels.Clone(); }
 
-        public void SetPixels(Color[] colors)
-        {
-            CheckBlock(0, 0, m_Width, m_Height, colors.Length);
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Stored(colors[i]);
-        }
-        public Color[] GetPixels()
-        {
-            Color[] colors = new Color[m_Pixels.Length];
-            for (int i = 0; i < colors.Length; i++) colors[i] = m_Pixels[i];
-            return colors;
-        }
-
-        /// <summary>A pixel outside the texture is left alone.</summary>
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
-            m_Pixels[y * m_Width + x] = Stored(color);
-        }
-
-        /// <summary>A pixel outside the texture clamps or repeats by wrapMode.</summary>
-        public Color GetPixel(int x, int y)
-        {
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                x = ((x % m_Width) + m_Width) % m_Width;
-                y = ((y % m_Height) + m_Height) % m_Height;
-            }
-            else
-            {
-                x = Mathf.Clamp(x, 0, m_Width - 1);
-                y = Mathf.Clamp(y, 0, m_Height - 1);
-            }
-            return m_Pixels[y * m_Width + x];
-        }
-
         /// <summary>Fills the pixels from raw bytes in the texture's format (Alpha8: A; RGBA32: R G B A; ARGB32:
         /// A R G B), row by row from the bottom left.</summary>
         public void LoadRawTextureData(byte[] data)
@@ -204,11 +164,10 @@ namespace UnityEngine
         Sprite() { name = ""; }
     }
 
-    /// <summary>A mesh that keeps its arrays: vertices, normals, uv, colors and the triangles of each submesh.</summary>
+    /// <summary>A mesh that keeps its arrays: vertices, uv, colors and the triangles of each submesh.</summary>
     public class Mesh : Object
     {
         Vector3[] m_Vertices = new Vector3[0];
-        Vector3[] m_Normals = new Vector3[0];
         Vector2[] m_UV = new Vector2[0];
         Color[] m_Colors = new Color[0];
         List<int[]> m_SubMeshes = new List<int[]> { new int[0] };
@@ -223,7 +182,6 @@ namespace UnityEngine
             get { return (Vector3[])m_Vertices.Clone(); }
             set { m_Vertices = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         }
-        public Vector3[] normals { get { return (Vector3[])m_Normals.Clone(); } }
         public Vector2[] uv
         {
             get { return (Vector2[])m_UV.Clone(); }
@@ -280,23 +238,8 @@ namespace UnityEngine
             m_Bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        /// <summary>Each vertex's normal: the sum of its triangles' face normals, normalized.</summary>
-        public void RecalculateNormals()
-        {
-            Vector3[] n = new Vector3[m_Vertices.Length];
-            int[] t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                int a = t[i], b = t[i + 1], c = t[i + 2];
-                if (a >= n.Length || b >= n.Length || c >= n.Length) continue;
-                Vector3 face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += face;
-                n[b] += face;
-                n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
+        /// <summary>Lighting data in Unity; nothing reads normals here.</summary>
+        public void RecalculateNormals() { }
 
         /// <summary>Reorders for the GPU in Unity; nothing to do here.</summary>
         public void Optimize() { }

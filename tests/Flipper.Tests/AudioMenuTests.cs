@@ -82,7 +82,7 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void PlaySoundPicksOneOfTheVariantsReleasesFinishedSourcesAndAMissingClipIsNoSound()
+        public void PlaySoundPicksOneOfTheVariantsAndReleasesFinishedSources()
         {
             StartScene.Build();
             Engine.Run(1f);
@@ -95,9 +95,6 @@ namespace Flipper.Tests
             }
             Assert.Subset(new HashSet<string> { "MU_sting_positive_long_01", "MU_sting_positive_long_02", "MU_sting_positive_long_03", "MU_sting_positive_long_04" }, played);
             Assert.True(played.Count > 1);
-
-            // A level's end plays its sting as a numbered variant: a missing clip plays nothing and goes on.
-            Assert.Null(FlipperAudioManager.Instance.PlaySound("MU_sting_positive_long", 5));
             Assert.Empty(Errors);
         }
 

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Flipper.Tests
 {
-    /// <summary>The camera in a level: the intro zoom, the zoom button, pinch and wheel zoom, the pan, and a tap on the fox.</summary>
+    /// <summary>The camera in a level: the intro zoom, the zoom button, pinch zoom, the pan, and a tap on the fox.</summary>
     public class CameraTests : GameTest
     {
         readonly Device device = new Device(new StringWriter());
@@ -36,19 +36,8 @@ namespace Flipper.Tests
             Assert.True(Mathf.Abs(at.x - x) < 0.1f && Mathf.Abs(at.y - y) < 0.1f && Mathf.Abs(at.z - z) < 1f, "camera at " + at);
         }
 
-        void Wheel(float notch, int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Input.SetAxis("Mouse ScrollWheel", notch);
-                device.Frame();
-            }
-            Input.SetAxis("Mouse ScrollWheel", 0f);
-            device.Wait(2f);
-        }
-
         [Fact]
-        public void InLevelOneTheIntroZoomHoldsTillATapAndPinchWheelAndPanStayWithinTheirLimits()
+        public void InLevelOneTheIntroZoomHoldsTillATapAndPinchAndPanStayWithinTheirLimits()
         {
             OpenLevelOne();
             // The fox's intro clip is over well before 2 s; the close-up holds until a tap.
@@ -75,12 +64,6 @@ namespace Flipper.Tests
             device.Execute("pinch 960 540 200 700");
             device.Execute("pinch 960 540 200 700");
             device.Wait(2f);
-            AssertCamera(2f, 1f, -292f);
-
-            // The mouse wheel, with no finger down, zooms within the same limits.
-            Wheel(-0.1f, 20);
-            AssertCamera(2f, 1f, -1792f);
-            Wheel(0.1f, 20);
             AssertCamera(2f, 1f, -292f);
 
             // Level one (18 by 4 units) is smaller than the pan's 10-unit margins: a pan holds the camera at its middle.

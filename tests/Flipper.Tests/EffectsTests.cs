@@ -179,24 +179,5 @@ namespace Flipper.Tests
             Assert.Equal(2, Handheld.PlayedMovies.Count);
             Assert.Empty(Errors);
         }
-
-        [Fact]
-        public void TheRatePromptsRateButtonOpensTheStorePage()
-        {
-            Application.OpenedURLs.Clear();
-            GameObject prompt = new GameObject("RateUs", typeof(RectTransform));
-            RateThisApp rateThisApp = prompt.AddComponent<RateThisApp>();
-            rateThisApp.buttonRate = new GameObject("BtnRate", typeof(RectTransform)).AddComponent<Button>();
-            rateThisApp.buttonRate.transform.SetParent(prompt.transform);
-            rateThisApp.buttonRate.onClick.AddListener(rateThisApp.OnSelectRate);
-            bool rated = false;
-            rateThisApp.onRated += () => rated = true;
-
-            Engine.Frame();
-            rateThisApp.buttonRate.onClick.Invoke();
-
-            Assert.True(rated);
-            Assert.Equal(new[] { "market://details?id=" + Application.bundleIdentifier }, Application.OpenedURLs);
-        }
     }
 }

@@ -14,7 +14,8 @@ namespace Flipper.Tests
 {
     /// <summary>
     /// Base of every test: a fresh temp persistent data folder, an empty scene and a zeroed clock;
-    /// the errors and exceptions the game logs are collected.
+    /// the errors and exceptions the game logs are collected. The news messages are asked of a local
+    /// port where nothing listens (the download fails at once) unless a test serves them.
     /// </summary>
     public abstract class GameTest : IDisposable
     {
@@ -29,6 +30,7 @@ namespace Flipper.Tests
             DataPath = Path.Combine(Path.GetTempPath(), "flipper-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable(BritetoMessageManager.MESSAGES_URL_ENVIRONMENT_VARIABLE, "http://127.0.0.1:9/");
             Engine.Reset();
             Prime31.GoogleIABTestControls.Reset();
             SupersonicTestControls.Reset();

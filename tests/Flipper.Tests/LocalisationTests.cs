@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.IO;
 using Briteto;
 using Flipper.Host;
 using UnityEngine;
@@ -11,8 +9,8 @@ using Xunit;
 namespace Flipper.Tests
 {
     /// <summary>
-    /// The test data in Data/ stands for a Resources file during a test; the file it replaced is
-    /// put back afterwards (the language setting too).
+    /// The shipped Common.csv read in the system language of the setting (put back afterwards); the
+    /// test table Data/Items.csv loads from Resources/Tests.
     /// </summary>
     public class LocalisationTests : GameTest, IDisposable
     {
@@ -23,33 +21,15 @@ namespace Flipper.Tests
             public float Scale { get; set; }
         }
 
-        readonly List<(string path, byte[] bytes, DateTime time)> replaced = new List<(string, byte[], DateTime)>();
-
-        void PutResource(string dataFile, string resourcePath)
-        {
-            string target = Path.Combine(AppContext.BaseDirectory, "Resources", resourcePath);
-            replaced.Add(File.Exists(target) ? (target, File.ReadAllBytes(target), File.GetLastWriteTimeUtc(target)) : (target, null, default));
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", dataFile), target, true);
-            // Older than the game's file, so a later build copies that back if this test is killed.
-            File.SetLastWriteTimeUtc(target, new DateTime(2000, 1, 1));
-        }
-
         void IDisposable.Dispose()
         {
             Dispose();
-            foreach ((string path, byte[] bytes, DateTime time) in replaced)
-            {
-                if (bytes == null) File.Delete(path);
-                else { File.WriteAllBytes(path, bytes); File.SetLastWriteTimeUtc(path, time); }
-            }
             Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", null);
         }
 
-        void StartLocalisation(string language, bool testData = true)
+        void StartLocalisation(string language)
         {
             Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", language);
-            if (testData) PutResource("Localisation.csv", "Game/Localisation/Common.csv");
             GameObject.Instantiate(Resources.Load<GameObject>("LibContent/Managers/LocalisationManager"));
             LocalisationManager.Initialise();
             Engine.Frame();
@@ -61,14 +41,12 @@ namespace Flipper.Tests
         }
 
         [Theory]
-        [InlineData("English", "Hello")]
-        [InlineData("Japanese", "Hello")]
-        [InlineData("French", "Bonjour")]
-        [InlineData("German", "Bonjour")]
-        public void TheSystemLanguagePicksAColumnAndTheFirstRowOfAnIdWins(string language, string greeting)
+        [InlineData("French", "Jouer")]
+        [InlineData("Japanese", "Play")]
+        public void TheSystemLanguagePicksItsColumnAndOneTheGameLacksTheFirst(string language, string play)
         {
             StartLocalisation(language);
-            Assert.Equal(greeting, LocalisationManager.Get("greeting"));
+            Assert.Equal(play, LocalisationManager.Get("hud_play"));
             Assert.Empty(Errors);
         }
 
@@ -76,14 +54,14 @@ namespace Flipper.Tests
         public void ScreensGetTheirTextAndAnUnknownIdComesBackAsWritten()
         {
             StartLocalisation("French");
-            Assert.Equal("Forêt", HelperFunctions.Localise(FlipperLevelManager.LevelTheme.World_01.ToString(), "world_select_", string.Empty));
+            Assert.Equal("Pics glacés", HelperFunctions.Localise(FlipperLevelManager.LevelTheme.World_01.ToString(), "world_select_", string.Empty));
             Assert.Equal("Missing_Id", HelperFunctions.Localise("Missing_Id"));
 
             GameObject title = new GameObject("Title");
-            title.AddComponent<Text>().text = "GREETING";
+            title.AddComponent<Text>().text = "HUD_PLAY";
             title.AddComponent<LocaliseText>();
             Engine.Frame();
-            Assert.Equal("Bonjour", title.GetComponent<Text>().text);
+            Assert.Equal("Jouer", title.GetComponent<Text>().text);
         }
 
         [Fact]
@@ -108,7 +86,6 @@ namespace Flipper.Tests
         [Fact]
         public void DatatablesReadTypedRowsFromACsv()
         {
-            PutResource("Items.csv", "Tests/Items.csv");
             Datatable<Item> table = new Datatable<Item>();
             Load(table.LoadCoroutine("Tests/Items"));
             Assert.Equal(2, table.GetRecordCount());

@@ -88,6 +88,26 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void TwentyLevelsOnANewBadgeBringsTheRatePromptWhoseRateButtonOpensTheStorePage()
+        {
+            Play(1);
+            SaveGameManager.Active.NumberOfLevelsPlayedSinceRateUs = 21;
+            Application.OpenedURLs.Clear();
+            Flip(5, 2, "right");
+            Finish(8);
+            Engine.Run(2f);
+            Assert.True(PostGame.rateThisAppController.gameObject.activeSelf);
+
+            Assert.True(UIInput.Click("ButtonRate"));
+            Assert.True(SaveGameManager.Active.HasRatedApp);
+            Assert.Equal(new[] { "market://details?id=" + Application.bundleIdentifier }, Application.OpenedURLs);
+            // The thanks lingers five seconds, then the prompt slides away.
+            Engine.Run(6f);
+            Assert.False(PostGame.rateThisAppController.gameObject.activeSelf);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void AReplayUnderParEarnsTheParBadgeAndKeepsTheFewestFlips()
         {
             Play(3);

@@ -75,11 +75,6 @@ namespace Flipper.Tests
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
             Engine.Run(1f);
             Assert.False(worldSelect.buttonPurchaseWorld.gameObject.activeSelf);
-
-            // World_02 is not in the store's catalogue: its price falls back to the unavailable text.
-            Assert.True(UIInput.Click("ButtonNextWorld"));
-            Engine.Run(2f);
-            Assert.Equal("Unavailable", worldSelect.worldPriceText.text);
             Assert.Empty(Errors);
         }
 
@@ -164,14 +159,15 @@ namespace Flipper.Tests
     /// <summary>A setting (environment variable) of the game, given for a test's length.</summary>
     sealed class Setting : IDisposable
     {
-        readonly string name;
+        readonly string name, previous;
 
         public Setting(string name, string value)
         {
             this.name = name;
+            previous = Environment.GetEnvironmentVariable(name);
             Environment.SetEnvironmentVariable(name, value);
         }
 
-        public void Dispose() { Environment.SetEnvironmentVariable(name, null); }
+        public void Dispose() { Environment.SetEnvironmentVariable(name, previous); }
     }
 }

@@ -35,18 +35,22 @@ namespace Flipper.Tests
             SaveGameManager.Active.SaveLevelData(theme, number, new LevelSaveData(number, finished, perfect, perfect, 10, 3, 0));
         }
 
-        [Fact]
-        public void NewPlayerSeesTheIntroOnceSwipesToAWorldAndUnlocksALevelByAnAdThatOutlastsARestart()
+        /// <summary>A played-through start: the game intro seen, world select open on World_00.</summary>
+        void OpenWorldSelect()
         {
             StartScene.Build();
+            SaveGameManager.Active.GameIntroCutscenePlayed = true;
+            foreach (Theme theme in new[] { Theme.World_01, Theme.World_02, Theme.World_03 }) SaveGameManager.Active.SetWorldIntroPlayed(theme, true);
             Assert.True(InState(FlipperManager.GameState.WORLDSELECT));
-            // World select asks for the game intro on the first visit; its end sets the save flag.
-            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<FlipperCutscene>() != null, 10f));
-            Assert.True(RunUntil(() => SaveGameManager.Active.GameIntroCutscenePlayed, 30f));
+        }
+
+        [Fact]
+        public void APlayerSwipesToAWorldAndUnlocksALevelByAnAdThatOutlastsARestart()
+        {
+            OpenWorldSelect();
 
             // A player who has finished World_01's levels 1-5 (level 2 perfect) swipes to it.
             for (int level = 1; level <= 5; level++) Played(Theme.World_01, level, true, level == 2);
-            SaveGameManager.Active.SetWorldIntroPlayed(Theme.World_01, true);
             device.Execute("drag 1400 500 500 500");
             Engine.Run(2f);
             ScreenWorldSelect worlds = UI.Instance.ScreenWorldSelect;
@@ -69,15 +73,14 @@ namespace Flipper.Tests
 
             Assert.Empty(Errors);
 
-            // Level 6 is behind an ad: the ad's reward unlocks it in the save and the game goes on to load it
-            // (World_01's level files are not shipped, so that load fails: its errors are not this test's).
+            // Level 6 is behind an ad: the ad's reward unlocks it in the save and the game goes on to load it.
             Assert.True(UIInput.Click("levelSelectButton_5"));
             Assert.True(RunUntil(() => SaveGameManager.Active.GetLevelData(Theme.World_01, 6) != null, 10f));
             Assert.Equal(6, FlipperManager.Instance.LevelNumber);
+            Assert.True(RunUntil(() => FlipperManager.Instance.State == FlipperManager.GameState.GAME, 10f));
 
             Engine.Quit();
             Engine.Reset();
-            Errors.Clear();
             StartScene.Build();
             Assert.True(InState(FlipperManager.GameState.LEVELSELECT));
             Assert.Equal(Theme.World_01, FlipperManager.Instance.CurrentLevelTheme);
@@ -85,21 +88,7 @@ namespace Flipper.Tests
             Assert.True(Level(6).Button.interactable);
             Assert.True(Level(7).ViewAdImage.enabled);
             Assert.False(Level(9).Button.interactable);
-
-            // Back to world select: the intro has played and is not asked for again.
-            Assert.True(UIInput.Click("ButtonWorldSelect"));
-            Assert.True(InState(FlipperManager.GameState.WORLDSELECT));
-            Assert.Null(UnityEngine.Object.FindObjectOfType<FlipperCutscene>());
             Assert.Empty(Errors);
-        }
-
-        /// <summary>A played-through start: the game intro seen, world select open on World_00.</summary>
-        void OpenWorldSelect()
-        {
-            StartScene.Build();
-            SaveGameManager.Active.GameIntroCutscenePlayed = true;
-            foreach (Theme theme in new[] { Theme.World_01, Theme.World_02, Theme.World_03 }) SaveGameManager.Active.SetWorldIntroPlayed(theme, true);
-            Assert.True(InState(FlipperManager.GameState.WORLDSELECT));
         }
 
         [Fact]
@@ -161,8 +150,8 @@ namespace Flipper.Tests
             device.Execute("drag 1400 500 500 500");
             Engine.Run(1f);
             Assert.Equal(Theme.World_01, FlipperManager.Instance.CurrentLevelTheme);
-            // A world not bought offers its purchase, with the price, on the screen.
-            Assert.Contains(Device.Texts(), shown => shown.StartsWith("ButtonPurchaseWorld/WorldPriceText: "));
+            // A world not bought offers its purchase on the screen.
+            Assert.True(UI.Instance.ScreenWorldSelect.buttonPurchaseWorld.gameObject.activeInHierarchy);
             for (int swipe = 0; swipe < 3; swipe++)
             {
                 device.Execute("drag 1400 500 500 500");

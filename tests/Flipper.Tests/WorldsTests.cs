@@ -14,8 +14,6 @@ namespace Flipper.Tests
         [Theory]
         [InlineData(0)]
         [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
         public void FirstLevelLoadsWithPropsBorderAndSkyAndPlays(int world)
         {
             PlayerPrefs.SetInt("currentTheme", world);

@@ -17,9 +17,6 @@ namespace Servers
         readonly List<string> receivedProductIDs = new List<string>();
         bool accepting;
 
-        /// <summary>Whether receipts are accepted; false until a test calls AcceptReceipts(true).</summary>
-        public bool Accepting { get { lock (sync) return accepting; } }
-
         /// <summary>Turns accepting on or off. Only tests call this; nothing else turns it on.</summary>
         public void AcceptReceipts(bool accept)
         {

@@ -29,15 +29,6 @@ namespace UnityEngine.Events
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument });
         }
 
-        /// <summary>A copy of the persistent calls for a clone (runtime listeners are not copied, as in
-        /// Unity); map turns a target into the clone's own part.</summary>
-        internal void CopyPersistentCallsTo(UnityEventBase other, Func<Object, Object> map)
-        {
-            other.persistentCalls.Clear();
-            foreach (PersistentCall call in persistentCalls)
-                other.persistentCalls.Add(new PersistentCall { target = map == null ? call.target : map(call.target), methodName = call.methodName, argument = call.argument });
-        }
-
         protected void InvokePersistentCalls()
         {
             foreach (PersistentCall call in persistentCalls.ToArray())
