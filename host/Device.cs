@@ -19,7 +19,7 @@ namespace Flipper.Host
             "  hold X Y SECONDS | hold tile X Y SECONDS\n" +
             "  pinch X Y FROM TO                       two fingers about X Y moved from FROM to TO pixels apart (a zoom)\n" +
             "  pan X1 Y1 X2 Y2                         a finger moved to X2 Y2 and lifted there (a camera pan)\n" +
-            "  click BUTTON                            a tap on an active UI button by name (or Parent/Name, or a part inside it)\n" +
+            "  click BUTTON                            a tap at the centre of a UI button by name (or Parent/Name, or a part inside it)\n" +
             "  buttons                                 the names of the buttons a tap can reach now\n" +
             "  texts                                   the texts shown on the screen now (Parent/Name: text)\n" +
             "  show NAME                               the active parts of an active object (e.g. a level button), with their texts\n" +
@@ -109,8 +109,9 @@ namespace Flipper.Host
                         break;
                     case "click":
                         string name = string.Join(" ", words, 1, words.Length - 1);
-                        output.WriteLine(Click(name) ? "clicked " + name : "no active button " + name);
-                        Frame();
+                        Button button = UIInput.Named(name);
+                        output.WriteLine(button == null ? "no active button " + name : UIInput.Reaches(button) ? "clicked " + name : Unreached(name, button));
+                        if (button != null && UIInput.Reaches(button)) Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
                         break;
                     case "sounds":
                         output.WriteLine("sounds: " + string.Join(", ", sounds));
@@ -268,13 +269,14 @@ namespace Flipper.Host
             return play + " badges=[" + string.Join(",", badges) + "] bonus=[" + string.Join(",", bonus) + "]";
         }
 
-        /// <summary>A UI click by name; of several buttons with the name, one on the screen (a tap can't reach one that
-        /// has slid off it, such as a news message already answered).</summary>
-        static bool Click(string name)
+        /// <summary>Why a tap at the button's centre does not press it.</summary>
+        static string Unreached(string name, Button button)
         {
-            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
-                if (button.name == name && OnScreen(button.transform) && UIInput.Click(button)) return true;
-            return UIInput.Click(name);
+            Vector2 centre = UIInput.Centre(button);
+            GameObject top = UIInput.TopAt(centre);
+            return "a tap can't reach " + name + ": " + (centre.x < 0f || centre.y < 0f || centre.x > Screen.width || centre.y > Screen.height ? "its centre " + centre + " is off the screen"
+                : top == null ? "nothing takes a tap at its centre " + centre : UIInput.ButtonAt(centre) == button ? "it is not interactable now"
+                : "covered by " + top.name + " at its centre " + centre);
         }
 
         /// <summary>Whether a UI object's centre lies on the screen (overlay canvases place their parts in screen pixels).</summary>

@@ -29,6 +29,8 @@ namespace Flipper.Host
             uiModelCamera.AddComponent<Camera>().transform.position = new Vector3(0f, -1000f, -10f);
             GameObject manager = Manager(uiCamera.GetComponent<Camera>(), uiModelCamera.GetComponent<Camera>());
             GameObject overlay = Canvas("CanvasOverlay");
+            // The overlay draws, and takes taps, above the UI canvas (the coin display, purchase screen and party pack sit on it).
+            overlay.GetComponent<Canvas>().sortingOrder = 1;
             GameObject ui = UserInterface(overlay);
             GameObject eventSystem = Make("EventSystem");
             eventSystem.AddComponent<EventSystem>();

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Canvas and CanvasGroup (Unity can't be had here): a root canvas sizes and
 // places its RectTransform each frame from the screen size, its CanvasScaler and its render mode (screen
-// pixels for an overlay, a plane in front of its camera for a camera canvas), as Unity does; a
-// CanvasGroup keeps alpha, interactable and blocksRaycasts, which clicks and pointer tests honour.
+// pixels for an overlay, a plane in front of its camera for a camera canvas), as Unity does; a root canvas
+// of a higher sortingOrder draws (and takes taps) above the others. A CanvasGroup keeps alpha, interactable
+// and blocksRaycasts, which clicks and pointer tests honour.
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -16,6 +17,8 @@ namespace UnityEngine
         Camera m_Camera;
         float m_PlaneDistance = 100f;
         internal float scaleFactor = 1f;
+
+        public int sortingOrder { get; set; }
 
         public RenderMode renderMode
         {

@@ -56,6 +56,8 @@ namespace Flipper.Tests
 
             // A restart before the moves drops the tutorial with its hand and starts it again, unsaved.
             Tutorial first = Object.FindObjectOfType<Tutorial>();
+            device.Execute("click ButtonMenu");
+            device.Wait(1f);
             device.Execute("click ButtonRestart");
             device.Wait(4f);
             Assert.True(first == null);
@@ -117,13 +119,13 @@ namespace Flipper.Tests
             Assert.True(Skippable());
             Assert.False(UI.Instance.ScreenMenu.gameObject.activeSelf);
 
-            device.Execute("tap 960 540");
+            device.Execute("tap 960 100");
             device.Wait(1f);
             Assert.True(Skippable());
             Assert.False(SaveGameManager.Active.GetWorldIntroPlayed(FlipperLevelManager.LevelTheme.World_01));
 
             // The intro's clips run 8 s: well before that, a hold of the skip time ends it.
-            device.Execute("hold 960 540 1");
+            device.Execute("hold 960 100 1");
             device.Wait(0.5f);
             Assert.False(Skippable());
             Assert.True(UI.Instance.ScreenMenu.gameObject.activeSelf);

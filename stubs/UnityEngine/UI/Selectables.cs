@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI's Selectable and Button (Unity can't be had here): interactable (with the
 // CanvasGroups above it), colour block and sprite state kept as set, and Button.onClick; UIInput is the
-// host's and the tests' way to click a named active button as a player's tap on it would.
+// host's and the tests' way to click a named active button as a player's tap on it would, and finds the
+// button that a tap at a screen point presses.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -110,12 +111,69 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>The names of the buttons a tap could reach now, in scene order.</summary>
+        /// <summary>The names of the buttons that a tap at their centre reaches now, in scene order.</summary>
         public static string[] ClickableButtonNames()
         {
             List<string> names = new List<string>();
-            foreach (Button button in ClickableButtons()) names.Add(button.name);
+            foreach (Button button in ClickableButtons())
+                if (Reaches(button)) names.Add(button.name);
             return names.ToArray();
+        }
+
+        /// <summary>
+        /// The active button of this name (or a name path ending in it) that a tap at its centre reaches, else the
+        /// first one of the name; failing a button of that name, the same of the buttons holding a part of that name
+        /// (their picture). Null when there is none.
+        /// </summary>
+        public static Button Named(string buttonName)
+        {
+            foreach (bool part in new[] { false, true })
+            {
+                Button found = null;
+                foreach (Button button in Object.FindObjectsOfType<Button>())
+                {
+                    if (!NameMatches(button.transform, buttonName) && (!part || !Array.Exists(button.GetComponentsInChildren<Transform>(), t => NameMatches(t, buttonName)))) continue;
+                    if (Reaches(button)) return button;
+                    if (found == null) found = button;
+                }
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>Whether a tap at the button's centre presses it: it is clickable and the topmost there.</summary>
+        public static bool Reaches(Button button)
+        {
+            return IsClickable(button) && ButtonAt(Centre(button)) == button;
+        }
+
+        /// <summary>A button's centre in screen pixels, where the UI raycast places its rect.</summary>
+        public static Vector2 Centre(Button button)
+        {
+            RectTransform rect = (RectTransform)button.transform;
+            Vector3 world = rect.TransformPoint(rect.rect.center);
+            Canvas canvas = button.GetComponentInParent<Canvas>();
+            Camera cam = canvas == null ? null : canvas.EventCamera;
+            return cam == null ? (Vector2)world : (Vector2)cam.WorldToScreenPoint(world);
+        }
+
+        /// <summary>What a tap at a screen point lands on: the topmost raycast-target graphic's object, or null.</summary>
+        public static GameObject TopAt(Vector2 screenPoint)
+        {
+            Graphic top = EventSystem.RaycastTop(screenPoint);
+            return top == null ? null : top.gameObject;
+        }
+
+        /// <summary>The button that a tap at a screen point presses: the nearest active one holding what it lands on.</summary>
+        public static Button ButtonAt(Vector2 screenPoint)
+        {
+            GameObject top = TopAt(screenPoint);
+            for (Transform t = top == null ? null : top.transform; t != null; t = t.parent)
+            {
+                Button button = t.GetComponent<Button>();
+                if (button != null && button.isActiveAndEnabled) return button;
+            }
+            return null;
         }
 
         /// <summary>Whether a screen point lies over UI that takes taps (what IsPointerOverGameObject tests).</summary>
