@@ -176,7 +176,7 @@ namespace Flipper.Host
             }
         }
 
-        /// <summary>"X Y" in screen pixels, or "tile X Y": where that level cell shows on the screen.</summary>
+        /// <summary>"X Y" in screen pixels, or "tile X Y": where that level cell shows on the screen (refused off it).</summary>
         static Vector2 Point(string[] words, int index, out int next)
         {
             if (words[index] != "tile")
@@ -191,13 +191,17 @@ namespace Flipper.Host
             BaseTile tile = level.GetLevelTileAtPosition(new Vector2(x, y));
             Vector3 world = tile != null ? tile.transform.position
                 : new Vector3(x * FlipperLevelManager.GRID_SIZE, y * FlipperLevelManager.GRID_SIZE, 0f);
-            return Camera.main.WorldToScreenPoint(world);
+            Vector2 point = Camera.main.WorldToScreenPoint(world);
+            if (point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+                throw new InvalidOperationException("tile " + x + " " + y + " is off the screen at " + point + " (pan first)");
+            return point;
         }
 
-        /// <summary>A swipe of a fifth of the screen height in a direction.</summary>
+        /// <summary>A swipe in a direction a quarter longer than the game's flip distance (as it measures a drag: in
+        /// screen heights), so that it flips the tile and ends near it, on the level rather than over the HUD.</summary>
         static Vector2 Direction(string word)
         {
-            float length = Screen.height * 0.2f;
+            float length = Screen.height * FlipperManager.TILE_FLIP_DISTANCE * 1.25f;
             switch (word.ToLowerInvariant())
             {
                 case "up": return new Vector2(0f, length);
@@ -299,13 +303,14 @@ namespace Flipper.Host
         }
 
         /// <summary>An object and its shown children (active, their Image enabled), one a line and indented by depth, with an
-        /// Image's sprite name and a Text's text.</summary>
+        /// Image's sprite name and a Text's or TextMesh's text (a Text tile's message).</summary>
         static string Show(Transform shown, string indent)
         {
             Text text = shown.GetComponent<Text>();
+            TextMesh mesh = shown.GetComponent<TextMesh>();
             Image image = shown.GetComponent<Image>();
             string line = indent + shown.name + (image != null && image.sprite != null && image.sprite.name != "" ? " [" + image.sprite.name + "]" : "")
-                + (text != null && text.enabled ? " \"" + text.text + "\"" : "");
+                + (text != null && text.enabled ? " \"" + text.text + "\"" : "") + (mesh != null ? " \"" + mesh.text + "\"" : "");
             foreach (Transform child in shown)
                 if (child.gameObject.activeSelf && (child.GetComponent<Image>() == null || child.GetComponent<Image>().enabled)) line += "\n" + Show(child, indent + "  ");
             return line;

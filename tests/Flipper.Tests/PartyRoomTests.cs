@@ -60,6 +60,9 @@ namespace Flipper.Tests
             device.Execute("drag tile 5 2 right");
             Engine.Run(0.5f);
             int coins = SaveGameManager.Active.CurrentCoinAmount;
+            // A pinch zooms out, as a player does to bring the end tile onto the screen.
+            device.Execute("pinch 960 540 800 100");
+            Engine.Run(1f);
             device.Execute("tap tile 8 1");
             Assert.True(RunUntil(() => SaveGameManager.Active.CurrentCoinAmount > coins));
             bool[] items = SaveGameManager.Active.GetPartyItemsUnlocked(Theme.World_01);

@@ -40,6 +40,9 @@ namespace Flipper.Tests
         void Finish(int endX)
         {
             int coins = SaveGameManager.Active.CurrentCoinAmount;
+            // A pinch zooms out, as a player does to bring the end tile onto the screen.
+            device.Execute("pinch 960 540 800 100");
+            Engine.Run(1f);
             device.Execute("tap tile " + endX + " 1");
             Assert.True(RunUntil(() => SaveGameManager.Active.CurrentCoinAmount > coins));
         }
@@ -146,6 +149,8 @@ namespace Flipper.Tests
             FlipperLevelManager first = Game.CurrentLevel;
             // Flipped up, the tile leaves the fox a jump down onto the death tile.
             Flip(3, 2, "up");
+            device.Execute("pinch 960 540 800 100");
+            Engine.Run(1f);
             device.Execute("tap tile 8 1");
             Assert.True(RunUntil(() => Fox.State == State.DEAD));
             Playing();

@@ -70,6 +70,8 @@ namespace Flipper.Tests
         /// <summary>Walks the fox to the end tile and waits for the level to finish.</summary>
         protected void Finish(int x, int y = 1)
         {
+            // A pinch zooms out, as a player does to bring the end tile onto the screen.
+            Do("pinch 960 540 800 100");
             Do("tap tile " + (x + B) + " " + (y + B));
             Assert.True(RunUntil(() => Level.IsLevelFinished), "the fox did not reach the end: " + Fox.State + " at " + Fox.CurrentArrayPosition);
         }

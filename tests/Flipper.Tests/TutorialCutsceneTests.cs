@@ -65,6 +65,9 @@ namespace Flipper.Tests
             Assert.Single(Hands());
             Assert.False(Tutorial01Saved());
 
+            // A poke at the fox ends the restarted level's close-up, which leaves the tile off the screen.
+            device.Execute("tap 960 540");
+            device.Wait(2f);
             device.Execute("tap tile 3 1");
             device.Wait(2f);
             // The second step shows the swipe of the flip tile.
