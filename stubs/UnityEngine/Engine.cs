@@ -186,13 +186,16 @@ namespace UnityEngine
             destroyQueue.Add(new KeyValuePair<Object, float>(obj, at));
         }
 
+        /// <summary>The due destroys, and those that their OnDestroy asks for, in the same pass as Unity's.</summary>
         static void RunDestroys()
         {
-            if (destroyQueue.Count == 0) return;
-            List<KeyValuePair<Object, float>> due = destroyQueue.FindAll(p => p.Value <= Time.time);
-            destroyQueue.RemoveAll(p => p.Value <= Time.time);
-            foreach (KeyValuePair<Object, float> p in due)
-                if (Object.IsAlive(p.Key)) DestroyNow(p.Key);
+            List<KeyValuePair<Object, float>> due;
+            while ((due = destroyQueue.FindAll(p => p.Value <= Time.time)).Count > 0)
+            {
+                destroyQueue.RemoveAll(p => p.Value <= Time.time);
+                foreach (KeyValuePair<Object, float> p in due)
+                    if (Object.IsAlive(p.Key)) DestroyNow(p.Key);
+            }
         }
 
         internal static void DestroyNow(Object obj)

@@ -92,6 +92,24 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void QuittingLevelOneDropsTheTutorialHandInTheFrameItsTutorialGoes()
+        {
+            Device device = StartAndSkipGameIntro();
+            device.Execute("click ButtonPlay");
+            device.Wait(4f);
+            device.Execute("click levelSelectButton_0");
+            device.Wait(4f);
+            Assert.Single(Hands());
+            device.Execute("click ButtonMenu");
+            device.Wait(1f);
+            device.Execute("click ButtonQuit");
+            // The tutorial's OnDestroy destroys the hand, which the engine does in the same end-of-frame pass.
+            Assert.True(RunUntil(() => Object.FindObjectOfType<Tutorial>() == null, 5f));
+            Assert.Empty(Hands());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void GameIntroPlaysOnFirstLaunchUntilItsClipEndsAndNotOnTheNext()
         {
             Device device = Start();
