@@ -108,7 +108,8 @@ namespace UnityEngine
         /// <summary>The states; the first is the default one unless defaultState names another.</summary>
         public List<State> states = new List<State>();
         public string defaultState = "";
-        /// <summary>Transitions tried from any state before the current state's own (never into the current state).</summary>
+        /// <summary>Transitions tried from any state before the current state's own; one whose conditions all test triggers may
+        /// go into the current state (Unity's "can transition to self", on by default), one on a bool only into another.</summary>
         public List<Transition> anyStateTransitions = new List<Transition>();
         public float speed = 1f;
         public bool applyRootMotion;
@@ -360,7 +361,7 @@ namespace UnityEngine
         void TakeTransition(Playing current)
         {
             foreach (Transition t in anyStateTransitions)
-                if (t != null && t.to != current.state.name && Holds(t, current))
+                if (t != null && (t.to != current.state.name || OnTriggers(t)) && Holds(t, current))
                 {
                     Take(t);
                     return;
@@ -371,6 +372,15 @@ namespace UnityEngine
                     Take(t);
                     return;
                 }
+        }
+
+        /// <summary>Whether every condition tests a trigger, which taking the transition uses up (a bool left set would restart
+        /// the state every frame, so the game's controller keeps such a transition from its own state).</summary>
+        bool OnTriggers(Transition t)
+        {
+            foreach (Condition c in t.conditions)
+                if (c != null && (c.mode != ConditionMode.If || !Rt.triggers.Contains(StringToHash(c.parameter)))) return false;
+            return true;
         }
 
         bool Holds(Transition t, Playing from)

@@ -2,6 +2,7 @@ using System.IO;
 using Briteto;
 using Flipper.Host;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Flipper.Tests
@@ -106,6 +107,23 @@ namespace Flipper.Tests
             // The tutorial's OnDestroy destroys the hand, which the engine does in the same end-of-frame pass.
             Assert.True(RunUntil(() => Object.FindObjectOfType<Tutorial>() == null, 5f));
             Assert.Empty(Hands());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void WorldTwoIntroPlaysInFullAfterTheWorldArrowsWerePressedDuringTheGameIntro()
+        {
+            Device device = Start();
+            // The fox enters each world it is turned to, which asks its animator for a reset it is already in.
+            Assert.True(UIInput.Click("ButtonNextWorld"));
+            device.Wait(2f);
+            Assert.True(UIInput.Click("ButtonNextWorld"));
+            Assert.True(RunUntil(() => SaveGameManager.Active.GameIntroCutscenePlayed, 15f));
+            device.Wait(2f);
+            device.Execute("click ButtonPlay");
+            Assert.True(RunUntil(Skippable, 5f));
+            device.Wait(6f);
+            Assert.True(Skippable());
             Assert.Empty(Errors);
         }
 
