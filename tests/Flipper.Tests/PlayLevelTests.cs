@@ -60,6 +60,21 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void TheRatePromptAfterEnoughLevelsShowsItsMessageAndButtonLabels()
+        {
+            Play(1);
+            SaveGameManager.Active.NumberOfLevelsPlayedSinceRateUs = 100;
+            Flip(5, 2, "right");
+            Finish(8);
+            RateThisApp prompt = PostGame.rateThisAppController;
+            Assert.True(prompt.gameObject.activeInHierarchy);
+            Assert.Equal("Please take a moment to rate it. Thank you for your support!", prompt.messageBody.text);
+            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" },
+                Array.ConvertAll(new[] { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline }, button => button.GetComponentInChildren<Text>().text));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void LevelOneFromLevelSelectIsFlippedWalkedFinishedAndSaved()
         {
             Play(1);
