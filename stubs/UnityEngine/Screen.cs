@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Screen and SleepTimeout (Unity can't be had here): the screen of a portrait
-// phone. Its size and density are settings of the host (environment variables UNITY_SCREEN_WIDTH,
+// Stand-in for UnityEngine.Screen and SleepTimeout (Unity can't be had here): the screen of a phone
+// held landscape. Its size and density are settings of the host (environment variables UNITY_SCREEN_WIDTH,
 // UNITY_SCREEN_HEIGHT, UNITY_SCREEN_DPI; default 1920 x 1080 pixels at 420 dpi); sleepTimeout keeps
 // the value set on it.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the GameAnalytics SDK (the real SDK can't be had here): sends nothing; it keeps each event
-// it is given as one line in GameAnalytics.Events (e.g. "progression Start World_00:Level_001") for tests
+// it is given as one line in GameAnalytics.Events (e.g. "progression Start World_00:Level_01") for tests
 // to read, and logs the line.
 using System.Collections.Generic;
 using System.Globalization;
