@@ -1,8 +1,7 @@
 // The host's start: starts the stand-ins of the game's servers on this machine and points the game at them,
 // builds the start scene and runs the game on typed device input until standard input ends or "quit"; the
 // game's log lines go to standard error, the host's own lines to standard output.
-// The news messages stand-in serves messages.json beside the program (host/messages.json); the option
-// --no-messages-server leaves it stopped, so that the game asks its own server's fixed address. The receipt
+// The news messages stand-in serves messages.json beside the program (host/messages.json). The receipt
 // validation stand-in refuses every receipt. A stand-in whose setting is already given is not started.
 using System;
 using System.IO;
@@ -14,16 +13,10 @@ namespace Flipper.Host
 {
     public static class Program
     {
-        public const string NoMessagesServerOption = "--no-messages-server";
-
         public static int Main(string[] args)
         {
             Console.WriteLine("Flipper: save data and PlayerPrefs in " + Application.persistentDataPath + "; 'help' lists the commands.");
-            bool serveMessages = Array.IndexOf(args, NoMessagesServerOption) < 0;
-            if (!serveMessages) Console.WriteLine("Flipper: news messages stand-in stopped (" + NoMessagesServerOption + ")");
-            using (LocalHttpServer messages = serveMessages
-                ? Serve(new MessagesServer(Path.Combine(AppContext.BaseDirectory, "messages.json")), BritetoMessageManager.MESSAGES_URL_ENVIRONMENT_VARIABLE, "news messages")
-                : null)
+            using (LocalHttpServer messages = Serve(new MessagesServer(Path.Combine(AppContext.BaseDirectory, "messages.json")), BritetoMessageManager.MESSAGES_URL_ENVIRONMENT_VARIABLE, "news messages"))
             using (LocalHttpServer receipts = Serve(new ReceiptValidationServer(), ReceiptValidationManager.VALIDATION_URL_ENVIRONMENT_VARIABLE, "receipt validation"))
             {
                 StartScene.Build();
