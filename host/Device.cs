@@ -19,7 +19,7 @@ namespace Flipper.Host
             "  hold X Y SECONDS | hold tile X Y SECONDS\n" +
             "  pinch X Y FROM TO                       two fingers about X Y moved from FROM to TO pixels apart (a zoom)\n" +
             "  pan X1 Y1 X2 Y2                         a finger moved to X2 Y2 and lifted there (a camera pan)\n" +
-            "  click BUTTON                            a tap on an active UI button by name (or Parent/Name, or a part inside it)\n" +
+            "  click BUTTON                            a tap at the centre of a UI button by name (or Parent/Name, or a part inside it)\n" +
             "  buttons                                 the names of the buttons a tap can reach now\n" +
             "  texts                                   the texts shown on the screen now (Parent/Name: text)\n" +
             "  show NAME                               the active parts of an active object (e.g. a level button), with their texts\n" +
@@ -109,8 +109,9 @@ namespace Flipper.Host
                         break;
                     case "click":
                         string name = string.Join(" ", words, 1, words.Length - 1);
-                        output.WriteLine(Click(name) ? "clicked " + name : "no active button " + name);
-                        Frame();
+                        Button button = UIInput.Named(name);
+                        output.WriteLine(button == null ? "no active button " + name : UIInput.Reaches(button) ? "clicked " + name : Unreached(name, button));
+                        if (button != null && UIInput.Reaches(button)) Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
                         break;
                     case "sounds":
                         output.WriteLine("sounds: " + string.Join(", ", sounds));
@@ -175,7 +176,7 @@ namespace Flipper.Host
             }
         }
 
-        /// <summary>"X Y" in screen pixels, or "tile X Y": where that level cell shows on the screen.</summary>
+        /// <summary>"X Y" in screen pixels, or "tile X Y": where that level cell shows on the screen (refused off it).</summary>
         static Vector2 Point(string[] words, int index, out int next)
         {
             if (words[index] != "tile")
@@ -190,13 +191,17 @@ namespace Flipper.Host
             BaseTile tile = level.GetLevelTileAtPosition(new Vector2(x, y));
             Vector3 world = tile != null ? tile.transform.position
                 : new Vector3(x * FlipperLevelManager.GRID_SIZE, y * FlipperLevelManager.GRID_SIZE, 0f);
-            return Camera.main.WorldToScreenPoint(world);
+            Vector2 point = Camera.main.WorldToScreenPoint(world);
+            if (point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+                throw new InvalidOperationException("tile " + x + " " + y + " is off the screen at " + point + " (pan first)");
+            return point;
         }
 
-        /// <summary>A swipe of a fifth of the screen height in a direction.</summary>
+        /// <summary>A swipe in a direction a quarter longer than the game's flip distance (as it measures a drag: in
+        /// screen heights), so that it flips the tile and ends near it, on the level rather than over the HUD.</summary>
         static Vector2 Direction(string word)
         {
-            float length = Screen.height * 0.2f;
+            float length = Screen.height * FlipperManager.TILE_FLIP_DISTANCE * 1.25f;
             switch (word.ToLowerInvariant())
             {
                 case "up": return new Vector2(0f, length);
@@ -268,13 +273,14 @@ namespace Flipper.Host
             return play + " badges=[" + string.Join(",", badges) + "] bonus=[" + string.Join(",", bonus) + "]";
         }
 
-        /// <summary>A UI click by name; of several buttons with the name, one on the screen (a tap can't reach one that
-        /// has slid off it, such as a news message already answered).</summary>
-        static bool Click(string name)
+        /// <summary>Why a tap at the button's centre does not press it.</summary>
+        static string Unreached(string name, Button button)
         {
-            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
-                if (button.name == name && OnScreen(button.transform) && UIInput.Click(button)) return true;
-            return UIInput.Click(name);
+            Vector2 centre = UIInput.Centre(button);
+            GameObject top = UIInput.TopAt(centre);
+            return "a tap can't reach " + name + ": " + (centre.x < 0f || centre.y < 0f || centre.x > Screen.width || centre.y > Screen.height ? "its centre " + centre + " is off the screen"
+                : top == null ? "nothing takes a tap at its centre " + centre : UIInput.ButtonAt(centre) == button ? "it is not interactable now"
+                : "covered by " + top.name + " at its centre " + centre);
         }
 
         /// <summary>Whether a UI object's centre lies on the screen (overlay canvases place their parts in screen pixels).</summary>
@@ -297,13 +303,14 @@ namespace Flipper.Host
         }
 
         /// <summary>An object and its shown children (active, their Image enabled), one a line and indented by depth, with an
-        /// Image's sprite name and a Text's text.</summary>
+        /// Image's sprite name and a Text's or TextMesh's text (a Text tile's message).</summary>
         static string Show(Transform shown, string indent)
         {
             Text text = shown.GetComponent<Text>();
+            TextMesh mesh = shown.GetComponent<TextMesh>();
             Image image = shown.GetComponent<Image>();
             string line = indent + shown.name + (image != null && image.sprite != null && image.sprite.name != "" ? " [" + image.sprite.name + "]" : "")
-                + (text != null && text.enabled ? " \"" + text.text + "\"" : "");
+                + (text != null && text.enabled ? " \"" + text.text + "\"" : "") + (mesh != null ? " \"" + mesh.text + "\"" : "");
             foreach (Transform child in shown)
                 if (child.gameObject.activeSelf && (child.GetComponent<Image>() == null || child.GetComponent<Image>().enabled)) line += "\n" + Show(child, indent + "  ");
             return line;

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Canvas and CanvasGroup (Unity can't be had here): a root canvas sizes and
 // places its RectTransform each frame from the screen size and its CanvasScaler (screen pixels, for a
-// screen-space canvas), as Unity does; a
-// CanvasGroup keeps alpha, interactable and blocksRaycasts, which clicks and pointer tests honour.
+// screen-space canvas), as Unity does; a root canvas of a higher sortingOrder draws (and takes taps) above
+// the others. A CanvasGroup keeps alpha, interactable and blocksRaycasts, which clicks and pointer tests
+// honour.
 using System.Collections.Generic;
 using UnityEngine.UI;
 
@@ -14,6 +15,8 @@ namespace UnityEngine
     {
         RenderMode m_RenderMode = RenderMode.ScreenSpaceOverlay;
         internal float scaleFactor = 1f;
+
+        public int sortingOrder { get; set; }
 
         public RenderMode renderMode
         {

@@ -40,6 +40,9 @@ namespace Flipper.Tests
         void Finish(int endX)
         {
             int coins = SaveGameManager.Active.CurrentCoinAmount;
+            // A pinch zooms out, as a player does to bring the end tile onto the screen.
+            device.Execute("pinch 960 540 800 100");
+            Engine.Run(1f);
             device.Execute("tap tile " + endX + " 1");
             Assert.True(RunUntil(() => SaveGameManager.Active.CurrentCoinAmount > coins));
         }
@@ -54,6 +57,21 @@ namespace Flipper.Tests
         static bool[] BadgesShown()
         {
             return Array.ConvertAll(PostGame.Badges, badge => badge.activeSelf);
+        }
+
+        [Fact]
+        public void TheRatePromptAfterEnoughLevelsShowsItsMessageAndButtonLabels()
+        {
+            Play(1);
+            SaveGameManager.Active.NumberOfLevelsPlayedSinceRateUs = 100;
+            Flip(5, 2, "right");
+            Finish(8);
+            RateThisApp prompt = PostGame.rateThisAppController;
+            Assert.True(prompt.gameObject.activeInHierarchy);
+            Assert.Equal("Please take a moment to rate it. Thank you for your support!", prompt.messageBody.text);
+            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" },
+                Array.ConvertAll(new[] { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline }, button => button.GetComponentInChildren<Text>().text));
+            Assert.Empty(Errors);
         }
 
         [Fact]
@@ -166,6 +184,8 @@ namespace Flipper.Tests
             FlipperLevelManager first = Game.CurrentLevel;
             // Flipped up, the tile leaves the fox a jump down onto the death tile.
             Flip(3, 2, "up");
+            device.Execute("pinch 960 540 800 100");
+            Engine.Run(1f);
             device.Execute("tap tile 8 1");
             Assert.True(RunUntil(() => Fox.State == State.DEAD));
             Playing();

@@ -2,6 +2,7 @@ using System.IO;
 using Briteto;
 using Flipper.Host;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Flipper.Tests
@@ -56,6 +57,8 @@ namespace Flipper.Tests
 
             // A restart before the moves drops the tutorial with its hand and starts it again, unsaved.
             Tutorial first = Object.FindObjectOfType<Tutorial>();
+            device.Execute("click ButtonMenu");
+            device.Wait(1f);
             device.Execute("click ButtonRestart");
             device.Wait(4f);
             Assert.True(first == null);
@@ -63,6 +66,9 @@ namespace Flipper.Tests
             Assert.Single(Hands());
             Assert.False(Tutorial01Saved());
 
+            // A poke at the fox ends the restarted level's close-up, which leaves the tile off the screen.
+            device.Execute("tap 960 540");
+            device.Wait(2f);
             device.Execute("tap tile 3 1");
             device.Wait(2f);
             // The second step shows the swipe of the flip tile.
@@ -83,6 +89,41 @@ namespace Flipper.Tests
             Assert.Equal(1, FlipperManager.Instance.LevelNumber);
             Assert.Null(Object.FindObjectOfType<Tutorial>());
             Assert.Empty(Hands());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void QuittingLevelOneDropsTheTutorialHandInTheFrameItsTutorialGoes()
+        {
+            Device device = StartAndSkipGameIntro();
+            device.Execute("click ButtonPlay");
+            device.Wait(4f);
+            device.Execute("click levelSelectButton_0");
+            device.Wait(4f);
+            Assert.Single(Hands());
+            device.Execute("click ButtonMenu");
+            device.Wait(1f);
+            device.Execute("click ButtonQuit");
+            // The tutorial's OnDestroy destroys the hand, which the engine does in the same end-of-frame pass.
+            Assert.True(RunUntil(() => Object.FindObjectOfType<Tutorial>() == null, 5f));
+            Assert.Empty(Hands());
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void WorldTwoIntroPlaysInFullAfterTheWorldArrowsWerePressedDuringTheGameIntro()
+        {
+            Device device = Start();
+            // The fox enters each world it is turned to, which asks its animator for a reset it is already in.
+            Assert.True(UIInput.Click("ButtonNextWorld"));
+            device.Wait(2f);
+            Assert.True(UIInput.Click("ButtonNextWorld"));
+            Assert.True(RunUntil(() => SaveGameManager.Active.GameIntroCutscenePlayed, 15f));
+            device.Wait(2f);
+            device.Execute("click ButtonPlay");
+            Assert.True(RunUntil(Skippable, 5f));
+            device.Wait(6f);
+            Assert.True(Skippable());
             Assert.Empty(Errors);
         }
 
@@ -117,13 +158,13 @@ namespace Flipper.Tests
             Assert.True(Skippable());
             Assert.False(UI.Instance.ScreenMenu.gameObject.activeSelf);
 
-            device.Execute("tap 960 540");
+            device.Execute("tap 960 100");
             device.Wait(1f);
             Assert.True(Skippable());
             Assert.False(SaveGameManager.Active.GetWorldIntroPlayed(FlipperLevelManager.LevelTheme.World_01));
 
             // The intro's clips run 8 s: well before that, a hold of the skip time ends it.
-            device.Execute("hold 960 540 1");
+            device.Execute("hold 960 100 1");
             device.Wait(0.5f);
             Assert.False(Skippable());
             Assert.True(UI.Instance.ScreenMenu.gameObject.activeSelf);
