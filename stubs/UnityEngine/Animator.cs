@@ -143,8 +143,8 @@ namespace UnityEngine
 
         // ---- parameters ----
 
-        /// <summary>The CRC-32 of the name, as Unity hashes state and parameter names.</summary>
-        public static int StringToHash(string name)
+        /// <summary>The CRC-32 of the name, as Unity hashes parameter names: the int overloads take such an id.</summary>
+        static int StringToHash(string name)
         {
             uint crc = 0xFFFFFFFFu;
             foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
@@ -554,16 +554,6 @@ namespace UnityEngine
         }
 
         public IEnumerator GetEnumerator() { return States().ToArray().GetEnumerator(); }
-
-        public bool isPlaying
-        {
-            get
-            {
-                foreach (AnimationState s in States())
-                    if (s.enabled) return true;
-                return false;
-            }
-        }
 
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation)

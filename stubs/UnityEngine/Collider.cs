@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider and Rigidbody (Unity
-// can't be had here): each collider knows its shape in world space (from its transform's position,
+// Stand-in for UnityEngine.Collider, BoxCollider and Rigidbody (Unity can't be had here): each
+// collider knows its shape in world space (from its transform's position,
 // rotation and lossyScale) for the bounds, the ray and sphere casts and the trigger checks in Physics.
 // A Rigidbody only keeps the values set on it: there are no dynamics.
 using System;
@@ -160,108 +160,6 @@ namespace UnityEngine
             }
             Vector3 faceAxis = face == 0 ? x : face == 1 ? y : z;
             normal = Get(local, face) >= 0f ? faceAxis : -faceAxis;
-            return true;
-        }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-
-        Vector3 WorldCentre { get { return transform.TransformPoint(center); } }
-        float WorldRadius
-        {
-            get
-            {
-                Vector3 s = Abs(transform.lossyScale);
-                return Math.Abs(radius) * Math.Max(s.x, Math.Max(s.y, s.z));
-            }
-        }
-
-        public override Bounds bounds { get { float r = WorldRadius; return new Bounds(WorldCentre, new Vector3(r, r, r) * 2f); } }
-
-        internal override Vector3 ClosestPoint(Vector3 p)
-        {
-            Vector3 c = WorldCentre, d = p - c;
-            float r = WorldRadius;
-            return d.magnitude <= r ? p : c + d.normalized * r;
-        }
-
-        internal override bool Cast(Vector3 origin, Vector3 direction, float maxDistance, out float distance, out Vector3 normal)
-        {
-            distance = 0f;
-            normal = Vector3.zero;
-            Vector3 c = WorldCentre, m = origin - c;
-            float r = WorldRadius;
-            double b = Vector3.Dot(m, direction), q = Vector3.Dot(m, m) - (double)r * r;
-            if (q < 0.0) return false;
-            double disc = b * b - q;
-            if (disc < 0.0) return false;
-            double t = -b - Math.Sqrt(disc);
-            if (t < 0.0 || t > maxDistance) return false;
-            distance = (float)t;
-            normal = (origin + direction * distance - c).normalized;
-            return true;
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; } = Vector3.zero;
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        /// <summary>The axis the capsule lies along: 0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
-
-        // The capsule in world space: the ends of its middle segment and its radius.
-        void World(out Vector3 a, out Vector3 b, out float r)
-        {
-            Transform t = transform;
-            Vector3 s = Abs(t.lossyScale);
-            int axis = Mathf.Clamp(direction, 0, 2);
-            Vector3 local = axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
-            float along = Get(s, axis);
-            float across = axis == 0 ? Math.Max(s.y, s.z) : axis == 1 ? Math.Max(s.x, s.z) : Math.Max(s.x, s.y);
-            r = Math.Abs(radius) * across;
-            float halfSegment = Math.Max(Math.Abs(height) * along * 0.5f - r, 0f);
-            Vector3 c = t.TransformPoint(center), dir = t.rotation * local;
-            a = c - dir * halfSegment;
-            b = c + dir * halfSegment;
-        }
-
-        static Vector3 OnSegment(Vector3 p, Vector3 a, Vector3 b)
-        {
-            Vector3 ab = b - a;
-            float len2 = ab.sqrMagnitude;
-            return len2 <= 0f ? a : a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len2);
-        }
-
-        public override Bounds bounds
-        {
-            get
-            {
-                World(out Vector3 a, out Vector3 b, out float r);
-                Vector3 min = new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)) - new Vector3(r, r, r);
-                Vector3 max = new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)) + new Vector3(r, r, r);
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
-
-        internal override Vector3 ClosestPoint(Vector3 p)
-        {
-            World(out Vector3 a, out Vector3 b, out float r);
-            Vector3 s = OnSegment(p, a, b), d = p - s;
-            return d.magnitude <= r ? p : s + d.normalized * r;
-        }
-
-        internal override bool Cast(Vector3 origin, Vector3 direction, float maxDistance, out float distance, out Vector3 normal)
-        {
-            // A ray is a sweep of a sphere of radius zero.
-            if (!Sweep(origin, direction, 0f, maxDistance, out distance, out normal)) return false;
-            World(out Vector3 a, out Vector3 b, out float r);
-            Vector3 p = origin + direction * distance;
-            normal = (p - OnSegment(p, a, b)).normalized;
             return true;
         }
     }

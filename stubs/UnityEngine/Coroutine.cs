@@ -21,7 +21,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -29,8 +28,6 @@ namespace UnityEngine
         internal enum Phase { Update, FixedUpdate, EndOfFrame }
 
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator routine;
-        internal readonly string methodName;
         internal bool finished;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         Phase phase;
@@ -41,9 +38,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
-            string typeName = routine.GetType().Name;
-            if (typeName.StartsWith("<") && typeName.IndexOf('>') > 1) methodName = typeName.Substring(1, typeName.IndexOf('>') - 1);
             stack.Push(routine);
         }
 

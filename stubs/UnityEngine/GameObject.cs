@@ -89,12 +89,6 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(c) && !c.destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (c.GetType().Name == type && !c.destroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -109,21 +103,12 @@ namespace UnityEngine
             T[] all = GetComponentsInChildren<T>(includeInactive);
             return all.Length > 0 ? all[0] : default(T);
         }
-        public Component GetComponentInChildren(Type type)
-        {
-            foreach (Component c in ComponentsInChildren(type, false)) return c;
-            return null;
-        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> found = new List<T>();
             foreach (Component c in ComponentsInChildren(typeof(T), includeInactive)) found.Add((T)(object)c);
             return found.ToArray();
-        }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return new List<Component>(ComponentsInChildren(type, includeInactive)).ToArray();
         }
 
         internal IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
@@ -144,13 +129,6 @@ namespace UnityEngine
                 if (c != null && !(c is Object o && !IsAlive(o))) return c;
             }
             return default(T);
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> found = new List<T>();
-            for (Transform t = transformValue; t != null; t = t.parentValue)
-                found.AddRange(t.gameObjectValue.GetComponents<T>());
-            return found.ToArray();
         }
 
         public static GameObject Find(string name)

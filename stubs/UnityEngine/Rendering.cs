@@ -85,7 +85,6 @@ namespace UnityEngine
         [SerializeField] internal int m_Height;
 
         public int width { get { return m_Width; } }
-        public int height { get { return m_Height; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
@@ -110,8 +109,6 @@ namespace UnityEngine
             m_Pixels = new Color32[width * height];
         }
 
-        public TextureFormat format { get { return m_Format; } }
-
         Color32 Stored(Color32 c)
         {
             return m_Format == TextureFormat.Alpha8 ? new Color32(0, 0, 0, c.a) : c;
@@ -125,7 +122,6 @@ namespace UnityEngine
                 throw new ArgumentException("Texture2D: " + count + " colors given for a " + blockWidth + "x" + blockHeight + " block");
         }
 
-        public void SetPixels32(Color32[] colors) { SetPixels32(0, 0, m_Width, m_Height, colors); }
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
         {
             CheckBlock(x, y, blockWidth, blockHeight, colors.Length);

@@ -60,21 +60,6 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void TheRatePromptAfterEnoughLevelsShowsItsMessageAndButtonLabels()
-        {
-            Play(1);
-            SaveGameManager.Active.NumberOfLevelsPlayedSinceRateUs = 100;
-            Flip(5, 2, "right");
-            Finish(8);
-            RateThisApp prompt = PostGame.rateThisAppController;
-            Assert.True(prompt.gameObject.activeInHierarchy);
-            Assert.Equal("Please take a moment to rate it. Thank you for your support!", prompt.messageBody.text);
-            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" },
-                Array.ConvertAll(new[] { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline }, button => button.GetComponentInChildren<Text>().text));
-            Assert.Empty(Errors);
-        }
-
-        [Fact]
         public void LevelOneFromLevelSelectIsFlippedWalkedFinishedAndSaved()
         {
             Play(1);
@@ -106,7 +91,7 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void TwentyLevelsOnANewBadgeBringsTheRatePromptWhoseRateButtonOpensTheStorePage()
+        public void TwentyLevelsOnANewBadgeBringsTheLabelledRatePromptWhoseRateButtonOpensTheStorePage()
         {
             Play(1);
             SaveGameManager.Active.NumberOfLevelsPlayedSinceRateUs = 21;
@@ -114,14 +99,18 @@ namespace Flipper.Tests
             Flip(5, 2, "right");
             Finish(8);
             Engine.Run(2f);
-            Assert.True(PostGame.rateThisAppController.gameObject.activeSelf);
+            RateThisApp prompt = PostGame.rateThisAppController;
+            Assert.True(prompt.gameObject.activeSelf);
+            Assert.Equal("Please take a moment to rate it. Thank you for your support!", prompt.messageBody.text);
+            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" },
+                Array.ConvertAll(new[] { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline }, button => button.GetComponentInChildren<Text>().text));
 
             Assert.True(UIInput.Click("ButtonRate"));
             Assert.True(SaveGameManager.Active.HasRatedApp);
             Assert.Equal(new[] { "market://details?id=" + Application.bundleIdentifier }, Application.OpenedURLs);
             // The thanks lingers five seconds, then the prompt slides away.
             Engine.Run(6f);
-            Assert.False(PostGame.rateThisAppController.gameObject.activeSelf);
+            Assert.False(prompt.gameObject.activeSelf);
             Assert.Empty(Errors);
         }
 

@@ -104,11 +104,6 @@ namespace GameAnalyticsSDK
     /// <summary>A game of a studio's GameAnalytics account, as the settings list it.</summary>
     public class Game
     {
-        public Game(string name)
-        {
-            Name = name;
-        }
-
         public string Name { get; private set; }
     }
 }

@@ -176,12 +176,6 @@ namespace UnityEngine.UI
             return null;
         }
 
-        /// <summary>Whether a screen point lies over UI that takes taps (what IsPointerOverGameObject tests).</summary>
-        public static bool IsOverUI(Vector2 screenPoint)
-        {
-            return EventSystem.IsScreenPointOverUI(screenPoint);
-        }
-
         static IEnumerable<Button> ClickableButtons()
         {
             foreach (Button button in Object.FindObjectsOfType<Button>())
