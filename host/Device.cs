@@ -110,8 +110,9 @@ namespace Flipper.Host
                     case "click":
                         string name = string.Join(" ", words, 1, words.Length - 1);
                         Button button = UIInput.Named(name);
-                        output.WriteLine(button == null ? "no active button " + name : UIInput.Reaches(button) ? "clicked " + name : Unreached(name, button));
-                        if (button != null && UIInput.Reaches(button)) Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
+                        bool reached = button != null && UIInput.Reaches(button);
+                        output.WriteLine(button == null ? "no active button " + name : reached ? "clicked " + name : Unreached(name, button));
+                        if (reached) Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
                         break;
                     case "sounds":
                         output.WriteLine("sounds: " + string.Join(", ", sounds));
@@ -192,7 +193,7 @@ namespace Flipper.Host
             Vector3 world = tile != null ? tile.transform.position
                 : new Vector3(x * FlipperLevelManager.GRID_SIZE, y * FlipperLevelManager.GRID_SIZE, 0f);
             Vector2 point = Camera.main.WorldToScreenPoint(world);
-            if (point.x < 0f || point.y < 0f || point.x > Screen.width || point.y > Screen.height)
+            if (!OnScreen(point))
                 throw new InvalidOperationException("tile " + x + " " + y + " is off the screen at " + point + " (pan first)");
             return point;
         }
@@ -278,7 +279,7 @@ namespace Flipper.Host
         {
             Vector2 centre = UIInput.Centre(button);
             GameObject top = UIInput.TopAt(centre);
-            return "a tap can't reach " + name + ": " + (centre.x < 0f || centre.y < 0f || centre.x > Screen.width || centre.y > Screen.height ? "its centre " + centre + " is off the screen"
+            return "a tap can't reach " + name + ": " + (!OnScreen(centre) ? "its centre " + centre + " is off the screen"
                 : top == null ? "nothing takes a tap at its centre " + centre : UIInput.ButtonAt(centre) == button ? "it is not interactable now"
                 : "covered by " + top.name + " at its centre " + centre);
         }
@@ -286,8 +287,12 @@ namespace Flipper.Host
         /// <summary>Whether a UI object's centre lies on the screen (overlay canvases place their parts in screen pixels).</summary>
         static bool OnScreen(Transform t)
         {
-            Vector3 at = t.position;
-            return t.GetComponentInParent<Canvas>() != null && at.x >= 0f && at.y >= 0f && at.x <= Screen.width && at.y <= Screen.height;
+            return t.GetComponentInParent<Canvas>() != null && OnScreen(t.position);
+        }
+
+        static bool OnScreen(Vector2 point)
+        {
+            return point.x >= 0f && point.y >= 0f && point.x <= Screen.width && point.y <= Screen.height;
         }
 
         /// <summary>The active UI texts with something written whose centre lies on the screen, as Parent/Name: text.</summary>

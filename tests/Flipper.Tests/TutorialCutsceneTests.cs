@@ -28,6 +28,17 @@ namespace Flipper.Tests
             return device;
         }
 
+        /// <summary>A first launch that skips the intro and opens level 1 from the tutorial world's level select.</summary>
+        static Device OpenLevelOne()
+        {
+            Device device = StartAndSkipGameIntro();
+            device.Execute("click ButtonPlay");
+            device.Wait(4f);
+            device.Execute("click levelSelectButton_0");
+            device.Wait(4f);
+            return device;
+        }
+
         static void Restart()
         {
             Engine.Quit();
@@ -46,11 +57,7 @@ namespace Flipper.Tests
         [Fact]
         public void FirstLevelTutorialHandStaysUntilEachMoveIsMadeThenIsSavedAndNotShownAgain()
         {
-            Device device = StartAndSkipGameIntro();
-            device.Execute("click ButtonPlay");
-            device.Wait(4f);
-            device.Execute("click levelSelectButton_0");
-            device.Wait(4f);
+            Device device = OpenLevelOne();
             // The first step points at the cell the fox should walk to, and stays until it gets there.
             Assert.Single(Hands());
             Assert.Equal(new Vector2(6f, 1f), (Vector2)Hands()[0].transform.position);
@@ -95,11 +102,7 @@ namespace Flipper.Tests
         [Fact]
         public void QuittingLevelOneDropsTheTutorialHandInTheFrameItsTutorialGoes()
         {
-            Device device = StartAndSkipGameIntro();
-            device.Execute("click ButtonPlay");
-            device.Wait(4f);
-            device.Execute("click levelSelectButton_0");
-            device.Wait(4f);
+            Device device = OpenLevelOne();
             Assert.Single(Hands());
             device.Execute("click ButtonMenu");
             device.Wait(1f);
