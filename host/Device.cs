@@ -110,9 +110,14 @@ namespace Flipper.Host
                     case "click":
                         string name = string.Join(" ", words, 1, words.Length - 1);
                         Button button = UIInput.Named(name);
-                        bool reached = button != null && UIInput.Reaches(button);
-                        output.WriteLine(button == null ? "no active button " + name : reached ? "clicked " + name : Unreached(name, button));
-                        if (reached) Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
+                        if (button == null || !UIInput.Reaches(button))
+                        {
+                            output.WriteLine(button == null ? "no active button " + name : Unreached(name, button));
+                            break;
+                        }
+                        UIInput.LastPressed = null;
+                        Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
+                        output.WriteLine(UIInput.LastPressed == button ? "clicked " + name : "the tap missed " + name + " (it moved or changed during the tap)");
                         break;
                     case "sounds":
                         output.WriteLine("sounds: " + string.Join(", ", sounds));

@@ -23,6 +23,7 @@ namespace Flipper.Tests
         {
             StartScene.Build();
             Engine.Run(4f);
+            SkipGameIntro();
             Assert.True(UIInput.Click("ButtonPlay"));
             Engine.Run(4f);
             SaveGameManager.Active.CurrentCoinAmount = coins;

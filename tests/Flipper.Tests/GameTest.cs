@@ -4,7 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Briteto;
+using Flipper.Host;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The game keeps singletons, so tests run one at a time.
@@ -61,6 +63,23 @@ namespace Flipper.Tests
                 Thread.Sleep(1);
             }
             return true;
+        }
+
+        /// <summary>Taps a button as soon as a tap at its centre reaches it (as a player waits for a screen to come in),
+        /// within the seconds of game time given; says whether it was pressed.</summary>
+        protected static bool ClickWhenReached(string buttonName, float seconds = 30f)
+        {
+            bool clicked = false;
+            return RunUntil(() => clicked = clicked || UIInput.Click(buttonName), seconds);
+        }
+
+        /// <summary>Skips a first launch's game intro, which plays over world select from about 3.5 s in, by a held touch
+        /// (as a player does); world select's buttons have slid in after it.</summary>
+        protected static void SkipGameIntro()
+        {
+            Device device = new Device(TextWriter.Null);
+            device.Execute("hold 960 540 1");
+            device.Wait(1f);
         }
 
         public void Dispose()

@@ -70,6 +70,7 @@ namespace Flipper.Tests
             Environment.SetEnvironmentVariable("UNITY_SYSTEM_LANGUAGE", "French");
             StartScene.Build();
             Engine.Run(4f);
+            SkipGameIntro();
             Assert.True(UIInput.Click("ButtonNextWorld"));
             Engine.Run(2f);
             Assert.Equal("Pics glacés", UI.Instance.ScreenWorldSelect.worldText.text);

@@ -97,27 +97,25 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void TheRestoreMessageJoinsTheQueueBehindANewsMessageAndKeepsLastMsgID()
+        public void TheRestoreMessageAfterANewsMessageKeepsLastMsgID()
         {
             using MessagesServer server = Serve("[{\"id\": 5, \"heading\": \"Welcome\", \"body\": \"World 2 is out\"}]");
             using Setting url = new Setting(BritetoMessageManager.MESSAGES_URL_ENVIRONMENT_VARIABLE, server.Url);
             StartScene.Build();
             Engine.Run(4f);
+            SkipGameIntro();
             Launch();
             BritetoMessagePopup news = Shown(server, 1);
             Assert.Equal("Welcome", news.Heading.text);
-
-            // On to world select, whose menu has the restore button, while the news message is still up.
-            Engine.Run(3f);
-            Assert.True(UIInput.Click("ButtonWorldSelect"));
-            Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
-            Engine.Run(3f);
-            Assert.True(UIInput.Click("ButtonMenu"));
-            Assert.True(UIInput.Click("ButtonRestoreTransactions"));
-            Engine.Run(0.5f);
-            Assert.Same(news, Shown(server, 1));
+            // The message covers the screen until it is closed.
+            Assert.False(UIInput.Click("ButtonWorldSelect"));
             Assert.True(UIInput.Click(news.ButtonOK));
-            Engine.Run(0.5f);
+
+            // On to world select, whose menu has the restore button.
+            Assert.True(ClickWhenReached("ButtonWorldSelect"));
+            Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
+            Assert.True(ClickWhenReached("ButtonMenu"));
+            Assert.True(ClickWhenReached("ButtonRestoreTransactions"));
             BritetoMessagePopup restore = Shown(server, 1);
             Assert.Equal("Restore Purchases", restore.Heading.text);
             Assert.True(UIInput.Click(restore.ButtonOK));

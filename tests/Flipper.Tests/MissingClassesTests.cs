@@ -20,7 +20,7 @@ namespace Flipper.Tests
         public void BadgeShineEndsOnItsLastKeyframeAndCallsOnComplete()
         {
             Spawn("LibContent/Managers/TransitionManager");
-            UILevelSelectButton button = Spawn("Screens/LevelSelectButton").GetComponent<UILevelSelectButton>();
+            UILevelSelectButton button = Spawn("Screens/LevelSelectButton").GetComponentInChildren<UILevelSelectButton>();
             button.State = UILevelSelectButton.AvailableState.Unlocked;
             button.RefreshDisplay();
             UILevelSelectButtonBadge badge = button.LevelCompleteBadge;

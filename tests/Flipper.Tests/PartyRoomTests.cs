@@ -42,7 +42,7 @@ namespace Flipper.Tests
 
         static PartyRoom EnterRoom(string button)
         {
-            Assert.True(UIInput.Click(button));
+            Assert.True(ClickWhenReached(button));
             Assert.True(RunUntil(() => Game.PartyRoom != null && Game.State == FlipperManager.GameState.PARTYROOM));
             Engine.Run(4f);
             return Game.PartyRoom;
@@ -53,7 +53,7 @@ namespace Flipper.Tests
         {
             LevelSelect();
             Played(false, 1, 2, 3, 4);
-            Assert.True(UIInput.Click("levelSelectButton_4"));
+            Assert.True(ClickWhenReached("levelSelectButton_4"));
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Game.PlayerCharacter.State == Character.CharacterState.IDLE));
             Engine.Run(3.5f);
             Assert.Equal("World_01/World_01_Level_005", Game.CurrentLevelName);

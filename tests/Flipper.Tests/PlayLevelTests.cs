@@ -24,8 +24,7 @@ namespace Flipper.Tests
             PlayerPrefs.Save();
             StartScene.Build();
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
-            Engine.Run(3f);
-            Assert.True(UIInput.Click("levelSelectButton_" + (level - 1)));
+            Assert.True(ClickWhenReached("levelSelectButton_" + (level - 1)));
             Playing();
         }
 
@@ -81,10 +80,10 @@ namespace Flipper.Tests
             Assert.Equal(1, level.CoinsCollected);
             Assert.Equal(301, saved.CurrentCoinAmount);
 
-            Assert.True(UIInput.Click("BtnQuit"));
+            Assert.True(ClickWhenReached("BtnQuit"));
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
             Engine.Run(3f);
-            UILevelSelectButton button = GameObject.Find("levelSelectButton_0").GetComponent<UILevelSelectButton>();
+            UILevelSelectButton button = GameObject.Find("levelSelectButton_0").GetComponentInChildren<UILevelSelectButton>();
             Assert.Equal(UILevelSelectButton.AvailableState.Perfect, button.State);
             Assert.True(button.LevelCompleted);
             Assert.Empty(Errors);
@@ -102,8 +101,10 @@ namespace Flipper.Tests
             RateThisApp prompt = PostGame.rateThisAppController;
             Assert.True(prompt.gameObject.activeSelf);
             Assert.Equal("Please take a moment to rate it. Thank you for your support!", prompt.messageBody.text);
-            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" },
-                Array.ConvertAll(new[] { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline }, button => button.GetComponentInChildren<Text>().text));
+            Button[] answers = { prompt.buttonRate, prompt.buttonRemind, prompt.buttonDecline };
+            Assert.Equal(new[] { "Rate now", "Remind me later", "No thanks" }, Array.ConvertAll(answers, button => button.GetComponentInChildren<Text>().text));
+            // Each answer takes a tap while the prompt shows.
+            Assert.True(Array.TrueForAll(answers, UIInput.Reaches));
 
             Assert.True(UIInput.Click("ButtonRate"));
             Assert.True(SaveGameManager.Active.HasRatedApp);
@@ -129,7 +130,7 @@ namespace Flipper.Tests
             Assert.False(level.FlipParBeaten);
             Assert.Equal(3, level.FlipAmount);
 
-            Assert.True(UIInput.Click("BtnRestart"));
+            Assert.True(ClickWhenReached("BtnRestart"));
             Playing();
             Assert.Equal(0, Game.CurrentLevel.CurrentFlips);
             Flip(3, 2, "right");
@@ -154,7 +155,7 @@ namespace Flipper.Tests
             Assert.True(level.AllCoinsCollected);
             Assert.Equal(2, level.CoinsCollected);
 
-            Assert.True(UIInput.Click("BtnRestart"));
+            Assert.True(ClickWhenReached("BtnRestart"));
             Playing();
             int coins = SaveGameManager.Active.CurrentCoinAmount;
             Finish(9);

@@ -32,6 +32,7 @@ namespace Flipper.Tests
             StartScene.Build();
             Assert.True(RunUntilAnswered(() => FlipperManager.Instance.State == FlipperManager.GameState.WORLDSELECT));
             Engine.Run(3f);
+            SkipGameIntro();
             Assert.True(UIInput.Click("ButtonNextWorld"));
             Engine.Run(2f);
             Assert.Equal(Theme.World_01, FlipperManager.Instance.CurrentLevelTheme);
@@ -64,12 +65,13 @@ namespace Flipper.Tests
             FlipperIAPManager.Instance.PurchaseCustomisationItem(DeluxeSet, bought => setBought = bought);
             Assert.True(RunUntilAnswered(() => setBought.HasValue));
             Assert.False(setBought.Value);
+            Assert.True(ClickWhenReached("ButtonFailed"));
             Assert.False(SaveGameManager.Active.Collectables.IsItemSetUnlocked("set_005", false));
             Assert.Empty(validation.ReceivedProductIDs);
 
             GoogleIABTestControls.SetPays(true);
             validation.AcceptReceipts(true);
-            Assert.True(UIInput.Click("ButtonPurchaseWorld"));
+            Assert.True(ClickWhenReached("ButtonPurchaseWorld"));
             Assert.True(RunUntilAnswered(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
             Assert.True(ScreenSays("Purchase Successful"));
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
@@ -95,8 +97,8 @@ namespace Flipper.Tests
             Assert.True(UIInput.Click("ButtonFailed"));
 
             validation.AcceptReceipts(true);
-            Assert.True(UIInput.Click("ButtonMenu"));
-            Assert.True(UIInput.Click("ButtonRestoreTransactions"));
+            Assert.True(ClickWhenReached("ButtonMenu"));
+            Assert.True(ClickWhenReached("ButtonRestoreTransactions"));
             Assert.True(RunUntilAnswered(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
             Assert.Equal(new[] { World1, World1 }, validation.ReceivedProductIDs);
@@ -138,7 +140,8 @@ namespace Flipper.Tests
 
                 // World_02 is bought while World_01's purchase still runs: refused once its screen is in
                 // (paid, it would wait for its validation as World_01's does).
-                Assert.True(UIInput.Click("ButtonNextWorld"));
+                Assert.True(UIInput.Click("ButtonFailed"));
+                Assert.True(ClickWhenReached("ButtonNextWorld"));
                 Engine.Run(2f);
                 Assert.True(UIInput.Click("ButtonPurchaseWorld"));
                 Engine.Run(0.5f);

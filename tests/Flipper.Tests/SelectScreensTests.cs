@@ -26,7 +26,7 @@ namespace Flipper.Tests
         static UILevelSelectButton Level(int number)
         {
             GameObject button = GameObject.Find("levelSelectButton_" + (number - 1));
-            return button == null ? null : button.GetComponent<UILevelSelectButton>();
+            return button == null ? null : button.GetComponentInChildren<UILevelSelectButton>();
         }
 
         /// <summary>A level as the game saves it at the end of a play.</summary>
@@ -73,10 +73,11 @@ namespace Flipper.Tests
 
             Assert.Empty(Errors);
 
-            // Level 6 is behind an ad: the ad's reward unlocks it in the save and the game goes on to load it.
-            Assert.True(UIInput.Click("levelSelectButton_5"));
-            Assert.True(RunUntil(() => SaveGameManager.Active.GetLevelData(Theme.World_01, 6) != null, 10f));
-            Assert.Equal(6, FlipperManager.Instance.LevelNumber);
+            // Level 7 (its button in the row of the page arrows) is behind an ad: the ad's reward unlocks it in the
+            // save and the game goes on to load it.
+            Assert.True(UIInput.Click("levelSelectButton_6"));
+            Assert.True(RunUntil(() => SaveGameManager.Active.GetLevelData(Theme.World_01, 7) != null, 10f));
+            Assert.Equal(7, FlipperManager.Instance.LevelNumber);
             Assert.True(RunUntil(() => FlipperManager.Instance.State == FlipperManager.GameState.GAME, 10f));
 
             Engine.Quit();
@@ -84,9 +85,9 @@ namespace Flipper.Tests
             StartScene.Build();
             Assert.True(InState(FlipperManager.GameState.LEVELSELECT));
             Assert.Equal(Theme.World_01, FlipperManager.Instance.CurrentLevelTheme);
-            Assert.False(Level(6).ViewAdImage.enabled);
-            Assert.True(Level(6).Button.interactable);
-            Assert.True(Level(7).ViewAdImage.enabled);
+            Assert.False(Level(7).ViewAdImage.enabled);
+            Assert.True(Level(7).Button.interactable);
+            Assert.True(Level(6).ViewAdImage.enabled);
             Assert.False(Level(9).Button.interactable);
             Assert.Empty(Errors);
         }

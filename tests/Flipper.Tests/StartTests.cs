@@ -27,6 +27,7 @@ namespace Flipper.Tests
         {
             StartScene.Build();
             Assert.Equal(new[] { FlipperManager.GameState.LOADING, FlipperManager.GameState.WORLDSELECT }, Run(4f));
+            SkipGameIntro();
 
             Assert.True(UIInput.Click("ButtonPlay"));
             Run(4f);

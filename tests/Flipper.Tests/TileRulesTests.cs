@@ -27,13 +27,15 @@ namespace Flipper.Tests
             PlayerPrefs.Save();
             StartScene.Build();
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
-            // A world's first visit plays its intro; the level buttons come after it.
+            // A world's first visit plays its intro; the level buttons come after it and take no tap before.
+            Assert.True(RunUntil(() => UnityEngine.Object.FindObjectOfType<SkipFingerDisplay>() != null));
+            Engine.Run(1f);
+            Assert.False(UIInput.Click("levelSelectButton_0"));
             Assert.True(RunUntil(() => SaveGameManager.Active.GetWorldIntroPlayed((FlipperLevelManager.LevelTheme)world), 20f));
             for (int n = 1; n < level; n++)
                 SaveGameManager.Active.SaveLevelData((FlipperLevelManager.LevelTheme)world, n, new LevelSaveData(n, true, false, false, 10, 3, 0));
             UI.Instance.ScreenLevelSelect.UpdateLevelSelect((FlipperLevelManager.LevelTheme)world);
-            Engine.Run(1f);
-            Assert.True(UIInput.Click("levelSelectButton_" + (level - 1)));
+            Assert.True(ClickWhenReached("levelSelectButton_" + (level - 1)));
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Fox.State == State.IDLE), Game.State + " " + Fox.State + " " + string.Join("\n", Errors));
             Assert.Equal("World_0" + world + "/World_0" + world + "_Level_" + level.ToString("D3"), Game.CurrentLevelName);
             // A first touch (a poke at the fox) ends the level's intro close-up, and the camera settles.

@@ -114,16 +114,17 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void WorldTwoIntroPlaysInFullAfterTheWorldArrowsWerePressedDuringTheGameIntro()
+        public void WorldTwoIntroPlaysInFullAfterTheWorldsWereSwipedDuringTheGameIntro()
         {
             Device device = Start();
             // The fox enters each world it is turned to, which asks its animator for a reset it is already in.
-            Assert.True(UIInput.Click("ButtonNextWorld"));
+            device.Execute("drag 1400 500 500 500");
             device.Wait(2f);
-            Assert.True(UIInput.Click("ButtonNextWorld"));
+            device.Execute("drag 1400 500 500 500");
+            Assert.Equal(FlipperLevelManager.LevelTheme.World_02, FlipperManager.Instance.CurrentLevelTheme);
             Assert.True(RunUntil(() => SaveGameManager.Active.GameIntroCutscenePlayed, 15f));
             device.Wait(2f);
-            device.Execute("click ButtonPlay");
+            Assert.True(UIInput.Click("ButtonPlay"));
             Assert.True(RunUntil(Skippable, 5f));
             device.Wait(6f);
             Assert.True(Skippable());

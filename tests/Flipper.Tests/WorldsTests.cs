@@ -20,8 +20,7 @@ namespace Flipper.Tests
             PlayerPrefs.Save();
             StartScene.Build();
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
-            Engine.Run(3f);
-            Assert.True(UIInput.Click("levelSelectButton_0"));
+            Assert.True(ClickWhenReached("levelSelectButton_0"));
             Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME));
             Engine.Run(8f);
 

@@ -59,7 +59,7 @@ namespace UnityEngine.EventSystems
             if (current != this || currentInputModule == null || touches.Length == 0) return;
             if (touches[0].phase == TouchPhase.Began) pressed = UIInput.ButtonAt(touches[0].position);
             if (touches[0].phase != TouchPhase.Ended && touches[0].phase != TouchPhase.Canceled) return;
-            if (touches[0].phase == TouchPhase.Ended && pressed != null && UIInput.ButtonAt(touches[0].position) == pressed) UIInput.Click(pressed);
+            if (touches[0].phase == TouchPhase.Ended && pressed != null && UIInput.ButtonAt(touches[0].position) == pressed) UIInput.Press(pressed);
             pressed = null;
         }
 

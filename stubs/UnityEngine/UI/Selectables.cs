@@ -79,36 +79,38 @@ namespace UnityEngine.UI
     public static class UIInput
     {
         /// <summary>
-        /// Clicks the first button that a tap could reach with this GameObject name (or a name path
-        /// ending in it, "ScreenMenu/ButtonPlay"): active in the hierarchy, enabled, interactable, under
-        /// an enabled canvas, with no CanvasGroup above it refusing interaction or raycasts. Its onClick
-        /// runs (an exception in it is logged, as Unity's event system does). Failing a button of that
-        /// name, a tap on an active object of that name inside a button (its picture) clicks the button.
-        /// False when none is found.
+        /// Clicks the button of this GameObject name (or a name path ending in it, "ScreenMenu/ButtonPlay"; see Named)
+        /// as a tap at its centre would. False when no tap there reaches it.
         /// </summary>
         public static bool Click(string buttonName)
         {
-            foreach (Button button in ClickableButtons())
-                if (NameMatches(button.transform, buttonName)) return Click(button);
-            foreach (Button button in ClickableButtons())
-                foreach (Transform part in button.GetComponentsInChildren<Transform>())
-                    if (NameMatches(part, buttonName)) return Click(button);
-            return false;
+            return Click(Named(buttonName));
         }
 
-        /// <summary>Clicks the given button if a tap could reach it.</summary>
+        /// <summary>Clicks the given button as a tap at its centre would: only when that tap reaches it.</summary>
         public static bool Click(Button button)
         {
-            if (!IsClickable(button)) return false;
+            return button != null && Reaches(button) && Press(button);
+        }
+
+        /// <summary>The button that a tap last pressed (a caller may clear it to see whether the next one does).</summary>
+        public static Button LastPressed { get; set; }
+
+        /// <summary>What a completed tap on a button does: its onClick runs (an exception in it is logged, as Unity's
+        /// event system does) when it is active and interactable.</summary>
+        internal static bool Press(Button button)
+        {
+            bool pressed = true;
             try
             {
-                return button.Press();
+                pressed = button.Press();
             }
             catch (Exception e)
             {
                 Debug.LogException(e);
-                return true;
             }
+            if (pressed) LastPressed = button;
+            return pressed;
         }
 
         /// <summary>The names of the buttons that a tap at their centre reaches now, in scene order.</summary>
@@ -116,14 +118,14 @@ namespace UnityEngine.UI
         {
             List<string> names = new List<string>();
             foreach (Button button in ClickableButtons())
-                if (Reaches(button)) names.Add(button.name);
+                if (Reaches(button)) names.Add(Holder(button).name);
             return names.ToArray();
         }
 
         /// <summary>
-        /// The active button of this name (or a name path ending in it) that a tap at its centre reaches, else the
-        /// first one of the name; failing a button of that name, the same of the buttons holding a part of that name
-        /// (their picture). Null when there is none.
+        /// The active button of this name (or a name path ending in it; a button in a layout cell goes by the cell's
+        /// name) that a tap at its centre reaches, else the first one of the name; failing a button of that name, the
+        /// same of the buttons holding a part of that name (their picture). Null when there is none.
         /// </summary>
         public static Button Named(string buttonName)
         {
@@ -132,7 +134,7 @@ namespace UnityEngine.UI
                 Button found = null;
                 foreach (Button button in Object.FindObjectsOfType<Button>())
                 {
-                    if (!NameMatches(button.transform, buttonName) && (!part || !Array.Exists(button.GetComponentsInChildren<Transform>(), t => NameMatches(t, buttonName)))) continue;
+                    if (!NameMatches(Holder(button), buttonName) && (!part || !Array.Exists(button.GetComponentsInChildren<Transform>(), t => NameMatches(t, buttonName)))) continue;
                     if (Reaches(button)) return button;
                     if (found == null) found = button;
                 }
@@ -180,6 +182,13 @@ namespace UnityEngine.UI
         {
             foreach (Button button in Object.FindObjectsOfType<Button>())
                 if (IsClickable(button)) yield return button;
+        }
+
+        /// <summary>The object a button goes by: the cell a layout group places it in (a level button), else its own.</summary>
+        static Transform Holder(Button button)
+        {
+            Transform cell = button.transform.parent;
+            return cell != null && cell.parent != null && cell.parent.GetComponent<LayoutGroup>() != null ? cell : button.transform;
         }
 
         static bool IsClickable(Button button)
