@@ -115,8 +115,9 @@ namespace Flipper.Host
                             output.WriteLine(button == null ? "no active button " + name : Unreached(name, button));
                             break;
                         }
+                        Vector2 buttonCentre = UIInput.Centre(button);
                         UIInput.LastPressed = null;
-                        Touch(UIInput.Centre(button), UIInput.Centre(button), TapFrames * Engine.FrameStep);
+                        Touch(buttonCentre, buttonCentre, TapFrames * Engine.FrameStep);
                         output.WriteLine(UIInput.LastPressed == button ? "clicked " + name : "the tap missed " + name + " (it moved or changed during the tap)");
                         break;
                     case "sounds":

@@ -22,8 +22,7 @@ namespace Flipper.Tests
         {
             Device device = Start();
             Assert.NotNull(Object.FindObjectOfType<FlipperCutscene>());
-            device.Execute("hold 960 540 1");
-            device.Wait(1f);
+            SkipGameIntro();
             Assert.Null(Object.FindObjectOfType<FlipperCutscene>());
             return device;
         }

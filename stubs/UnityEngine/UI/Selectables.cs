@@ -90,7 +90,7 @@ namespace UnityEngine.UI
         /// <summary>Clicks the given button as a tap at its centre would: only when that tap reaches it.</summary>
         public static bool Click(Button button)
         {
-            return button != null && Reaches(button) && Press(button);
+            return Reaches(button) && Press(button);
         }
 
         /// <summary>The button that a tap last pressed (a caller may clear it to see whether the next one does).</summary>
