@@ -13,7 +13,7 @@ namespace Briteto {
             int maxAllowedQualityLevel = Mathf.Max(minQuality, 0);
 
             //	Start from the middle of the allowed range.
-            int newQualLevel = Mathf.CeilToInt(defaultMaxQualityLevel / 2f);
+            int newQualLevel = Mathf.CeilToInt((maxAllowedQualityLevel + defaultMaxQualityLevel) / 2f);
 
             //	Adjust dynamic range based on device DPI 
             float deviceDPI = Screen.dpi;

@@ -3,6 +3,7 @@ namespace Briteto
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.Linq;
     using System.Text.RegularExpressions;
     using System.Reflection;
@@ -58,7 +59,9 @@ namespace Briteto
                 }
             }
 
-            return stringData;
+            // Null rows are left out: a blank line, or the empty last line after a final line
+            // break, is no row.
+            return stringData.Where(row => row != null).ToArray();
         }
 
         protected static string[] SplitCSVLine(string line)
@@ -126,9 +129,9 @@ namespace Briteto
 
                     for (int i = 0; i < propertyCount; i++)
                     {
-                        // Convert.ChangeType uses the current culture. An empty cell for a numeric
-                        // property throws FormatException.
-                        properties[i].SetValue(dataObject, Convert.ChangeType(rowData[i], properties[i].PropertyType), null);
+                        // Values are read in the invariant culture (a '.' decimal point), whatever the
+                        // device's locale. An empty cell for a numeric property throws FormatException.
+                        properties[i].SetValue(dataObject, Convert.ChangeType(rowData[i], properties[i].PropertyType, CultureInfo.InvariantCulture), null);
                     }
 
                     data[row - HeaderRowCount] = dataObject;
@@ -227,7 +230,7 @@ namespace Briteto
 
                     for (int i = 0; i < propertyCount; i++)
                     {
-                        properties[i].SetValue(dataObject, Convert.ChangeType(rowData[i], properties[i].PropertyType), null);
+                        properties[i].SetValue(dataObject, Convert.ChangeType(rowData[i], properties[i].PropertyType, CultureInfo.InvariantCulture), null);
                     }
 
                     // Dictionary.Add throws on a duplicate key. The cast unboxes, so TKey must be

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
+using Newtonsoft.Json.Serialization;
 
 namespace Briteto
 {
@@ -109,7 +112,8 @@ namespace Briteto
 
                     JsonSerializerSettings jSetions = new JsonSerializerSettings()
                     {
-                        TypeNameHandling = TypeNameHandling.All
+                        TypeNameHandling = TypeNameHandling.All,
+                        SerializationBinder = new GameTypesBinder()
                     };
 
                     objectToDeserialise = JsonConvert.DeserializeObject<T>(fileString, jSetions);
@@ -121,6 +125,37 @@ namespace Briteto
             }
 
             return objectToDeserialise;
+        }
+
+        /// <summary>
+        /// Resolves only the types that the game's own files name: the game's classes, and arrays,
+        /// lists and dictionaries of them or of built-in values. Any other type name is refused.
+        /// </summary>
+        private class GameTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsGameType(type))
+                {
+                    throw new JsonSerializationException("Type '" + typeName + ", " + assemblyName + "' is not a type of the game's files.");
+                }
+                return type;
+            }
+
+            private static bool IsGameType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsGameType(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    Type definition = type.GetGenericTypeDefinition();
+                    return (definition == typeof(List<>) || definition == typeof(Dictionary<,>)) && type.GetGenericArguments().All(IsGameType);
+                }
+                return type.Assembly == typeof(FlipperSerializer).Assembly || type.IsPrimitive || type == typeof(string);
+            }
         }
 
         public static byte[] GetByteArrayFromFileStream(FileStream fileStream)

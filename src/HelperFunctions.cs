@@ -35,7 +35,7 @@ namespace Briteto
                 for (int j = 0; j < array[i].Length - 1; j++)
                 {
                     int first = Random.Range(0, array.Length);
-                    int second = Random.Range(0, array[i].Length);
+                    int second = Random.Range(0, array[first].Length);
 
                     T temp = array[i][j];
                     array[i][j] = array[first][second];
@@ -189,7 +189,8 @@ namespace Briteto
             int transformLength = points.Length - 1;
             float posIndex = t * transformLength;
             
-            int a = Mathf.FloorToInt(posIndex);
+            // At the end (t = 1) the last segment is taken at its end.
+            int a = Mathf.Min(Mathf.FloorToInt(posIndex), transformLength - 1);
             t = posIndex - a;
 
             float t2 = t * t;
@@ -206,7 +207,7 @@ namespace Briteto
             int transformLength = points.Length - 1;
             float posIndex = t * transformLength;
             
-            int a = Mathf.FloorToInt(posIndex);
+            int a = Mathf.Min(Mathf.FloorToInt(posIndex), transformLength - 1);
             t = posIndex - a;
 
             float t2 = t * t;
@@ -601,7 +602,8 @@ namespace Briteto
 
         public static int RandomNoRepeat(int minValue, int maxValue, int previousValue)
         {
-            if (minValue == maxValue)
+            // A range of one value (max is excluded) can only repeat it.
+            if (Mathf.Abs(maxValue - minValue) <= 1)
             {
                 return minValue;
             }

@@ -136,8 +136,8 @@ namespace Briteto {
             // Start at one to ignore the 'key' header.
             for (int i = 1; i < max; ++i) {
                 fields = SplitCSVLine(lines[i]);
-                // A blank line yields no fields and is skipped. Every other row needs a field at
-                // languageIndex.
+                // A blank line yields no fields and is skipped. A row that ends before languageIndex
+                // (its last cells empty) gives an empty text.
                 if (fields.Length > 0) {
                     // Lowercase the key to support case insensitivity when retrieving the key. Some keys are
                     // generated uppercase keys.
@@ -145,7 +145,7 @@ namespace Briteto {
                     // The first row for a key wins. Later rows whose key matches after lowercasing
                     // are ignored.
                     if (!retval.ContainsKey(key)) {
-                        retval.Add(key, fields[languageIndex]);
+                        retval.Add(key, languageIndex < fields.Length ? fields[languageIndex] : string.Empty);
                     }
                 }
             }

@@ -37,7 +37,7 @@ namespace Briteto {
 					Create ();
 				}
 			} else {
-				profileIndex = -1;
+				ActiveProfileIndex = -1;
 			}
 		}
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Briteto;
 using UnityEngine;
 using UnityEngine.UI;
@@ -51,7 +53,21 @@ namespace Flipper.Tests
             Assert.Contains(seen, p => Vector3.Distance(p, path[1]) < 1e-4f);
             Assert.Equal(path[2], coin.transform.position);
             Assert.True(arrived);
+            Assert.Equal(path[2], HelperFunctions.GetPointOnSpline(1f, path, tangents));
+            Assert.Equal(Vector3.down, HelperFunctions.GetTangentOnSpline(1f, path, tangents));
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ARandomPickFromOneValueGivesItAndAShuffleKeepsRowsOfDifferentLengths()
+        {
+            Task<int> pick = Task.Run(() => HelperFunctions.RandomNoRepeat(2, 3, 2));
+            Assert.True(pick.Wait(1000));
+            Assert.Equal(2, pick.Result);
+
+            int[][] rows = { Enumerable.Range(0, 40).ToArray(), new[] { 40 } };
+            HelperFunctions.ShuffleJaggedArray(ref rows);
+            Assert.Equal(Enumerable.Range(0, 41), rows.SelectMany(row => row).OrderBy(value => value));
         }
 
         [Fact]

@@ -1,5 +1,7 @@
 using System.IO;
+using System.Text;
 using Briteto;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -41,6 +43,13 @@ namespace Flipper.Tests
             SaveGameManager.Initialise();
             SaveGameManager.SetActiveProfile(0);
             Assert.Equal(0, SaveGameManager.Active.CurrentCoinAmount);
+        }
+
+        [Fact]
+        public void AFileNamingATypeOutsideTheGameIsRefused()
+        {
+            byte[] file = Encoding.UTF8.GetBytes("{\"$type\":\"System.Diagnostics.Process, System.Diagnostics.Process\"}");
+            Assert.Throws<JsonSerializationException>(() => FlipperSerializer.DeserializePolymorphism<object>(file));
         }
 
         [Fact]

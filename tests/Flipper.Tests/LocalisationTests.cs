@@ -1,5 +1,8 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
 using Briteto;
 using Flipper.Host;
 using UnityEngine;
@@ -85,8 +88,22 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void ARowEndingBeforeItsLanguageCellGivesAnEmptyText()
+        {
+            MethodInfo readCsv = typeof(LocalisationManager).GetMethod("ReadCSV", BindingFlags.NonPublic | BindingFlags.Static);
+            string csv = "id,en_us,fr\r\nhud_play,Play,Jouer\r\nhud_new,New,\r\n";
+            Dictionary<string, string> table = (Dictionary<string, string>)readCsv.Invoke(null, new object[] { csv, "fr" });
+            Assert.Equal("Jouer", table["hud_play"]);
+            Assert.Equal("", table["hud_new"]);
+        }
+
+        /// <summary>The table ends with a line break, as the game's tables ship, and loads on a device whose
+        /// locale writes a decimal comma.</summary>
+        [Fact]
         public void DatatablesReadTypedRowsFromACsv()
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             Datatable<Item> table = new Datatable<Item>();
             Load(table.LoadCoroutine("Tests/Items"));
             Assert.Equal(2, table.GetRecordCount());
@@ -100,6 +117,7 @@ namespace Flipper.Tests
             Assert.Equal("Hat", keyed.GetRecordByKey(7).Name);
             Assert.Equal(1.5f, keyed.GetRecordByKey(7).Scale);
             Assert.Null(keyed.GetRecordByKeyUnchecked(8));
+            CultureInfo.CurrentCulture = culture;
         }
     }
 }
