@@ -48,9 +48,9 @@ namespace Briteto {
 
 			// Time left for bounces after all the delays; for example 3 - 0.15 * 2 = 2.7 s, split
 			// into 1.35 s per bounce.
-			float undelayedTime = TimeOutDuration - (DelayBetweenBounces * LoopsPerDuration);
-			float singleDuration = undelayedTime / (float)LoopsPerDuration;
-			// A fractional loop count is truncated here but still used as the divisor above.
+			float undelayedTime = TimeOutDuration - (DelayBetweenBounces * (int)LoopsPerDuration);
+			float singleDuration = undelayedTime / (int)LoopsPerDuration;
+			// A fractional loop count is truncated, here as in the durations above.
 			int loopAmount = (int)LoopsPerDuration;
 			while(loopAmount > 0) {
 				yield return FlipperEffectManager.Bounce(this, BounceObject, BounceIntensity, singleDuration);

@@ -29,6 +29,9 @@ public class CharacterBrain : MonoBehaviour {
     // Timer to wait for before we walk around
     private float idleTimer;
 
+    // Whether Start has recorded the start position
+    private bool started;
+
     /// <summary>
     /// Cache references to local stuff
     /// </summary>
@@ -43,6 +46,7 @@ public class CharacterBrain : MonoBehaviour {
     /// </summary>
     private void Start() {
         startLocalPosition = myTransform.localPosition;
+        started = true;
         FindWanderPoint();
     }
 
@@ -61,7 +65,13 @@ public class CharacterBrain : MonoBehaviour {
     }
 
     public void OnEnable() {
-        FindWanderPoint();
+        // The first activation comes before Start has recorded the start position, so Start picks
+        // the first destination. Walking resumes at once, so the idle timer is cleared for the
+        // arrival check to run.
+        if (started) {
+            idleTimer = 0f;
+            FindWanderPoint();
+        }
     }
 
     public void OnDisable() {

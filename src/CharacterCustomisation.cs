@@ -318,7 +318,9 @@ namespace Briteto
 			yield return resourceAsset;
 
 			// The old item is destroyed only after the load has finished, so it stays visible
-			// while the new one loads.
+			// while the new one loads; it is read from the slot then, since an equip that finished
+			// meanwhile has replaced the one passed in.
+			oldItem = customisationItems[(int)category] as GameObject;
 			if ( oldItem != null )
 			{
 				Destroy( oldItem );

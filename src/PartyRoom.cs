@@ -100,20 +100,20 @@ namespace Briteto {
 			}
 
 			bool[] items = SaveGameManager.Active.GetPartyItemsUnlocked(flipperManager.CurrentLevelTheme);
-			// A mismatch is only logged; if items is shorter than partyProps, the loop below
-			// indexes past its end.
+			// A mismatch is only logged; a prop past the end of items counts as locked.
 			if(partyProps.Length != items.Length) {
 				TDebug.LogError("Lengths of saved party props does not match available party props!");
 			}
 
 			for(int i = 0; i < partyProps.Length; ++i) {
+				bool unlocked = i < items.Length && items[i];
 				// check for a false member of the unlocked item list and if found turn off party mode
-				if(!items[i]) {
+				if(!unlocked) {
 					showParty = false;
 				}
 
 				// don't turn on any already unlocked props
-				partyProps[i].SetActive(items[i] && i != itemToUnlock);
+				partyProps[i].SetActive(unlocked && i != itemToUnlock);
 			}
 
 			if(showParty) {

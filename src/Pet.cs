@@ -93,10 +93,11 @@ namespace Briteto {
 					}
 				} else if (Vector3.Distance (myTransform.position, destination) < 0.1f) {
 					if (CallbackAtDestination != null) {
-						// Cleared after the call so it fires once; a callback that sets a new one
-						// is overwritten here.
-						CallbackAtDestination (this);
+						// Cleared before the call so it fires once; a callback that sets a new one
+						// keeps it.
+						CallbackOnArrival callback = CallbackAtDestination;
 						CallbackAtDestination = null;
+						callback (this);
 					} else {
 						GetDestination ();
 					}
@@ -112,9 +113,8 @@ namespace Briteto {
 
 			Vector3 direction = (target - myTransform.position).normalized;
 
-			// flutterFreq never advances with time, so this is a constant per destination, giving
-			// a fixed vertical bias rather than an oscillation.
-			float flutter = Mathf.Sin (flutterFreq * 2 * Mathf.PI);
+			// Oscillates flutterFreq times a second.
+			float flutter = Mathf.Sin (flutterFreq * 2 * Mathf.PI * Time.time);
 
 			direction.y += flutterAmplitude * flutter * Time.deltaTime;
 

@@ -45,7 +45,7 @@ namespace Briteto {
 			}
 
 			endCoroutine = false;
-			StartCoroutine(PlayCoroutine());
+			playCoroutine = StartCoroutine(PlayCoroutine());
 		}
 
 		/// <summary>
