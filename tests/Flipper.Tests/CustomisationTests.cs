@@ -70,7 +70,12 @@ namespace Flipper.Tests
             StartScene.Build();
             Engine.Run(4f);
             Assert.Equal(dressed, Outfit());
-            Assert.NotNull(FlipperManager.Instance.playerPet);
+            Pet pet = FlipperManager.Instance.playerPet;
+            Assert.NotNull(pet);
+            // An arrival callback that sends the pet on with its own callback: that one runs too.
+            bool arrived = false;
+            pet.SetDestination(new Vector3(2f, 2f, 0f), true, p => p.SetDestination(new Vector3(4f, 2f, 0f), true, q => arrived = true));
+            Assert.True(RunUntil(() => arrived, 3f));
             Assert.Empty(Errors);
         }
 

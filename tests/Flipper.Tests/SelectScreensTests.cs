@@ -185,5 +185,26 @@ namespace Flipper.Tests
             Assert.True(Level(1).Button.interactable);
             Assert.Empty(Errors);
         }
+
+        [Fact]
+        public void AWorldCharacterPicksItsWalkFromWhereItStandsAndWhenEnabledAgainWhileIdling()
+        {
+            StartScene.Build();
+            // A world character placed at x 20 facing right, told to wander no farther than where it stands.
+            GameObject penguin = UnityEngine.Object.Instantiate(Game.worldCharacterPrefabs[1], new Vector3(20f, 3f, 1f), Quaternion.Euler(0f, 90f, 0f));
+            penguin.GetComponent<CharacterBrain>().wanderRadius = 0f;
+            Animator animator = penguin.GetComponent<Animator>();
+            Engine.Frame();
+            // Its first walk is picked about where it stands: it has arrived and idles, with no turn latched.
+            Assert.False(animator.GetBool("turnAround"));
+            Assert.False(animator.GetBool("walk"));
+            // Enabled again while idling, it walks and checks its arrival at once.
+            penguin.SetActive(false);
+            penguin.SetActive(true);
+            Assert.True(animator.GetBool("walk"));
+            Engine.Frame();
+            Assert.False(animator.GetBool("walk"));
+            Assert.Empty(Errors);
+        }
     }
 }
