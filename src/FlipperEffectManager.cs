@@ -359,13 +359,13 @@ namespace Briteto
         public static Coroutine Hover(MonoBehaviour parent, GameObject gameObject, float height = 0.25f, float duration = 2, float delay = 0)
         {
             TransformData transformData = new TransformData();
-            // Hover points are local offsets from the parent's origin, not from the object's
-            // current position, because local is set to true and the points are absolute.
+            // Hover points are local positions from the object's local position at the call, as
+            // local is set to true and the points are absolute.
             transformData.points = new Vector3[]
             {
-                Vector3.zero,
-                Vector3.up * height,
-                Vector3.zero
+                gameObject.transform.localPosition,
+                gameObject.transform.localPosition + Vector3.up * height,
+                gameObject.transform.localPosition
             };
             transformData.duration = duration;
             transformData.playCount = 0;
@@ -1372,9 +1372,9 @@ namespace Briteto
             float t = 0;
             while (true)
             {
-                // The factor 2 means the fade ends in half of the duration given: duration 1
-                // reaches the target after 0.5 seconds.
-                t += 2 * Time.deltaTime / duration;
+                // The fade ends after the duration given: duration 1 reaches the target after 1
+                // second.
+                t += Time.deltaTime / duration;
                 if (t > 1)
                 {
                     t = 1;

@@ -13,9 +13,11 @@ namespace Briteto
         public void Start()
         {
             this.myTransform = this.transform;
-            // Start points the reference at this same transform, overwriting any value set in the
-            // Inspector.
-            this.staticTransformPosition = this.myTransform;
+            // With no transform set in the Inspector, the reference points at this same transform.
+            if (this.staticTransformPosition == null)
+            {
+                this.staticTransformPosition = this.myTransform;
+            }
         }
 
         public void LateUpdate()

@@ -66,10 +66,7 @@ namespace Briteto
         {
             animator.SetFloat(name, value);
         }
-        /// <summary>
-        /// Takes an int value, so fractional floats cannot be passed through this overload.
-        /// </summary>
-        public void SetFloat(int id, int value)
+        public void SetFloat(int id, float value)
         {
             animator.SetFloat(id, value);
         }

@@ -99,8 +99,9 @@ namespace Briteto.CIMED
 			public void SetData(byte[] data,int tileWidth,int tileHeight)
 			{
 				// set the tile map contents (Attributes should follow this tag):
-					uint uTileArrayWidth=m_uWidth/(uint)tileWidth;
-					uint uTileArrayHeigth=m_uHeight/(uint)tileHeight;
+					// A fraction of a tile counts as a tile, as CreateMesh counts them.
+					uint uTileArrayWidth=(m_uWidth+(uint)tileWidth-1)/(uint)tileWidth;
+					uint uTileArrayHeigth=(m_uHeight+(uint)tileHeight-1)/(uint)tileHeight;
 					// With no tile map, CreateMesh will throw when it reads this frame's tiles.
 					if((uTileArrayWidth!=0)&&(uTileArrayHeigth!=0))
 					{
@@ -918,9 +919,9 @@ namespace Briteto.CIMED
 
 								// Only this second stream is read and closed.
 								decompressedData=new DeflateStream(stream,CompressionMode.Decompress);
-								// A single Read call fills the buffer only as far as this stream
-								// returns in one pass, and its return value is not checked.
-								decompressedData.Read(outBytes,0,expectedLength);
+								// Read returns what one pass inflates, so it is called until the
+								// buffer is full or the stream ends.
+								for(int read=0,n=1;(read<expectedLength)&&(n>0);read+=n) n=decompressedData.Read(outBytes,read,expectedLength-read);
 								tileSet=new TileSet(numberOfTiles,tileWidth,tileHeight,format,outBytes);
 								decompressedData.Close();
 								decompressedData=null;
@@ -985,7 +986,7 @@ namespace Briteto.CIMED
 								byte[] outBytes=new byte[expectedLength];
 
 								decompressedData=new DeflateStream(stream,CompressionMode.Decompress);
-								decompressedData.Read(outBytes,0,expectedLength);
+								for(int read=0,n=1;(read<expectedLength)&&(n>0);read+=n) n=decompressedData.Read(outBytes,read,expectedLength-read);
 								
 								// The tile map size uses the tile size already read from TILE_SET,
 								// so TILE_SET must come before any FRAME in the file.

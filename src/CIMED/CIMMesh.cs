@@ -234,7 +234,17 @@ namespace Briteto.CIMED
 
             for (int pageIndex = 0; pageIndex < childPages.Length; ++pageIndex)
             {
-                GameObject.DestroyObject(childPages[pageIndex].gameObject);
+                // Edit mode refuses a deferred destroy. In play mode the page is hidden at once, so
+                // that ChangeFrame finds only the pages Refresh makes next, not the ones going.
+                if (Application.isPlaying)
+                {
+                    childPages[pageIndex].gameObject.SetActive(false);
+                    GameObject.DestroyObject(childPages[pageIndex].gameObject);
+                }
+                else
+                {
+                    GameObject.DestroyImmediate(childPages[pageIndex].gameObject);
+                }
             }
         }
 

@@ -39,6 +39,9 @@ namespace Briteto.CIMED
 
             PaletteManager.Instance = this;
 
+            // An Awake run again in edit mode finds the unsaved copies of the last one.
+            this.CleanUp();
+
             // Palettes are indexed by TeamColour, so prefabs must be in Red, Blue, Green order
             // with at least Count entries.
             this.palettes = new GameObject[this.palettePrefabs.Length];
@@ -74,6 +77,7 @@ namespace Briteto.CIMED
             {
                 paletteGameObject = this.transform.GetChild(0);
                 cimMesh = paletteGameObject.GetComponentInChildren<CIMMesh>();
+                GameObject.DestroyImmediate(paletteGameObject.gameObject);
             }
         }
 
