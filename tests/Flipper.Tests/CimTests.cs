@@ -60,6 +60,36 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void AFullPageARaggedFrameAndARefreshBeforeACellChangeShowEveryTile()
+        {
+            // 3136 16x16 tiles fill one 1024-texel page (56 x 56 cells of 18): the last page is whole, its last tile read.
+            byte[][] tiles = Enumerable.Range(0, 3136).Select(t => Enumerable.Repeat((byte)(t % 255 + 1), 256).ToArray()).ToArray();
+            CIM full = CIM.CreateCIM(CimWriter.Asset(CimWriter.Write(16, tiles, new[] { new CimFrame(1, 16, 16, 8, 8, new[] { 3135 }) },
+                null, null, null, new uint[] { 0, 0xFFFF0000 })), true);
+            Texture2D page = (Texture2D)Assert.Single(full.Materials).GetTexture("_MainTex");
+            Assert.Equal(1024, page.width);
+            Assert.Equal(3135 % 255 + 1, page.GetPixels32()[(55 * 18 + 16) * 1024 + 55 * 18 + 16].a);
+
+            // A frame 3 pixels wide holds two 2-pixel tiles side by side.
+            CIM ragged = CIM.CreateCIM(CimWriter.Asset(CimWriter.Write(2, CimWriter.ExampleTiles, new[] { new CimFrame(1, 3, 2, 0, 0, new[] { 0, 1 }) },
+                null, null, null, new uint[] { 0, 0xFFFF0000 })), true);
+            Mesh mesh = ragged.GetFrameFromID(1).Meshes[0];
+            Assert.Equal(8, mesh.vertexCount);
+            Assert.Equal(1.25f, mesh.vertices[4].x);
+
+            // A refresh and a sequence change in one frame leave one page, showing the sequence's first cell.
+            Spawn("LibContent/Managers/TorusBehaviourManager");
+            CIMMesh sprite = Spawn("Tests/Cim/SpriteMesh").GetComponent<CIMMesh>();
+            Engine.Frame();
+            sprite.Refresh();
+            sprite.ChangeSequence("Walk");
+            Engine.Frame();
+            Mesh shown = Assert.Single(sprite.GetComponentsInChildren<CIMMeshPage>()).GetComponent<MeshFilter>().sharedMesh;
+            Assert.Same(CIM.CreateCIM(sprite.CIMFile, false).GetFrameFromID(10).Meshes[0], shown);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void TeamPalettesAreCopiedIntoANewCimAndItsMeshDrawsWithTheRowItIsGiven()
         {
             Spawn("Tests/Cim/PaletteManager");

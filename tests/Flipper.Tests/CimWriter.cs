@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Text;
+using UnityEngine;
 
 namespace Flipper.Tests
 {
@@ -42,8 +44,8 @@ namespace Flipper.Tests
                 // Tile map: width and height in tiles, then per tile char index, palette index, hardware
                 // attributes (4: empty), attributes.
                 List<byte> map = new List<byte>();
-                Int(map, f.Width / tileSize);
-                Int(map, f.Height / tileSize);
+                Int(map, (f.Width + tileSize - 1) / tileSize);
+                Int(map, (f.Height + tileSize - 1) / tileSize);
                 foreach (int c in f.Tiles)
                 {
                     Int(map, Math.Max(c, 0));
@@ -67,14 +69,18 @@ namespace Flipper.Tests
         }
 
         /// <summary>CIM's data: base64 of a 4-byte big-endian size, then a zlib stream (2-byte header, deflate,
-        /// Adler-32; the reader skips header and trailer). The deflate here is one stored block (under 64 KB).</summary>
+        /// Adler-32; the reader skips header and trailer). The deflate here is stored blocks of up to 64 KB.</summary>
         static string Pack(List<byte> data)
         {
-            int n = data.Count;
             List<byte> o = new List<byte>();
-            Int(o, n);
-            o.AddRange(new byte[] { 0x78, 0x01, 0x01, (byte)n, (byte)(n >> 8), (byte)~n, (byte)(~n >> 8) });
-            o.AddRange(data);
+            Int(o, data.Count);
+            o.AddRange(new byte[] { 0x78, 0x01 });
+            for (int at = 0; at == 0 || at < data.Count; at += 65535)
+            {
+                int n = Math.Min(65535, data.Count - at);
+                o.AddRange(new byte[] { (byte)(at + n == data.Count ? 1 : 0), (byte)n, (byte)(n >> 8), (byte)~n, (byte)(~n >> 8) });
+                o.AddRange(data.GetRange(at, n));
+            }
             uint a = 1, b = 0;
             foreach (byte d in data)
             {
@@ -83,6 +89,12 @@ namespace Flipper.Tests
             }
             Int(o, (int)(b << 16 | a));
             return Convert.ToBase64String(o.ToArray());
+        }
+
+        /// <summary>A TextAsset of the text, as Unity's TextAsset(string) makes one.</summary>
+        public static TextAsset Asset(string text)
+        {
+            return (TextAsset)Activator.CreateInstance(typeof(TextAsset), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Encoding.UTF8.GetBytes(text) }, null);
         }
 
         static void Int(List<byte> o, int v)

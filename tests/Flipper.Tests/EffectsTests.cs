@@ -80,6 +80,32 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void AFadeTakesItsDurationAHoverBobsAboveTheObjectAndAStaticPositionFollowsItsTarget()
+        {
+            GameObject target = new GameObject("Target");
+            StaticWorldPosition follower = new GameObject("Follower").AddComponent<StaticWorldPosition>();
+            follower.staticTransformPosition = target.transform;
+            target.transform.position = new Vector3(5f, 6f, 7f);
+            Engine.Frame();
+            Assert.Equal(target.transform.position, follower.transform.position);
+
+            // A fade of 1 s is under way at 0.75 s and done at 1 s, as the tutorial's pulse and the sun's fade take it.
+            Renderer sun = new GameObject("Sun", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            FlipperEffectManager.FadeColourTo(follower, sun, new Color(1f, 1f, 1f, 0f), 1f);
+            GameObject bob = new GameObject("Bob");
+            bob.transform.SetParent(target.transform, false);
+            bob.transform.localPosition = new Vector3(2f, 3f, 0f);
+            FlipperEffectManager.Hover(follower, bob, 0.25f, 2f);
+            Engine.Run(0.75f);
+            Assert.InRange(sun.material.color.a, 0.1f, 0.9f);
+            Assert.Equal(2f, bob.transform.localPosition.x);
+            Assert.InRange(bob.transform.localPosition.y, 3.1f, 3.25f);
+            Engine.Run(0.3f);
+            Assert.Equal(0f, sun.material.color.a);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void TheBackgroundFadesToANewThemeAndItsLayersFollowTheCamera()
         {
             new GameObject("TransitionManager").AddComponent<TransitionManager>();
