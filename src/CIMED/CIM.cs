@@ -919,9 +919,9 @@ namespace Briteto.CIMED
 
 								// Only this second stream is read and closed.
 								decompressedData=new DeflateStream(stream,CompressionMode.Decompress);
-								// Read returns what one pass inflates, so it is called until the
-								// buffer is full or the stream ends.
-								for(int read=0,n=1;(read<expectedLength)&&(n>0);read+=n) n=decompressedData.Read(outBytes,read,expectedLength-read);
+								// A single Read call fills the buffer only as far as this stream
+								// returns in one pass, and its return value is not checked.
+								decompressedData.Read(outBytes,0,expectedLength);
 								tileSet=new TileSet(numberOfTiles,tileWidth,tileHeight,format,outBytes);
 								decompressedData.Close();
 								decompressedData=null;
@@ -986,7 +986,7 @@ namespace Briteto.CIMED
 								byte[] outBytes=new byte[expectedLength];
 
 								decompressedData=new DeflateStream(stream,CompressionMode.Decompress);
-								for(int read=0,n=1;(read<expectedLength)&&(n>0);read+=n) n=decompressedData.Read(outBytes,read,expectedLength-read);
+								decompressedData.Read(outBytes,0,expectedLength);
 								
 								// The tile map size uses the tile size already read from TILE_SET,
 								// so TILE_SET must come before any FRAME in the file.

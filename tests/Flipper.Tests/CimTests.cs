@@ -62,7 +62,7 @@ namespace Flipper.Tests
         [Fact]
         public void AFullPageARaggedFrameAndARefreshBeforeACellChangeShowEveryTile()
         {
-            // 3136 16x16 tiles fill one 1024-texel page (56 x 56 cells of 18): the last page is whole, its last tile read.
+            // 3136 16x16 tiles fill one 1024-texel page (56 x 56 cells of 18): the last page is whole and holds its last tile.
             byte[][] tiles = Enumerable.Range(0, 3136).Select(t => Enumerable.Repeat((byte)(t % 255 + 1), 256).ToArray()).ToArray();
             CIM full = CIM.CreateCIM(CimWriter.Asset(CimWriter.Write(16, tiles, new[] { new CimFrame(1, 16, 16, 8, 8, new[] { 3135 }) },
                 null, null, null, new uint[] { 0, 0xFFFF0000 })), true);
