@@ -99,8 +99,9 @@ namespace Briteto.CIMED
 			public void SetData(byte[] data,int tileWidth,int tileHeight)
 			{
 				// set the tile map contents (Attributes should follow this tag):
-					uint uTileArrayWidth=m_uWidth/(uint)tileWidth;
-					uint uTileArrayHeigth=m_uHeight/(uint)tileHeight;
+					// A fraction of a tile counts as a tile, as CreateMesh counts them.
+					uint uTileArrayWidth=(m_uWidth+(uint)tileWidth-1)/(uint)tileWidth;
+					uint uTileArrayHeigth=(m_uHeight+(uint)tileHeight-1)/(uint)tileHeight;
 					// With no tile map, CreateMesh will throw when it reads this frame's tiles.
 					if((uTileArrayWidth!=0)&&(uTileArrayHeigth!=0))
 					{
