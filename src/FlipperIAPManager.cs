@@ -87,8 +87,9 @@ namespace Briteto
             IAPManagerAndroidData managerData = new IAPManagerAndroidData();
 
             managerData.AppPublicKey = "YOUR_GOOGLE_PLAY_PUBLIC_KEY";
-            // Purchases the store reports during setup go through the same award path as new ones.
-            managerData.InitialPurchases = PurchaseComplete;
+            // Purchases the store reports during setup go through the same award path as new ones,
+            // as restored purchases (no sale).
+            managerData.InitialPurchases = (productID, result) => PurchaseComplete(productID, result, false);
 
             // Starts at 1 so the padding entry is never requested from the store.
             for(int i = 1; i < purchaseLevelProductIDs.Length; ++i)
@@ -276,21 +277,26 @@ namespace Briteto
             // The purchase screen must finish showing before the payment request is sent.
             yield return UI.Instance.ScreenPurchaseIAPDisplay.ShowPurchaseScreen(productID);
             
-            IAPManager.Instance.MakePayment(productID, false, PurchaseComplete);
+            IAPManager.Instance.MakePayment(productID, false, (id, result) => PurchaseComplete(id, result, true));
         }
 
-        private void PurchaseComplete(string productID, IAPManager.PaymentResult result)
+        private void PurchaseComplete(string productID, IAPManager.PaymentResult result, bool sale)
         {
             UI.Instance.ScreenPurchaseIAPDisplay.HidePurchaseScreen(productID, result);
-            AwardPurchase(productID, result);
+            AwardPurchase(productID, result, sale);
         }
 
-        private void AwardPurchase(string productID, IAPManager.PaymentResult result)
+        /// <summary>
+        /// A revenue event is logged only for a sale (a new or retried payment, not one restored from
+        /// the store) that succeeded.
+        /// </summary>
+        private void AwardPurchase(string productID, IAPManager.PaymentResult result, bool sale)
         {
             string cost = IAPManager.Instance.GetProductCost(productID);
             string currencyCode = IAPManager.Instance.GetProductCurrencyCode(productID);
             // Every digit in the formatted price is joined together, so "$1.99" gives 199.
             int price = GetIntFromString(cost);
+            sale = sale && result == IAPManager.PaymentResult.Succeeded;
 
             // World ids are checked first; "Ignored" also lives in that array, and an item id
             // equal to it would be treated as a world.
@@ -298,12 +304,12 @@ namespace Briteto
             {
                 FlipperLevelManager.LevelTheme levelTheme = GetLevelThemeFromProductID(productID);
                 PurchaseWorldComplete(levelTheme, result);
-                FlipperAnalytics.LogBusinessEvent(currencyCode, price, "World", productID, "shop", string.Empty, string.Empty);
+                if (sale) FlipperAnalytics.LogBusinessEvent(currencyCode, price, "World", productID, "shop", string.Empty, string.Empty);
             }
             else if (ArrayContainsString(ref characterCustomisationItemProductIDs, ref productID))
             {
                 PurchaseCustomisationItemComplete(productID, result);
-                FlipperAnalytics.LogBusinessEvent(currencyCode, price, "Customisation Item", productID, "shop", string.Empty, string.Empty);
+                if (sale) FlipperAnalytics.LogBusinessEvent(currencyCode, price, "Customisation Item", productID, "shop", string.Empty, string.Empty);
             }
             else
             {
@@ -362,11 +368,11 @@ namespace Briteto
         public void RetryPendingTransactions()
         {
             //First try to retry pending transactions, this will also restore any purchases!
-            if(!IAPManager.Instance.RetryPendingTransactions(RetryPurchaseComplete))
-                IAPManager.Instance.RestorePurchases(RetryPurchaseComplete);
+            if(!IAPManager.Instance.RetryPendingTransactions((productID, result) => RetryPurchaseComplete(productID, result, true)))
+                IAPManager.Instance.RestorePurchases((productID, result) => RetryPurchaseComplete(productID, result, false));
         }
 
-        private void RetryPurchaseComplete(string productID, IAPManager.PaymentResult result)
+        private void RetryPurchaseComplete(string productID, IAPManager.PaymentResult result, bool sale)
         {
             // A validation timeout is dropped silently, with no message and no award.
             if (result == IAPManager.PaymentResult.ValidationTimeOut)
@@ -401,7 +407,7 @@ namespace Briteto
             UI.Instance.ScreenMessages.AddOfflineMessages(mess);
 
             //Now run the restored purchase funcion which unlocks the correct parts of the game!
-            AwardPurchase(productID, result);
+            AwardPurchase(productID, result, sale);
         }
 
         public static string GetPurchaseDisplayName(string productID)

@@ -323,6 +323,13 @@ namespace Briteto
         void queryInventoryFailedEvent(string error)
         {
             Debug.Log("queryInventoryFailedEvent: " + error);
+
+            // A restore waiting on this query is told it failed (a running purchase keeps its callback).
+            if (!IsPurchasing && PaymentEndCallback != null)
+            {
+                PaymentEndCallback(String.Empty, IAPManager.PaymentResult.Failed);
+                PaymentEndCallback = null;
+            }
         }
 
         void billingSupportedEvent()
@@ -339,9 +346,8 @@ namespace Briteto
 
         int SkuSort(GoogleSkuInfo x, GoogleSkuInfo y)
         {
-            float xf = float.Parse(x.price, System.Globalization.NumberStyles.Currency);
-            float yf = float.Parse(y.price, System.Globalization.NumberStyles.Currency);
-            return xf.CompareTo(yf);
+            // The store's unformatted amount, as the price text's symbol and format follow the store's locale.
+            return x.priceAmountMicros.CompareTo(y.priceAmountMicros);
         }
 
         void PurchaseSucceededEvent(GooglePurchase purchase)
@@ -359,7 +365,8 @@ namespace Briteto
         private void PurchaseFailedEvent(string error, int response)
         {
             Debug.Log("Purchase Failed: " + error + "(" + response + ")");
-            PaymentComplete(purchasingProductID, new ReceiptData("InvalidReceipt"), PaymentResult.Failed);
+            // Google Play's BILLING_RESPONSE_RESULT_USER_CANCELED (1) and IabHelper's IABHELPER_USER_CANCELLED (-1005).
+            PaymentComplete(purchasingProductID, new ReceiptData("InvalidReceipt"), response == 1 || response == -1005 ? PaymentResult.Cancelled : PaymentResult.Failed);
         }
 
         void ConsumePurchaseSucceededEvent(GooglePurchase purchase)
