@@ -27,7 +27,7 @@ namespace Briteto
             float timer = 0.0f;
 
             RectTransform progressIndicatorRectTransform = progressIndicator.GetComponent<RectTransform>();
-            while (timer <= timeOutTime && !SupersonicInitialised)
+            while (timer <= timeOutTime && !AdsAvailable)
             {
                 progressIndicatorRectTransform.Rotate(Vector3.forward, progressRotationSpeed * Time.deltaTime);
                 timer += Time.deltaTime;
@@ -36,13 +36,14 @@ namespace Briteto
 
             waitingScreen.SetActive(false);
 
-            // Reports failure only when the wait ended without initialisation.
-            if (timer > timeOutTime && !SupersonicInitialised)
+            // Reports failure only when the wait ended without an ad.
+            if (timer > timeOutTime && !AdsAvailable)
             {
                 AdvertisementFailed(HelperFunctions.Localise("hud_timeout"), HelperFunctions.Localise("hud_ads_timeout"), onAdvertisementCompleteCallback);
             }
             else
             {
+                timeoutCoroutine = StartCoroutine(WaitForTimeout());
                 Supersonic.Agent.showRewardedVideo();
             }
         }
@@ -70,6 +71,7 @@ namespace Briteto
             if (timer > timeOutTime)
             {
                 AdvertisementFailed(HelperFunctions.Localise("hud_timeout"), HelperFunctions.Localise("hud_ads_timeout"), onAdvertisementCompleteCallback);
+                onAdvertisementCompleteCallback = null;
                 timeoutCoroutine = null;
             }
         }

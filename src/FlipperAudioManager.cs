@@ -179,6 +179,14 @@ namespace Briteto
         private IEnumerator CrossfadeNewMusicTrackCoroutine(string musicTrackName)
         {
             AudioSource newMusic = audioManager.PlaySound(musicTrackName, "Music");
+
+            // A track that is not found is changed to as PlayMusic does (the old track stops).
+            if (null == newMusic)
+            {
+                PlayMusic(musicTrackName);
+                yield break;
+            }
+
             newMusic.loop = true;
             newMusic.volume = 0f;
 
@@ -273,21 +281,21 @@ namespace Briteto
         }
 
         /// <summary>
-        /// Flips the music state. The new state is read back from isPlaying, and it is saved only
-        /// when saveResult is set.
+        /// Flips the music state. The new state is read back from isPlaying (flipped when no
+        /// track is loaded), and it is saved only when saveResult is set.
         /// </summary>
         public bool ToggleMusic(bool saveResult = true)
         {
-            if (music.isPlaying)
+            if (null != music && music.isPlaying)
             {
                 music.Stop();
             }
-            else
+            else if (null != music)
             {
                 music.Play();
             }
 
-            playMusic = music.isPlaying;
+            playMusic = null != music ? music.isPlaying : !playMusic;
 
             if (saveResult)
             {

@@ -72,7 +72,9 @@ namespace Briteto {
 	            WWW reader = new WWW(inputPath);
 	            while(!reader.isDone) yield return null;
 	           
-	            File.WriteAllBytes(outputPath, reader.bytes);    
+	            // A failed read writes nothing, so a later call tries the copy again.
+	            if (string.IsNullOrEmpty(reader.error)) File.WriteAllBytes(outputPath, reader.bytes);    
+	            reader.Dispose();
 	        }
 	    }
 	

@@ -245,8 +245,8 @@ namespace Briteto
         }
 
         /// <summary>
-        /// Polls every frame for up to timeOutTime seconds, then either shows the ad or reports
-        /// failure.
+        /// Polls every frame for up to timeOutTime seconds for an ad (initialisation and
+        /// availability), then either shows the ad or reports failure.
         /// </summary>
         public virtual IEnumerator WaitForAdInitialisation()
         {
@@ -256,7 +256,7 @@ namespace Briteto
             }
 
             float timer = 0f;
-            while (timer <= timeOutTime && !SupersonicInitialised)
+            while (timer <= timeOutTime && !AdsAvailable)
             {
                 timer += Time.deltaTime;
                 yield return null;
@@ -267,15 +267,17 @@ namespace Briteto
                 waitingScreen.SetActive(false);
             }
 
-            // The timer check separates a timeout from a successful initialisation on the last
+            // The timer check separates a timeout from an ad becoming available on the last
             // frame.
-            if (timer > timeOutTime && !SupersonicInitialised)
+            if (timer > timeOutTime && !AdsAvailable)
             {
                 AdvertisementFailed(LocalisationManager.Get("hud_timeout"), LocalisationManager.Get("hud_ads_timeout"), onAdvertisementCompleteCallback);
             }
             else
             {
-                // Shows without checking AdsAvailable, once initialisation has succeeded.
+                // Shown once initialisation has succeeded and an ad is available, with the same
+                // timeout as an ad shown at once.
+                timeoutCoroutine = StartCoroutine(WaitForTimeout());
                 Supersonic.Agent.showRewardedVideo();
             }
         }
@@ -308,6 +310,8 @@ namespace Briteto
             if (timer > timeOutTime)
             {
                 AdvertisementFailed(LocalisationManager.Get("hud_timeout"), LocalisationManager.Get("hud_ads_timeout"), onAdvertisementCompleteCallback);
+                // Cleared so that an ad the SDK still opens and rewards later cannot report Finished too.
+                onAdvertisementCompleteCallback = null;
                 timeoutCoroutine = null;
             }
         }
@@ -337,6 +341,22 @@ namespace Briteto
         protected void Initialise()
         {
             Supersonic.Agent.initRewardedVideo(appKeyAndroid, uniqueUserID);
+        }
+
+        /// <summary>
+        /// Unbinds the Supersonic events bound in Awake, so a destroyed instance gets none.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            SupersonicEvents.onRewardedVideoInitSuccessEvent -= OnRewardedVideoInitSuccess;
+            SupersonicEvents.onRewardedVideoInitFailEvent -= OnRewardedVideoInitFail;
+            SupersonicEvents.onRewardedVideoAdOpenedEvent -= OnRewardedVideoAdOpened;
+            SupersonicEvents.onRewardedVideoAdClosedEvent -= OnRewardedVideoAdClosed;
+            SupersonicEvents.onRewardedVideoAdRewardedEvent -= OnRewardedVideoAdRewarded;
+            SupersonicEvents.onVideoAvailabilityChangedEvent -= OnVideoAvailabilityChanged;
+            SupersonicEvents.onVideoStartEvent -= OnVideoStart;
+            SupersonicEvents.onVideoEndEvent -= OnVideoEnd;
+            base.OnDestroy();
         }
 
         protected override void OnEnable()

@@ -44,8 +44,8 @@ namespace UnityEngine
     }
 
     /// <summary>A download of a local file (a path or a file:// address), done at once; a missing file gives no
-    /// bytes.</summary>
-    public class WWW
+    /// bytes and an error.</summary>
+    public class WWW : IDisposable
     {
         readonly byte[] data;
 
@@ -53,11 +53,15 @@ namespace UnityEngine
         {
             string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url;
             data = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
+            if (!File.Exists(path)) error = "Couldn't open file " + path;
             if (!File.Exists(path)) Debug.LogWarning("WWW: no file " + path);
         }
 
         public bool isDone { get { return true; } }
         public byte[] bytes { get { return data; } }
+        /// <summary>Null when the download succeeded.</summary>
+        public string error { get; private set; }
+        public void Dispose() { }
     }
 
     /// <summary>Editor drawing: nothing is drawn.</summary>
