@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using Briteto;
 using Flipper.Host;
+using GameAnalyticsSDK;
 using Prime31;
 using Servers;
 using UnityEngine;
@@ -53,9 +54,9 @@ namespace Flipper.Tests
             ScreenWorldSelect worldSelect = AtWorld1();
             Assert.Equal("0.99", worldSelect.worldPriceText.text);
 
-            // The billing stand-in answers unpaid: the screen tells the failure and nothing is unlocked.
+            // The billing stand-in answers unpaid (the user cancelled): the screen tells so and nothing is unlocked.
             Assert.True(UIInput.Click("ButtonPurchaseWorld"));
-            Assert.True(RunUntilAnswered(() => ScreenSays("Purchase Failed")));
+            Assert.True(RunUntilAnswered(() => ScreenSays("Purchase Canceled")));
             Assert.Equal("Frosty Peaks", PurchaseScreen.BodyText.text);
             Assert.False(SaveGameManager.Active.IsWorldPurchased(Theme.World_01));
             Assert.True(UIInput.Click("ButtonFailed"));
@@ -68,6 +69,7 @@ namespace Flipper.Tests
             Assert.True(ClickWhenReached("ButtonFailed"));
             Assert.False(SaveGameManager.Active.Collectables.IsItemSetUnlocked("set_005", false));
             Assert.Empty(validation.ReceivedProductIDs);
+            Assert.DoesNotContain(GameAnalytics.Events, e => e.StartsWith("business"));
 
             GoogleIABTestControls.SetPays(true);
             validation.AcceptReceipts(true);
@@ -77,7 +79,37 @@ namespace Flipper.Tests
             Assert.False(ReceiptValidationManager.Instance.HasPendingTransaction());
             Engine.Run(1f);
             Assert.False(worldSelect.buttonPurchaseWorld.gameObject.activeSelf);
+            Assert.Equal(new[] { "business GBP 99 World:" + World1 + " cart=shop" }, GameAnalytics.Events.FindAll(e => e.StartsWith("business")));
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void APriceInAnyCurrencyShowsAndARestoreIsNoSaleAndIsToldWhenTheStoreCannotBeReached()
+        {
+            // Prices as the store formats them in its own locale (the device's culture is another).
+            GoogleIABTestControls.SetCatalogue(Sku(World1, "£0.99"), Sku(DeluxeSet, "2,99 €"));
+            GoogleIABTestControls.SetPays(true);
+            using ReceiptValidationServer validation = new ReceiptValidationServer();
+            validation.Start();
+            validation.AcceptReceipts(true);
+            using Setting url = new Setting(ReceiptValidationManager.VALIDATION_URL_ENVIRONMENT_VARIABLE, validation.Url);
+            Assert.Equal("£0.99", AtWorld1().worldPriceText.text);
+            Assert.True(UIInput.Click("ButtonPurchaseWorld"));
+            Assert.True(RunUntilAnswered(() => SaveGameManager.Active.IsWorldPurchased(Theme.World_01)));
+
+            // The menu's restore brings back the bought world: a message, and no second sale.
+            BritetoMessageManager messages = BritetoMessageManager.Instance;
+            Assert.True(ClickWhenReached("ButtonMenu"));
+            Assert.True(ClickWhenReached("ButtonRestoreTransactions"));
+            Assert.True(RunUntil(() => messages.MessagePopups.Count == 2, 5f));
+            Assert.Single(GameAnalytics.Events, e => e.StartsWith("business"));
+            Assert.Empty(Errors);
+
+            // With the billing service gone (offline) the restore is told it failed.
+            foreach (GameObject popup in messages.MessagePopups.ToArray()) Assert.True(RunUntil(() => UIInput.Click(popup.GetComponent<BritetoMessagePopup>().ButtonOK), 5f));
+            GoogleIAB.unbindService();
+            Assert.True(ClickWhenReached("ButtonRestoreTransactions"));
+            Assert.True(RunUntil(() => messages.MessagePopups.Exists(p => p.GetComponent<BritetoMessagePopup>().Body.text == "Failed"), 5f));
         }
 
         [Fact]
