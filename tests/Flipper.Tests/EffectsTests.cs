@@ -177,6 +177,11 @@ namespace Flipper.Tests
             Assert.Equal(new[] { Path.Combine(DataPath, "Attract.mp4") }, Handheld.PlayedMovies.ConvertAll(Path.GetFullPath));
             Engine.Run(attract.LoopVideoGap + 0.5f);
             Assert.Equal(2, Handheld.PlayedMovies.Count);
+
+            // A video that cannot be read leaves no copy, so a later play reads it again.
+            MobileVideoPlayer.PlayVideo("Missing.mp4", Color.black, FullScreenMovieControlMode.Full, FullScreenMovieScalingMode.AspectFit);
+            Engine.Run(0.5f);
+            Assert.False(File.Exists(Path.Combine(DataPath, "Missing.mp4")));
             Assert.Empty(Errors);
         }
     }
