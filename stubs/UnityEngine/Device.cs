@@ -53,8 +53,11 @@ namespace UnityEngine
         {
             string path = url.StartsWith("file://", StringComparison.OrdinalIgnoreCase) ? new Uri(url).LocalPath : url;
             data = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
-            if (!File.Exists(path)) error = "Couldn't open file " + path;
-            if (!File.Exists(path)) Debug.LogWarning("WWW: no file " + path);
+            if (!File.Exists(path))
+            {
+                error = "Couldn't open file " + path;
+                Debug.LogWarning("WWW: no file " + path);
+            }
         }
 
         public bool isDone { get { return true; } }
