@@ -204,7 +204,7 @@ namespace Briteto
 			// Item set previews are built on a separate host object, so StopAllCoroutines calls on
 			// this screen (category changes, hiding) do not cancel preview creation partway.
 			var itemSetParentObj = new GameObject("Item Set Previews");
-			itemSetPreviewParent = itemSetParentObj.AddComponent<MonoBehaviour>();
+			itemSetPreviewParent = itemSetParentObj.AddComponent<TorusDebugging>();
 			initialised = true;
 		}
 

@@ -43,7 +43,7 @@ namespace Briteto
 			initialMessageScale = MessagePopupObject.transform.localScale;
 			// A separate behaviour on the indicator runs the spin and bounce, so stopping this
 			// screen's coroutines does not stop them and vice versa.
-			spinProgressIndicatorBehaviour = ProgressIndicator.gameObject.AddComponent<MonoBehaviour>();
+			spinProgressIndicatorBehaviour = ProgressIndicator.gameObject.AddComponent<TorusDebugging>();
 		}
 
 		/// <summary>

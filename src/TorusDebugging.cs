@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Briteto
 {
     /// <summary>
-    /// Empty behaviour.
+    /// Empty behaviour; the screens add it as a bare coroutine host, as Unity adds no MonoBehaviour itself.
     /// </summary>
     public class TorusDebugging : MonoBehaviour
     {

@@ -189,7 +189,7 @@ namespace Briteto
 
             // Gives the wipe a separate coroutine host, so FadeInAndOut can stop its own scale
             // tween with StopAllCoroutines without stopping this object's coroutines.
-            FoxWipeBehaviour = FoxWipe.AddComponent<MonoBehaviour>();
+            FoxWipeBehaviour = FoxWipe.AddComponent<TorusDebugging>();
 
             // canvasOverlay is kept across scene loads separately, because screens parented to it
             // are not children of this object.

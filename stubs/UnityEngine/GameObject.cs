@@ -73,6 +73,11 @@ namespace UnityEngine
                 if (type == typeof(RectTransform)) UseRectTransform();
                 return transformValue;
             }
+            if (type.IsAbstract || type == typeof(MonoBehaviour))
+            {
+                Debug.LogError("Cannot add component of type '" + type.Name + "' because it is abstract. Add component of type that is derived from '" + type.Name + "' instead.");
+                return null;
+            }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);
