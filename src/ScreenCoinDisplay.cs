@@ -45,6 +45,12 @@ namespace Briteto
             OriginalCoinTextPos = CoinTextTransform.anchoredPosition;
         }
 
+        public void OnDisable()
+        {
+            // Deactivation stops a running count; the next AddCoins starts a new one.
+            coinUpdateCoroutine = null;
+        }
+
         public void SetCoins(int numCoins)
         {
             CurrentCoins = numCoins;

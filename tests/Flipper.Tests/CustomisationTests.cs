@@ -118,6 +118,24 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void TheCoinDisplayHiddenWhileCountingCountsAgainWhenShown()
+        {
+            StartScene.Build();
+            Engine.Run(4f);
+            ScreenCoinDisplay display = UI.Instance.CoinDisplay;
+            UI.Instance.ShowCoinDisplay(true);
+            display.AddCoins(500);
+            Engine.Run(0.1f);
+            UI.Instance.HideCoinDisplay();
+            Engine.Run(0.5f);
+            UI.Instance.ShowCoinDisplay(true);
+            display.AddCoins(500);
+            Engine.Run(1f);
+            Assert.Equal("500", display.coinText.text);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void DeluxeSetStaysLockedWhileTheStoreDoesNotPay()
         {
             OpenCustomisation(PartyPackCost);
