@@ -96,7 +96,8 @@ namespace Briteto
 				Background.SetActive(true);
 
 			// While a run is in progress, the popups just added are picked up by the OK buttons
-			// calling ShowNextMessage, so no new run is started; with no popups none is started.
+			// calling ShowNextMessage (or by the run's end), so no new run is started; with no
+			// popups none is started.
 			if (!displayingMessages && 0 < messageManager.MessagePopups.Count)
 			{
 				FlipperAudioManager.Instance.PlaySound(NOTIFICATION_SOUND_NAME);
@@ -141,8 +142,9 @@ namespace Briteto
 
                 // Stops a second click on the old popup from advancing the queue again.
                 oldPopup.ButtonOK.onClick.RemoveAllListeners();
+                oldPopup.ButtonURLNoThanks.onClick.RemoveAllListeners();
             }
-            if (messageManager.messageDisplayedIndex >= messageManager.MessagePopups.Count)
+            if (Mathf.Max(messageManager.messageDisplayedIndex, 0) >= messageManager.MessagePopups.Count)
             {
                 // All messages shown, hide background
                 messageManager.MessagePopups.Clear();
@@ -152,6 +154,9 @@ namespace Briteto
                 
 				// -1 marks the queue as idle for the next DisplayAllMessagesCorotuine.
 				messageManager.messageDisplayedIndex = -1;
+				// Popups added during the wait found the run still going: they start a new one.
+				if (0 < messageManager.MessagePopups.Count)
+					DisplayAllMessages();
                 yield break;
             }
 		    

@@ -67,6 +67,10 @@ namespace Flipper.Tests
             Assert.True(UIInput.Click(second.ButtonOK));
             Engine.Run(0.5f);
             Assert.False(UI.Instance.ScreenMessages.Background.activeSelf);
+            // Asked for the next message after the run, with none queued, the screen stays closed.
+            UI.Instance.ScreenMessages.ShowNextMessage();
+            Engine.Run(0.5f);
+            Assert.False(UI.Instance.ScreenMessages.Background.activeSelf);
 
             // The third launch asks for the messages after the last shown: none, and nothing is shown.
             Launch();
