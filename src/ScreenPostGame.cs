@@ -161,6 +161,7 @@ public class ScreenPostGame : MonoBehaviour
 		Vector3 BtnNextEndLocation = BtnNext.transform.localPosition;
 		Vector3 BtnQuitBtnNextEndLocation = BtnQuit.transform.localPosition;
 		Vector3 BtnRestartBtnEndLocation = BtnRestart.transform.localPosition;
+		Vector3 BtnPartyRoomEndLocation = BtnPartyRoom.transform.localPosition;
 
 		Vector3 titleLevelEndLocation = titleLevel.transform.localPosition;
 		Vector3 titleCompleteEndLocation = titleComplete.transform.localPosition;
@@ -393,6 +394,7 @@ public class ScreenPostGame : MonoBehaviour
 
 		FlipperEffectManager.MoveTo(this, BtnQuit.gameObject, BtnQuitBtnNextEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 		FlipperEffectManager.MoveTo(this, BtnRestart.gameObject, BtnRestartBtnEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
+		FlipperEffectManager.MoveTo(this, BtnPartyRoom.gameObject, BtnPartyRoomEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 
 		if (displayRateUs)
 		{

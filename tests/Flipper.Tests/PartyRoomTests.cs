@@ -68,8 +68,9 @@ namespace Flipper.Tests
             bool[] items = SaveGameManager.Active.GetPartyItemsUnlocked(Theme.World_01);
             Assert.Equal(new[] { 0 }, Array.FindAll(new[] { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11 }, i => items[i]));
 
-            // With the present won, Next leads to the party room, where item 0 flies out of its box.
-            PartyRoom room = EnterRoom("BtnNext");
+            // With the present won, the party room button (moved in over Next) leads to the party room, where item 0
+            // flies out of its box.
+            PartyRoom room = EnterRoom("BtnPartyRoom");
             Assert.True(room.partyProps[0].activeSelf);
             Assert.False(room.partyProps[1].activeSelf);
             Assert.False(room.IsFullParty);
