@@ -377,9 +377,9 @@ namespace Briteto
                     LevelSelectPages[pageIndex].SetActive(false);
                 }
             }
-            // With fewer than one page of levels, paging is hidden and the page is forced to 0, so
+            // With at most one page of levels, paging is hidden and the page is forced to 0, so
             // the lookup below always hits page 0.
-            if (levelCount < LEVELS_PER_PAGE)
+            if (levelCount <= LEVELS_PER_PAGE)
             {
                 ButtonLevelSelectNext.gameObject.SetActive(false);
                 ButtonLevelSelectPrev.gameObject.SetActive(false);
@@ -1068,7 +1068,7 @@ namespace Briteto
             // Waits until the animators are initialized before the intro triggers are set, so the
             // triggers are not lost.
             while (!playerCharacterAnimator.isInitialized
-                && !worldCharacterAnimator.isInitialized)
+                || !worldCharacterAnimator.isInitialized)
             {
                 yield return null;
             }

@@ -183,6 +183,11 @@ namespace Flipper.Tests
             device.Execute("drag 1400 500 500 500");
             Engine.Run(1f);
             Assert.True(Level(1).Button.interactable);
+            // A world of one full page (fifteen levels; none has it) shows that page without arrows, from any page.
+            FlipperManager.Instance.LevelCount = 15;
+            UI.Instance.ScreenLevelSelect.UpdateLevelSelect(Theme.World_00, 1);
+            Assert.False(UI.Instance.ScreenLevelSelect.ButtonLevelSelectNext.gameObject.activeSelf);
+            Assert.NotNull(Level(15));
             Assert.Empty(Errors);
         }
     }
