@@ -86,6 +86,8 @@ namespace Briteto {
 			// Balloons are rebuilt on every enable, so they must be destroyed here to avoid
 			// duplicates.
 			for(int i = 0; i < balloons.Count; ++i) {
+				// Its colour material, made for it in ColourObjects, goes with it.
+				Destroy(balloons[i].GetComponentInChildren<Renderer>(true).sharedMaterial);
 				Destroy(balloons[i]);
 			}
 			balloons.Clear();

@@ -135,9 +135,6 @@ namespace Briteto
 						TransitionManager.TransitionSmooth);
 				isMenuVisible = false;
 				ButtonMenuImage.color = new Color(1.0f, 1.0f, 1.0f, 0.5f);
-				// A click sound plays here and also in OnToggleMenuClicked, so toggling closed
-				// plays it twice.
-				FlipperAudioManager.Instance.PlaySound("UI_click");
 			}
 		}
 
@@ -188,6 +185,7 @@ namespace Briteto
 		public void OnButtonCutsceneClicked()
 		{
 			HideMenu();
+			FlipperAudioManager.Instance.PlaySound("UI_click");
 			UI.Instance.ScreenLevelSelect.PlayIntroCutscene();
 		}
 

@@ -154,12 +154,13 @@ namespace Briteto
 
 		#region Private methods
 		/// <summary>
-		/// Enables or disables the 'Quit Resort' and 'Next' buttons.
+		/// Enables or disables the 'Quit Resort', in-game 'Quit' and 'Next' buttons.
 		/// </summary>
 		/// <param name="interactable"> True if the buttons can be clicked. </param>
 		private void SetButtonsInteractable(bool interactable)
 		{
 			ButtonQuit.interactable = interactable;
+			ButtonInGameQuit.interactable = interactable;
 			ButtonNext.interactable = interactable;
 		}
 		#endregion Private methods

@@ -99,8 +99,8 @@ namespace Briteto
 
 		public void ResetDisplay()
 		{
-			Vector2 position = UpdateDisplay(0f);
-			PositionSkipText(position);
+			UpdateDisplay(0f);
+			PositionSkipText(Input.mousePosition);
 		}
 
 		private void PositionSkipText(Vector2 screenPos)

@@ -26,6 +26,7 @@ namespace Briteto
         [SerializeField]
         private Vector2 alternativeAnchoredOffset = Vector2.zero;
         private Vector2 originalLocalPosition = Vector2.zero;
+        private bool originalLocalPositionRecorded;
         
         private Coroutine shineCoroutine;
         private readonly Vector2 ShinePositionStart = new Vector2(-90f, 50f);
@@ -44,11 +45,11 @@ namespace Briteto
         public void UpdatePosition(bool useDefault)
         {
             // The first call records the editor position; later calls reset to it before adding an
-            // offset, so offsets never build up. A badge placed at exactly (0,0) is re-recorded on
-            // every call and never reset.
-            if (Vector2.zero == this.originalLocalPosition)
+            // offset, so offsets never build up.
+            if (!this.originalLocalPositionRecorded)
             {
                 this.originalLocalPosition = transform.localPosition;
+                this.originalLocalPositionRecorded = true;
             }
             else
             {
