@@ -350,7 +350,8 @@ namespace Briteto
             CharacterState originalState = State;
 
             // INVALID blocks DestinationUpdate from firing PerformNextAction again while the snap
-            // coroutine runs; the original state is restored afterwards.
+            // coroutine runs; the original state is restored afterwards, unless a state change
+            // (death, stasis) came in meanwhile.
             State = CharacterState.INVALID;
             // Root motion is turned off so the animator does not fight the scripted lerp onto the
             // tile centre.
@@ -358,7 +359,10 @@ namespace Briteto
 
             yield return MovePlayerToPosition(nextDestinationPosition, duration);
 
-            State = originalState;
+            if (State == CharacterState.INVALID)
+            {
+                State = originalState;
+            }
             animator.applyRootMotion = true;
 
             // The destination can be cleared during the 0.1 seconds of centring (death, stasis,

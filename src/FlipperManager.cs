@@ -518,9 +518,14 @@ namespace Briteto
             //multitouch, zoom and pan controls
             if (State != GameState.LEVELSELECT && PlayerCharacter.IntroAnimationComplete && PlayerCharacter.State != Character.CharacterState.EXIT && State != GameState.WORLDSELECT && DragTile == null && cameraCanPan)
             {
-                if (Input.touchCount > 0 || Input.GetMouseButton(0) || Input.GetAxis("Mouse ScrollWheel") != 0)
+                if (Input.touchCount > 0)
                 {
                     MultiTouchHandler();
+                }
+                // A mouse or its scroll wheel without touches (no touch zero to read) takes the mouse controls.
+                else if (Input.GetMouseButton(0) || Input.GetAxis("Mouse ScrollWheel") != 0)
+                {
+                    MultiTouchHandlerPC();
                 }
             }
         }

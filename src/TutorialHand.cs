@@ -339,6 +339,14 @@ namespace Briteto
                 TransitionManager.StopTransition(swipeTransitionCoroutine);
                 swipeTransitionCoroutine = null;
             }
+
+            // A step started over a hold step ends the hold too: its tile handler and demo circle
+            // go with it.
+            if (TutorialHandState.Hold == currentHandState && null != startTile)
+            {
+                startTile.onTileActivation -= EndTutorial;
+                progressCircle.gameObject.SetActive(false);
+            }
         }
 
         private IEnumerator SwipeTransition()
@@ -531,10 +539,11 @@ namespace Briteto
 
             if (null != endTutorialCallback)
             {
-                endTutorialCallback();
-                // Cleared after the call so a later EndTutorial cannot run the same step's
-                // callback twice.
+                // Cleared before the call so a later EndTutorial cannot run the same step's
+                // callback twice, while a callback that starts the next step keeps that step's.
+                System.Action callback = endTutorialCallback;
                 endTutorialCallback = null;
+                callback();
             }
         }
     }

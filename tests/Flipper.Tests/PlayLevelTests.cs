@@ -184,6 +184,13 @@ namespace Flipper.Tests
             Assert.Equal(new Vector2(1, 1), Fox.CurrentArrayPosition);
             Assert.IsType<MovementTile>(Game.CurrentLevel.GetLevelTileAtPosition(new Vector2(3, 2)));
             Assert.Null(SaveGameManager.Active.GetLevelData(FlipperLevelManager.LevelTheme.World_00, 3));
+
+            // Killed while it centres on a tile between two steps of a walk (as a death tile kills it), it stays dead.
+            device.Execute("tap tile 4 1");
+            Assert.True(RunUntil(() => Fox.State == State.INVALID, 5f));
+            Fox.StateChange(State.DEAD);
+            Engine.Run(0.3f);
+            Assert.Equal(State.DEAD, Fox.State);
             Assert.Empty(Errors);
         }
     }

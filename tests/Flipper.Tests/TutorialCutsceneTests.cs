@@ -99,6 +99,21 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void AStepStartedByTheLastStepsEndCallbackEndsWithItsOwnCallback()
+        {
+            OpenLevelOne();
+            TutorialHand hand = Hands()[0];
+            Vector3 away = new Vector3(100f, 100f, 0f);
+            bool secondEnded = false;
+            hand.StartTapTutorial(away, () => hand.StartTapTutorial(away, () => secondEnded = true));
+            hand.EndTutorial();
+            Engine.Run(1f);
+            hand.EndTutorial();
+            Assert.True(RunUntil(() => secondEnded, 3f));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void QuittingLevelOneDropsTheTutorialHandInTheFrameItsTutorialGoes()
         {
             Device device = OpenLevelOne();
