@@ -136,7 +136,8 @@ namespace Briteto
 
         /// <summary>
         /// Sets the start offset from the count, e.g. count 5 gives 99-16=83, so the ones shift 0.3
-        /// and the tens 0.8.
+        /// and the tens 0.8. The tens are taken from one more, so they change between a count
+        /// ending in 0 and one ending in 9, as Animate's do: count 9 gives 79, ones 0.9, tens 0.8.
         /// </summary>
         public void InitialiseDigits(int count)
         {
@@ -144,7 +145,7 @@ namespace Briteto
             int count_i = 99 - count;
 
             int ones = count_i % 10;
-            int tens = (count_i - ones) / 10;
+            int tens = (count_i + 1) / 10;
 
             this.MoveDigitUVs(this.OnesNumbers, ones * .1f);
             this.MoveDigitUVs(this.TensNumbers, tens * .1f);

@@ -578,7 +578,7 @@ namespace Briteto
 
                 AddTileToPosition(x, y, tiles[i], ref levelArrayFromTiles);
 
-                // World placement is measured from index 0, not from minimumPosition, unlike
+                // World placement is measured from index 0, not from minimumPosition, as in
                 // LevelArrayToWorldPosition.
                 Vector3 worldPos = new Vector3(x * GRID_SIZE, y * GRID_SIZE);
                 levelArrayFromTiles[x, y].transform.position = worldPos;
@@ -626,10 +626,9 @@ namespace Briteto
 
         public Vector2 WorldPosToLevelArrayPos(Vector3 pos)
         {
-            // This subtracts minimumPosition, which is in array cells, from a world position
-            // before dividing. The result matches the array index only when minimumPosition is
-            // zero.
-            Vector3 arrayPos = pos - minimumPosition;
+            // Tiles stand at their index times GRID_SIZE from the world origin, whatever the
+            // smallest index is.
+            Vector3 arrayPos = pos;
             arrayPos = arrayPos / GRID_SIZE;
             arrayPos.x = Mathf.Round(arrayPos.x);
             arrayPos.y = Mathf.Round(arrayPos.y);
@@ -763,9 +762,9 @@ namespace Briteto
 
         public Vector3 LevelArrayToWorldPosition(Vector2 arrayPos)
         {
-            // The array position is truncated before the offset is added, so fractional positions
-            // snap down.
-            Vector3 worldPos = minimumPosition + GRID_SIZE * new Vector3((int)arrayPos.x, (int)arrayPos.y, 0.0f);
+            // The array position is truncated, so fractional positions snap down; tiles stand at
+            // their index times GRID_SIZE from the world origin (CreateLevelArray).
+            Vector3 worldPos = GRID_SIZE * new Vector3((int)arrayPos.x, (int)arrayPos.y, 0.0f);
 
             return worldPos;
         }

@@ -126,7 +126,7 @@ namespace Briteto
             RepositionAndPlayParticles(this, DustParticles, true);
 
             Transform PropHolder = FlipperManager.Instance.CurrentLevel.PropHolder.transform;
-            GameObject tempDustParticles = DustParticles.gameObject;
+            GameObject tempDustParticles = (null != DustParticles) ? DustParticles.gameObject : null;
             // The dust is reparented to the level prop holder and removed after 5 seconds, so it
             // keeps playing once this tile is gone.
             UnParentAndDeleteObject(ref tempDustParticles, ref PropHolder, 5f);
@@ -182,10 +182,10 @@ namespace Briteto
             {
                 // Delay grows with a piece's height. With minY 0, maxY 2 and a piece at 1, it is
                 // 0.7125 minus up to 0.1 s, so the lowest piece goes first. If every piece is at
-                // the same height, yDifference is 0 and the ratio is NaN.
+                // the same height (or there is one), yDifference is 0 and they all go first.
                 float destructionDelay = (instantDestroy)
                                             ? 0f
-                                            : Mathf.Lerp(0.0f, DESTRUCTION_DURATION, (yPositions[i] - minY) / yDifference) - Random.Range(0f, 0.1f);
+                                            : Mathf.Lerp(0.0f, DESTRUCTION_DURATION, (yDifference > 0f) ? (yPositions[i] - minY) / yDifference : 0f) - Random.Range(0f, 0.1f);
                 StartCoroutine(
                     DestroyPieceCoroutine(DestructiblePieces[i], directionModifier, destructionDelay, angleModifier)
                 );

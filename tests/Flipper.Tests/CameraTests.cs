@@ -107,6 +107,19 @@ namespace Flipper.Tests
         }
 
         [Fact]
+        public void InALevelWhoseTilesStartPastCellZeroATapWalksTheFoxToTheTappedTile()
+        {
+            OpenLevelSelect();
+            // Tiles from cell (2, 1) on, without a border; the fox starts at (3, 2).
+            Manager.StartCoroutine(Manager.LoadPlatformerLevel("Tests/OffsetLevel", FlipperManager.GameState.GAME, FlipperLevelManager.LevelTheme.World_00, true));
+            device.Wait(6f);
+            device.Execute("tap tile 6 1");
+            device.Wait(3f);
+            Assert.Equal(new Vector2(6f, 2f), Fox.CurrentArrayPosition);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ATapOnTheFoxPokesItWhereATapBesideItMovesItAndAHoldOnItDoesNeither()
         {
             OpenLevelOne();

@@ -106,6 +106,27 @@ namespace Flipper.Tests
             Assert.Empty(RealErrors());
         }
         [Fact]
+        public void ACounterOfTenFlippedOnceShowsTheDigitsOfAFreshCounterOfNine()
+        {
+            StartScene.Build();
+            Engine.Run(4f);
+            SkipGameIntro();
+            Game.StartCoroutine(Game.LoadPlatformerLevel("Tests/CounterLevel", FlipperManager.GameState.GAME, FlipperLevelManager.LevelTheme.World_01, true));
+            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Fox.State == State.IDLE));
+            Engine.Run(4f);
+            CounterTile ten = (CounterTile)Level.GetLevelTileAtPosition(new Vector2(4, 3)), nine = (CounterTile)Level.GetLevelTileAtPosition(new Vector2(7, 3));
+            Do("drag tile 4 3 right");
+            Assert.Equal(9, ten.FlipsRemaining);
+            Assert.Equal(Digits(nine), Digits(ten));
+            Assert.Empty(RealErrors());
+        }
+        /// <summary>The digit (tenths of the texture's x offset) each of a counter's renderers shows.</summary>
+        static string Digits(BaseTile tile)
+        {
+            return string.Join(",", tile.TileArt.GetComponentsInChildren<Renderer>().Select(r => (int)Mathf.Round(r.material.mainTextureOffset.x * 10f) % 10));
+        }
+
+        [Fact]
         public void LineTilesMoveOnlyAlongTheirAxis()
         {
             Play(1, 2);
@@ -181,6 +202,8 @@ namespace Flipper.Tests
             Engine.Run(1f);
             Assert.Same(bomb, At(3, 2));
             Assert.IsType<DestructibleTile>(At(5, 2));
+            // A destructible tile without dust breaks all the same.
+            ((DestructibleTile)At(5, 2)).DestructibleTileArt.DustParticles = null;
             Hold(3, 2, 2f);
             Engine.Run(2f);
             Assert.Null(At(3, 2));
