@@ -320,8 +320,8 @@ namespace Briteto
         {
             FlipperLevelManager currentLevel = FlipperManager.Instance.CurrentLevel;
 
-            // Each direction walks outward from the bomb and stops at the first empty,
-            // non-traversable or blocking cell.
+            // Each direction walks outward from the bomb over empty and non-traversable cells and
+            // stops at the first blocking one.
             for (int i = 0; i < validDestroyDirections.Length; i++)
             {
                 bool canDestroyTile = false;

@@ -86,6 +86,7 @@ namespace Briteto
 		private DestinationInfo nextDestinationStep;
 		private Vector3 nextDestinationPosition;
 		private BaseTile fallOriginTile;
+		private BaseTile fallArrivalTile;
 		private float xDistanceToDestination = 0;
 		private float idleTime = 0f;
 		private Coroutine repositionCharacterCoroutine = null;
@@ -536,10 +537,15 @@ namespace Briteto
 
 				if (tileHit != null && tileHit.Traversable && tileHit != fallOriginTile)
 				{
-				    // Reached our destination through fall
+				    // Reached our destination through fall; the move onto it starts once, not again
+				    // each frame the ray still hits it.
 					if(tileHit == nextDestinationStep.destinationTile)
 					{
-						StartCoroutine(MovePlayerToPosition(nextDestinationPosition, 0.1f));
+						if(fallArrivalTile != tileHit)
+						{
+							fallArrivalTile = tileHit;
+							StartCoroutine(MovePlayerToPosition(nextDestinationPosition, 0.1f));
+						}
 					}
 					
 					// Fell ontop of a tile
@@ -635,6 +641,7 @@ namespace Briteto
 			    case CharacterState.JUMPDOWN:
 				    hasPlayedFallingSound = false;
 				    fallOriginTile = null;
+				    fallArrivalTile = null;
 				    RepositionCharacterToGround();
 				    StartCoroutine(ToggleDelayInVehicleCheck());
 				    break;
@@ -1378,10 +1385,10 @@ namespace Briteto
                 return;
             }
 
-            // Only the sign of the horizontal step matters; a climb of (1,1) normalises to x 0.707
-            // and rounds to 1.
+            // Only the sign of the horizontal step matters; a climb of (1,1) and a jump down of
+            // (1,-2) both clamp to 1.
             Vector2 moveDirection = (nextLocation.destinationTile.TilePosition - previousTile.TilePosition);
-            Vector2 playerLocation = new Vector2(Mathf.RoundToInt(moveDirection.normalized.x), 0);
+            Vector2 playerLocation = new Vector2(Mathf.RoundToInt(Mathf.Clamp(moveDirection.x, -1f, 1f)), 0);
             Vector2 nextDestination = nextLocation.destinationTile.TilePosition + Vector2.up;
 
             List<Vector2> locations = new List<Vector2>();

@@ -72,6 +72,7 @@ namespace Briteto
             while(!collected)
             {
                 uiPoint = HelperFunctions.GetUIPositionInWorld(UIObj, Camera.main);
+                uiPoint.z = 0.0f;
                 float distance = Vector3.Distance(transform.position, uiPoint);
 
                 Vector3 move = uiPoint - transform.position;

@@ -1147,9 +1147,11 @@ namespace Briteto
 
         protected override void OnDestroy()
         {
-            // Throws if the manager is destroyed before any level array was built, because
-            // LevelArray is still null.
-            CleanUpTileArray();
+            // A manager destroyed before any level array was built has no tiles to clean up.
+            if (LevelArray != null)
+            {
+                CleanUpTileArray();
+            }
 
             if(BombLoadingIcon != null)
             {

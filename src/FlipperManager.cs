@@ -538,6 +538,7 @@ namespace Briteto
             tileMoving = false;
             cameraCanPan = true;
             cameraIsPanning = false;
+            isDraggingCharacter = false;
 
             dragStartTime = Time.time;
 

@@ -107,9 +107,10 @@ namespace Briteto
                 verts.Add(newPos + vertDisplacement);
                 verts.Add(newPos - vertDisplacement);
 
-                // U is posX divided by the column count, not by the total length.
-                uvs.Add(new Vector2(posX / tilesEncompassed, 1));
-                uvs.Add(new Vector2(posX / tilesEncompassed, 0));
+                // U is posX over the columns' length (count times interval), so each interval takes
+                // one column's share of 0..1 and a tiling of the column count repeats once per tile.
+                uvs.Add(new Vector2(posX / (tilesEncompassed * vertexInterval), 1));
+                uvs.Add(new Vector2(posX / (tilesEncompassed * vertexInterval), 0));
             }
 
             //Create triangles from 3 consecutive vertices in our custom array

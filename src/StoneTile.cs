@@ -157,17 +157,21 @@ namespace Briteto
         {
             UsesLeft = destroyInstantly ? 0 : UsesLeft - 1;
 
+            // A tile loaded without its art (only a warning) cracks and breaks all the same.
             if (UsesLeft > 0)
             {
-                stoneTileArt.UpdateStoneCracks(UsesLeft, true);
+                if (stoneTileArt != null)
+                {
+                    stoneTileArt.UpdateStoneCracks(UsesLeft, true);
+                }
             }
             else
             {
-                if (destroyInstantly)
+                if (stoneTileArt != null && destroyInstantly)
                 {
                     stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
                 }
-                else
+                else if (stoneTileArt != null)
                 {
                     stoneTileArt.DestroyTile(moveDirection);
                 }

@@ -224,12 +224,15 @@ namespace Briteto
             // Get the renderer component of the gameobject
             Renderer pieceRenderer = pieceObject.GetComponent<Renderer>();
 
-            // A piece is removed only once it is at or below y 0 and no camera renders it. A piece
-            // that never gets there is never destroyed, whatever maxTime is.
+            // A piece is removed once it is at or below y 0 and no camera renders it, or once
+            // maxTime has passed (a piece resting above y 0).
+            float endTime = Time.time + maxTime;
             while(true) 
             { 
                 // Set random delay between 0.25-0.35 seconds between checks
                 yield return new WaitForSeconds(Random.Range(0.25f, 0.35f));
+                if (Time.time >= endTime)
+                    break;
                 // Check if the object has a y-position value <= 0
                 if (pieceObject.transform.position.y > 0) 
                     continue;

@@ -162,9 +162,10 @@ namespace Briteto
             {
                 return PortalColours[teleporterIndex];
             }
-            // This reseeds Unity's global random generator, which changes every later Random call.
-            UnityEngine.Random.seed = teleporterIndex;
-            return new Color(UnityEngine.Random.value, UnityEngine.Random.value, UnityEngine.Random.value);
+            // A generator of its own, seeded by the index, gives each index one colour and leaves
+            // Unity's global generator alone.
+            System.Random random = new System.Random(teleporterIndex);
+            return new Color((float)random.NextDouble(), (float)random.NextDouble(), (float)random.NextDouble());
         }
     }
 }

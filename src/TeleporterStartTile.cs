@@ -151,6 +151,9 @@ namespace Briteto
         {
             if (!IsPowered)
             {
+                // The release still ends the hold, so returning power does not go on with it.
+                dragging = false;
+                timer = 0;
                 return;
             }
 

@@ -103,7 +103,7 @@ namespace Briteto
         {
             // The portal always goes back to idle scale. The button and influx are only released
             // when the teleport did not happen, since a successful teleport releases the button at
-            // the end of its effect.
+            // the end of its effect (both of them).
             FlipperEffectManager.ScaleTo(this, PortalObject, Vector3.one * IDLE_PORTAL_SCALE, 0.25f, FlipperEffectManager.TransformData.TransitionType.Smooth);
             
             if (!didTeleport)
@@ -204,6 +204,7 @@ namespace Briteto
             TeleportTrailParticles.Stop();
             TeleportTrailParticles.enableEmission = false;
             ButtonPressAnimator.SetBool("buttonPressed", false);
+            WarpInfluxParticles.Stop();
         }
 
         public void UpdatePower(bool hasPower)
