@@ -320,8 +320,8 @@ namespace Briteto
         {
             FlipperLevelManager currentLevel = FlipperManager.Instance.CurrentLevel;
 
-            // Each direction walks outward from the bomb over empty and non-traversable cells and
-            // stops at the first blocking one.
+            // Each direction walks outward from the bomb and stops at the first empty,
+            // non-traversable or blocking cell.
             for (int i = 0; i < validDestroyDirections.Length; i++)
             {
                 bool canDestroyTile = false;
@@ -338,13 +338,12 @@ namespace Briteto
                     // Check if the tile is VALID - i.e. it's not empty/not there - OR - does the player count as being on a tile (e.g. P4 tile)
                     if (tileToCheck == null)
                     {
-                        // Gaps are skipped, not treated as blockers, so a tile beyond an empty
-                        // cell can still be reached.
-                        continue;
+                        // A gap stops the blast, so a tile beyond an empty cell is not reached.
+                        break;
                     }
                     else if (tileToCheck != null && !tileToCheck.Traversable)
                     {
-                        continue;
+                        break;
                     }
 
                     // Check if the tile can be destroyed or not

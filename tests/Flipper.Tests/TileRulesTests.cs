@@ -201,19 +201,30 @@ namespace Flipper.Tests
             Hold(3, 2, 1.5f);
             Engine.Run(1f);
             Assert.Same(bomb, At(3, 2));
-            Assert.IsType<DestructibleTile>(At(5, 2));
+            Assert.IsType<DestructibleTile>(At(4, 2));
             // A destructible tile without dust breaks all the same.
-            ((DestructibleTile)At(5, 2)).DestructibleTileArt.DustParticles = null;
+            ((DestructibleTile)At(4, 2)).DestructibleTileArt.DustParticles = null;
             Hold(3, 2, 2f);
             Engine.Run(2f);
             Assert.Null(At(3, 2));
-            // Two cells east: destroyed; three cells east and two below (beyond an empty cell and the
-            // solid ground): kept.
-            Assert.Null(At(5, 2));
+            // One cell east: destroyed; three cells east, two east and one below (out of the pattern) and
+            // the solid ground two below: kept.
+            Assert.Null(At(4, 2));
             Assert.IsType<DestructibleTile>(At(6, 2));
             Assert.IsType<DestructibleTile>(At(5, 1));
             Assert.NotNull(At(3, 0));
             Finish(9);
+            // The test's own level: a bomb on the ground, an empty cell east of it and a destructible
+            // tile beyond, which the blast does not reach.
+            Assert.True(ClickWhenReached("BtnQuit"));
+            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
+            Game.StartCoroutine(Game.LoadPlatformerLevel("Tests/BombGapLevel", FlipperManager.GameState.GAME, FlipperLevelManager.LevelTheme.World_02, true));
+            Assert.True(RunUntil(() => Game.CurrentLevelName == "Tests/BombGapLevel" && Fox.State == State.IDLE, 10f));
+            Walk(1, 1); // a first touch ends the level's intro close-up
+            Hold(3, 1, 2f);
+            Engine.Run(2f);
+            Assert.Null(At(3, 1));
+            Assert.IsType<DestructibleTile>(At(5, 1));
             Assert.Empty(RealErrors());
         }
         [Fact]
