@@ -106,6 +106,27 @@ namespace Flipper.Tests
             Assert.Empty(RealErrors());
         }
         [Fact]
+        public void ACounterOfTenFlippedOnceShowsTheDigitsOfAFreshCounterOfNine()
+        {
+            StartScene.Build();
+            Engine.Run(4f);
+            SkipGameIntro();
+            Game.StartCoroutine(Game.LoadPlatformerLevel("Tests/CounterLevel", FlipperManager.GameState.GAME, FlipperLevelManager.LevelTheme.World_01, true));
+            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.GAME && Fox.State == State.IDLE));
+            Engine.Run(4f);
+            CounterTile ten = (CounterTile)Level.GetLevelTileAtPosition(new Vector2(4, 3)), nine = (CounterTile)Level.GetLevelTileAtPosition(new Vector2(7, 3));
+            Do("drag tile 4 3 right");
+            Assert.Equal(9, ten.FlipsRemaining);
+            Assert.Equal(Digits(nine), Digits(ten));
+            Assert.Empty(RealErrors());
+        }
+        /// <summary>The digit (tenths of the texture's x offset) each of a counter's renderers shows.</summary>
+        static string Digits(BaseTile tile)
+        {
+            return string.Join(",", tile.TileArt.GetComponentsInChildren<Renderer>().Select(r => (int)Mathf.Round(r.material.mainTextureOffset.x * 10f) % 10));
+        }
+
+        [Fact]
         public void LineTilesMoveOnlyAlongTheirAxis()
         {
             Play(1, 2);
@@ -180,17 +201,30 @@ namespace Flipper.Tests
             Hold(3, 2, 1.5f);
             Engine.Run(1f);
             Assert.Same(bomb, At(3, 2));
-            Assert.IsType<DestructibleTile>(At(5, 2));
+            Assert.IsType<DestructibleTile>(At(4, 2));
+            // A destructible tile without dust breaks all the same.
+            ((DestructibleTile)At(4, 2)).DestructibleTileArt.DustParticles = null;
             Hold(3, 2, 2f);
             Engine.Run(2f);
             Assert.Null(At(3, 2));
-            // Two cells east: destroyed; three cells east and two below (beyond an empty cell and the
-            // solid ground): kept.
-            Assert.Null(At(5, 2));
+            // One cell east: destroyed; three cells east, two east and one below (out of the pattern) and
+            // the solid ground two below: kept.
+            Assert.Null(At(4, 2));
             Assert.IsType<DestructibleTile>(At(6, 2));
             Assert.IsType<DestructibleTile>(At(5, 1));
             Assert.NotNull(At(3, 0));
             Finish(9);
+            // The test's own level: a bomb on the ground, an empty cell east of it and a destructible
+            // tile beyond, which the blast does not reach.
+            Assert.True(ClickWhenReached("BtnQuit"));
+            Assert.True(RunUntil(() => Game.State == FlipperManager.GameState.LEVELSELECT));
+            Game.StartCoroutine(Game.LoadPlatformerLevel("Tests/BombGapLevel", FlipperManager.GameState.GAME, FlipperLevelManager.LevelTheme.World_02, true));
+            Assert.True(RunUntil(() => Game.CurrentLevelName == "Tests/BombGapLevel" && Fox.State == State.IDLE, 10f));
+            Walk(1, 1); // a first touch ends the level's intro close-up
+            Hold(3, 1, 2f);
+            Engine.Run(2f);
+            Assert.Null(At(3, 1));
+            Assert.IsType<DestructibleTile>(At(5, 1));
             Assert.Empty(RealErrors());
         }
         [Fact]
