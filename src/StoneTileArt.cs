@@ -241,7 +241,7 @@ namespace Briteto
                     continue;
                 break; 
             }
-            // If not visible and y-position <= 0 then destroy
+            // Not visible and y-position <= 0, or maxTime passed: destroy
             Destroy(pieceObject);
         }
 
