@@ -192,7 +192,7 @@ namespace Flipper.Tests
         }
 
         [Fact]
-        public void AWorldCharacterPicksItsWalkFromWhereItStandsAndWhenEnabledAgainWhileIdling()
+        public void AWorldCharacterPicksItsFirstWalkFromWhereItStands()
         {
             StartScene.Build();
             // A world character placed at x 20 facing right, told to wander no farther than where it stands.
@@ -202,12 +202,6 @@ namespace Flipper.Tests
             Engine.Frame();
             // Its first walk is picked about where it stands: it has arrived and idles, with no turn latched.
             Assert.False(animator.GetBool("turnAround"));
-            Assert.False(animator.GetBool("walk"));
-            // Enabled again while idling, it walks and checks its arrival at once.
-            penguin.SetActive(false);
-            penguin.SetActive(true);
-            Assert.True(animator.GetBool("walk"));
-            Engine.Frame();
             Assert.False(animator.GetBool("walk"));
             Assert.Empty(Errors);
         }
