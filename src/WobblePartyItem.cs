@@ -30,7 +30,8 @@ namespace Briteto {
 				LoopsPerDuration = 1;
 			}
 
-			float singleDuration = TimeOutDuration / (float)LoopsPerDuration;
+			// A fractional loop count is truncated, here as in the loop count below.
+			float singleDuration = TimeOutDuration / (int)LoopsPerDuration;
 			int loopAmount = (int)LoopsPerDuration;
 			while(loopAmount > 0) {
 				yield return FlipperEffectManager.WiggleZ(this, this.gameObject, WobbleIntensity, singleDuration);
