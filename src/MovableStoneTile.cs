@@ -104,13 +104,16 @@ namespace Briteto
             }
             else
             {
-                if (stoneTileArt != null && destroyInstantly)
+                if (stoneTileArt != null)
                 {
-                    stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
-                }
-                else if (stoneTileArt != null)
-                {
-                    stoneTileArt.DestroyTile(moveDirection);
+                    if (destroyInstantly)
+                    {
+                        stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
+                    }
+                    else
+                    {
+                        stoneTileArt.DestroyTile(moveDirection);
+                    }
                 }
 
                 // Clean-up waits 1.5 s so the break animation can play.

@@ -167,13 +167,16 @@ namespace Briteto
             }
             else
             {
-                if (stoneTileArt != null && destroyInstantly)
+                if (stoneTileArt != null)
                 {
-                    stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
-                }
-                else if (stoneTileArt != null)
-                {
-                    stoneTileArt.DestroyTile(moveDirection);
+                    if (destroyInstantly)
+                    {
+                        stoneTileArt.DestroyTileInstantly(moveDirection, 1f, 0f);
+                    }
+                    else
+                    {
+                        stoneTileArt.DestroyTile(moveDirection);
+                    }
                 }
 
                 // The delay leaves time for the break art to play before cleanup.
