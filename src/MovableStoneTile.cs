@@ -172,7 +172,7 @@ namespace Briteto
         {
             // The icon appears after 0.25 s and fills over 0.8 s, so a stomp fires at 1.05 s of
             // holding.
-            float teleporterActivateTime = FLIP_DURATION + 0.8f;
+            float stompActivateTime = FLIP_DURATION + 0.8f;
             while (true)
             {
                 // No timing while out of uses or mid-stomp; the timer halts until the stomp ends.
@@ -196,7 +196,7 @@ namespace Briteto
                         breakLoadingIcon.SetPosition(viewportPoint);
                     }
 
-                    if (timer >= teleporterActivateTime)
+                    if (timer >= stompActivateTime)
                     {
                         // Handle tile being activated
                         if (onTileActivation != null)

@@ -92,7 +92,7 @@ namespace Briteto
         /// </summary>
         protected IEnumerator UpdateTimer()
         {
-            float teleporterActivateTime = STONE_BUFFER_WAIT_TIME + STONE_ACTIVATION_TIME;
+            float stompActivateTime = STONE_BUFFER_WAIT_TIME + STONE_ACTIVATION_TIME;
 
             while (true)
             {
@@ -117,7 +117,7 @@ namespace Briteto
                         breakLoadingIcon.SetPosition(viewportPoint);
                     }
 
-                    if (timer >= teleporterActivateTime)
+                    if (timer >= stompActivateTime)
                     {
                         if(onTileActivation != null)
                         {
