@@ -48,18 +48,18 @@ namespace Briteto
 
         public void InitialiseTeleporterEndTile(int TeleporterIndex)
         {
-            Color32 index = GetColourFromIndex(TeleporterIndex);
+            Color32 colour = GetColourFromIndex(TeleporterIndex);
             // UpdatePower(false) at the end takes the power count down to zero and shrinks the
             // portal closed.
             teleportersConnected++;
 
-            TeleporterStartTileArt.MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, index);
+            TeleporterStartTileArt.MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, colour);
             // Only the last material slot of each base renderer is recoloured.
-            TeleporterStartTileArt.MatchMaterialArrayToRenderers(BaseColourRenderers[0].sharedMaterials[BaseColourRenderers[0].sharedMaterials.Length - 1], BaseColourRenderers, index);
+            TeleporterStartTileArt.MatchMaterialArrayToRenderers(BaseColourRenderers[0].sharedMaterials[BaseColourRenderers[0].sharedMaterials.Length - 1], BaseColourRenderers, colour);
             
-            WarpInfluxParticles.startColor = index;
-            WarpIdleParticles.startColor = index;
-            WarpBubbleParticles.startColor = index;
+            WarpInfluxParticles.startColor = colour;
+            WarpIdleParticles.startColor = colour;
+            WarpBubbleParticles.startColor = colour;
 
             WarpInfluxParticles.Stop();
 

@@ -35,16 +35,16 @@ namespace Briteto
 
         public void InitialiseTeleporterStart(int TeleporterIndex)
         {
-            Color32 index = TeleporterEndTileArt.GetColourFromIndex(TeleporterIndex);
+            Color32 colour = TeleporterEndTileArt.GetColourFromIndex(TeleporterIndex);
 
-            MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, index);
-            MatchMaterialsToRenderers(PortalTileRenderers[0].sharedMaterial, PortalTileRenderers, index);
-            MatchMaterialsToRenderers(ScrollingTextRenderers[0].sharedMaterial, ScrollingTextRenderers, index);
+            MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, colour);
+            MatchMaterialsToRenderers(PortalTileRenderers[0].sharedMaterial, PortalTileRenderers, colour);
+            MatchMaterialsToRenderers(ScrollingTextRenderers[0].sharedMaterial, ScrollingTextRenderers, colour);
 
-            WarpInfluxParticles.startColor = index;
-            WarpIdleParticles.startColor = index;
-            WarpBubbleParticles.startColor = index;
-            TeleportTrailParticles.startColor = index;
+            WarpInfluxParticles.startColor = colour;
+            WarpIdleParticles.startColor = colour;
+            WarpBubbleParticles.startColor = colour;
+            TeleportTrailParticles.startColor = colour;
 
             WarpInfluxParticles.Stop();
 
