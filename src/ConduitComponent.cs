@@ -233,14 +233,14 @@ namespace Briteto
             Vector2 checkPosition = AttachedTile.TilePosition + Directions[direction];
             // A togglable tile, such as a disabled force field, takes precedence over the level
             // tile at the same cell.
-            BaseTile display = currentLevel.GetTogglableTileAtPosition(checkPosition);
-            if (display == null)
+            BaseTile adjacentTile = currentLevel.GetTogglableTileAtPosition(checkPosition);
+            if (adjacentTile == null)
             {
-                display = currentLevel.GetLevelTileAtPosition(checkPosition);
+                adjacentTile = currentLevel.GetLevelTileAtPosition(checkPosition);
             }
 
             // If the tile we're checking is a force field then force enable it if it's connected to a powered tile
-            ForceFieldTile connectedForceFieldTile = display as ForceFieldTile;
+            ForceFieldTile connectedForceFieldTile = adjacentTile as ForceFieldTile;
             if (connectedForceFieldTile != null && connectionPowered)
             {
                 // Only powered paths of at least one hop switch force fields on. A source's own
@@ -251,23 +251,23 @@ namespace Briteto
                 }
                 else
                 {
-                    display = null;
+                    adjacentTile = null;
                 }
             }
 
             // Try to update the connected power tile around this one
-            if (display != null && display.PowerModule != null)
+            if (adjacentTile != null && adjacentTile.PowerModule != null)
             {
-                if (!display.PowerModule.IsPowerSource)
+                if (!adjacentTile.PowerModule.IsPowerSource)
                 {
                     // The neighbour receives the flipped direction, since that is the side it is
                     // fed from, with both counts raised by one hop.
-                    display.PowerModule.UpdateAdjacentConnections(FlipDirection((PowerDirection)direction), connectionPowered, connectedTilesHops + 1, hopsSinceChange + 1);
+                    adjacentTile.PowerModule.UpdateAdjacentConnections(FlipDirection((PowerDirection)direction), connectionPowered, connectedTilesHops + 1, hopsSinceChange + 1);
                 }
                 else
                 {
                     // Since the tile moved away could be also connected to another tile in another direction, check if it can update power from the other direction
-                    display.PowerModule.CheckAndPropagatePowerOnNextFrame(FlipDirection((PowerDirection)direction));
+                    adjacentTile.PowerModule.CheckAndPropagatePowerOnNextFrame(FlipDirection((PowerDirection)direction));
                 }
             }
         }
