@@ -244,14 +244,14 @@ namespace Briteto
             clampedMoveDirection.x *= Mathf.Clamp(moveDirection.x, -1, 1);
             clampedMoveDirection.y *= Mathf.Clamp(moveDirection.y, -1, 1);
 
-            Vector2 targetPosition = transform.position;
+            Vector2 currentPosition = transform.position;
 
             if(string.Empty != movementSoundName)
             {
                 FlipperAudioManager.Instance.PlaySound(movementSoundName);
             }
 
-            return StartCoroutine(SlideTileCoroutine(targetPosition + clampedMoveDirection, FLIP_DURATION));
+            return StartCoroutine(SlideTileCoroutine(currentPosition + clampedMoveDirection, FLIP_DURATION));
         }
 
         /// <summary>

@@ -74,12 +74,12 @@ namespace Briteto
                 clampedMoveDirection.x *= Mathf.Clamp(moveDirection.x, -1, 1);
                 clampedMoveDirection.y *= Mathf.Clamp(moveDirection.y, -1, 1);
 
-                Vector2 targetPosition = transform.position;
+                Vector2 currentPosition = transform.position;
 
                 // Duration eases from 1.5x to 0.75x FLIP_DURATION; at counter 4 of 8 it is 1.125x.
                 // Lerp clamps after step 8.
                 float nextDuration = allowAcceleration ? Mathf.Lerp(FLIP_DURATION * 1.5f, FLIP_DURATION * 0.75f, (float)counter / TILES_TO_MAX_SPEED) : FLIP_DURATION;
-                yield return StartCoroutine(SlideTileCoroutine(targetPosition + clampedMoveDirection, nextDuration, false));
+                yield return StartCoroutine(SlideTileCoroutine(currentPosition + clampedMoveDirection, nextDuration, false));
                 counter++;
             }
 
