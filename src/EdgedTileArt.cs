@@ -17,7 +17,7 @@ namespace Briteto
             bool displayUpEdge = !this.IsTileOfType(checkType, tileArrayPosition + Vector2.up);
             bool displayDownEdge = !this.IsTileOfType(checkType, tileArrayPosition + Vector2.down);
             bool displayLeftEdge = !this.IsTileOfType(checkType, tileArrayPosition + Vector2.left);
-            bool dispalyRightEdge = !this.IsTileOfType(checkType, tileArrayPosition + Vector2.right);
+            bool displayRightEdge = !this.IsTileOfType(checkType, tileArrayPosition + Vector2.right);
 
             if (UpEdgeArt != null)
             {
@@ -36,7 +36,7 @@ namespace Briteto
 
             if (RightEdgeArt != null)
             {
-                RightEdgeArt.SetActive(dispalyRightEdge);
+                RightEdgeArt.SetActive(displayRightEdge);
             }
         }
 

@@ -17,12 +17,12 @@ namespace Briteto
         protected struct ArrayPositionToCheck
         {
             public bool IsPlayer;
-            public Vector2 ArrayLocaiton;
+            public Vector2 ArrayLocation;
 
             public ArrayPositionToCheck(Vector2 location, bool isPlayer)
             {
                 IsPlayer = isPlayer;
-                ArrayLocaiton = location;
+                ArrayLocation = location;
             }
         }
 
@@ -89,7 +89,7 @@ namespace Briteto
 
             for (int i = 0; i < startLocations.Count; i++)
             {
-                Vector2 checkLocation = startLocations[i].ArrayLocaiton + moveDirection;
+                Vector2 checkLocation = startLocations[i].ArrayLocation + moveDirection;
 
                 // A target cell that is itself one of the moving cells will be vacated, so it does
                 // not block.
@@ -126,11 +126,11 @@ namespace Briteto
 
             for (int i = 0; i < startLocations.Count; i++)
             {
-                if (startLocations[i].ArrayLocaiton == checkPosition)
+                if (startLocations[i].ArrayLocation == checkPosition)
                 {
                     if (startLocations[i].IsPlayer)
                     {
-                        BaseTile baseTile = level.GetLevelTileAtPosition(startLocations[i].ArrayLocaiton);
+                        BaseTile baseTile = level.GetLevelTileAtPosition(startLocations[i].ArrayLocation);
                         TeleporterEndTile teleporterEndTile = baseTile as TeleporterEndTile;
 
                         //Allow player to move off of the teleporter
