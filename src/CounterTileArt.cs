@@ -30,25 +30,25 @@ namespace Briteto
 
         public void Start()
         {
-            GameObject backOnes = Instantiate(CounterDigitPrefab) as GameObject;
+            GameObject backOnes = Instantiate(CounterDigitPrefab);
             backOnes.transform.parent = BackOnes.transform;
             HelperFunctions.ResetLocalTransform(backOnes.transform);
             // Only the back halves have their rotation zeroed after the reset.
             backOnes.transform.localEulerAngles = new Vector3(0, 0, 0);
             backOnesAnimator = backOnes.GetComponentInChildren<Animator>();
 
-            GameObject backTens = Instantiate(CounterDigitPrefab) as GameObject;
+            GameObject backTens = Instantiate(CounterDigitPrefab);
             backTens.transform.parent = BackTens.transform;
             HelperFunctions.ResetLocalTransform(backTens.transform);
             backTens.transform.localEulerAngles = new Vector3(0, 0, 0);
             backTensAnimator = backTens.GetComponentInChildren<Animator>();
 
-            GameObject frontOnes = Instantiate(CounterDigitPrefab) as GameObject;
+            GameObject frontOnes = Instantiate(CounterDigitPrefab);
             frontOnes.transform.parent = FrontOnes.transform;
             HelperFunctions.ResetLocalTransform(frontOnes.transform);
             this.frontOnesAnimator = frontOnes.GetComponentInChildren<Animator>();
 
-            GameObject frontTens = Instantiate(CounterDigitPrefab) as GameObject;
+            GameObject frontTens = Instantiate(CounterDigitPrefab);
             frontTens.transform.parent = FrontTens.transform;
             HelperFunctions.ResetLocalTransform(frontTens.transform);
             this.frontTensAnimator = frontTens.GetComponentInChildren<Animator>();

@@ -142,7 +142,7 @@ namespace Briteto
             for (int middleIndex = 1; middleIndex < distance - 1; middleIndex++)
             {
                 // Middle pieces are random copies, half of them mirrored on x for variety.
-                objects[middleIndex] = Instantiate(this.MiddleRailArtArray[Random.Range(0, this.MiddleRailArtArray.Length)]) as GameObject;
+                objects[middleIndex] = Instantiate(this.MiddleRailArtArray[Random.Range(0, this.MiddleRailArtArray.Length)]);
 
                 if (Random.value > 0.5f)
                 {

@@ -78,7 +78,7 @@ namespace Briteto
 
                 // Duration eases from 1.5x to 0.75x FLIP_DURATION; at counter 4 of 8 it is 1.125x.
                 // Lerp clamps after step 8.
-                float nextDuration = allowAcceleration ? Mathf.Lerp(FLIP_DURATION * 1.5f, FLIP_DURATION * 0.75f, (float)counter / TILES_TO_MAX_SPEED) : FLIP_DURATION;
+                float nextDuration = allowAcceleration ? Mathf.Lerp(FLIP_DURATION * 1.5f, FLIP_DURATION * 0.75f, counter / TILES_TO_MAX_SPEED) : FLIP_DURATION;
                 yield return StartCoroutine(SlideTileCoroutine(currentPosition + clampedMoveDirection, nextDuration, false));
                 counter++;
             }
