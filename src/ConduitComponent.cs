@@ -389,11 +389,7 @@ namespace Briteto
             position.z = 0.04f;
             ConduitLinkObject.transform.position = position;
 
-            Vector3 dirPoint = Directions[(int)originDirection];
-            dirPoint += position;
-
-            Vector3 vector3 = new Vector3(0, 0, Angles[(int)originDirection]);
-            ConduitLinkObject.transform.eulerAngles = vector3;
+            ConduitLinkObject.transform.eulerAngles = new Vector3(0, 0, Angles[(int)originDirection]);
         }
 
         // Delay the updating of this tile's art by a small amount each hop from its origin in a wave to feel its propagation

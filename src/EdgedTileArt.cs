@@ -50,8 +50,7 @@ namespace Briteto
             {
                 return false;
             }
-            BaseTile t = null; 
-            t = level.GetLevelTileAtPosition(checkTilePosition);
+            BaseTile t = level.GetLevelTileAtPosition(checkTilePosition);
             if (t != null && t.Type == type)
             {
                 return true;
