@@ -57,7 +57,7 @@ namespace Briteto
         protected IEnumerator CollectedCoroutine()
         {
             //play a burst animation
-            yield return StartCoroutine(collectableTileArt.ShrinkAndBurstTile(0.6f, LIFETIME / 2.0f));
+            yield return StartCoroutine(collectableTileArt.ShrinkAndBurstTile(LIFETIME, LIFETIME / 2.0f));
 
             //and clean up the tile
             CleanUpTile();

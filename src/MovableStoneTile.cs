@@ -117,7 +117,7 @@ namespace Briteto
                 }
 
                 // Clean-up waits 1.5 s so the break animation can play.
-                Invoke("CleanUpTile", 1.5f);
+                Invoke("CleanUpTile", StoneTileArt.DESTROY_TILE_DURATION);
             }
         }
 
@@ -172,7 +172,7 @@ namespace Briteto
         {
             // The icon appears after 0.25 s and fills over 0.8 s, so a stomp fires at 1.05 s of
             // holding.
-            float stompActivateTime = FLIP_DURATION + 0.8f;
+            float stompActivateTime = FLIP_DURATION + StoneTile.STONE_ACTIVATION_TIME;
             while (true)
             {
                 // No timing while out of uses or mid-stomp; the timer halts until the stomp ends.
@@ -188,7 +188,7 @@ namespace Briteto
                     if (timer >= FLIP_DURATION)
                     {
                         // For example at timer 0.65 the progress is (0.65 - 0.25) / 0.8 = 0.5.
-                        float percentComplete = Mathf.Lerp(0f, 1f, (timer - FLIP_DURATION) / 0.8f);
+                        float percentComplete = Mathf.Lerp(0f, 1f, (timer - FLIP_DURATION) / StoneTile.STONE_ACTIVATION_TIME);
                         breakLoadingIcon.SetProgress(percentComplete);
 
                         // Find x and y of mouse relative to the character, then set loading icon close to that

@@ -258,7 +258,7 @@ namespace Briteto
         /// isLastMovement is false for intermediate steps of a multi-step slide, so
         /// PostMoveReaction only runs once at the end.
         /// </summary>
-        protected IEnumerator SlideTileCoroutine(Vector2 targetLocation, float duration = 0.25f, bool isLastMovement = true)
+        protected IEnumerator SlideTileCoroutine(Vector2 targetLocation, float duration = FLIP_DURATION, bool isLastMovement = true)
         {
             playerCharacter = FlipperManager.Instance.PlayerCharacter;
             characterParent = playerCharacter.transform.parent;

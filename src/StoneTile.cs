@@ -180,7 +180,7 @@ namespace Briteto
                 }
 
                 // The delay leaves time for the break art to play before cleanup.
-                Invoke("CleanUpTile", 1.5f);
+                Invoke("CleanUpTile", StoneTileArt.DESTROY_TILE_DURATION);
             }
         }
     }

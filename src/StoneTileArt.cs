@@ -10,7 +10,7 @@ namespace Briteto
         /// Pieces start falling up to this long after DestroyTile, leaving 0.075 s of the tile's
         /// shake still running after the last one has gone.
         /// </summary>
-        public const float DESTRUCTION_DURATION = 1.5f - 0.075f;
+        public const float DESTRUCTION_DURATION = DESTROY_TILE_DURATION - 0.075f;
 
         public GameObject[] CrackStages;
         public GameObject CrackStagesGroup;

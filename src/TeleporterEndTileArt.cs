@@ -82,7 +82,7 @@ namespace Briteto
             {
                 startPointsWithPower++;
                 StopAllCoroutines();
-                FlipperEffectManager.ScaleTo(this, PortalObject, initialPortalSize * 0.625f, 1.0f, FlipperEffectManager.TransformData.TransitionType.Smooth);
+                FlipperEffectManager.ScaleTo(this, PortalObject, initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE, 1.0f, FlipperEffectManager.TransformData.TransitionType.Smooth);
             }
             else
             {
@@ -111,7 +111,7 @@ namespace Briteto
 
             // The portal grows from the idle 0.625 of its editor size up to full size as the
             // charge reaches 1.
-            PortalObject.transform.localScale = Vector3.Lerp(initialPortalSize * 0.625f, initialPortalSize, percentComplete);
+            PortalObject.transform.localScale = Vector3.Lerp(initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE, initialPortalSize, percentComplete);
         }
 
         public void ResetTeleportInProgress(bool didTeleport)
@@ -131,7 +131,7 @@ namespace Briteto
             WarpInfluxParticles.Stop();
             WarpBubbleParticles.Stop();
             // With no powered start left, the portal closes instead of going back to idle size.
-            Vector3 portalScale = (startPointsWithPower <= 0) ? Vector3.zero : initialPortalSize * 0.625f;
+            Vector3 portalScale = (startPointsWithPower <= 0) ? Vector3.zero : initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE;
             yield return FlipperEffectManager.ScaleTo(this, PortalObject, portalScale, duration, FlipperEffectManager.TransformData.TransitionType.Smooth);
         }
 

@@ -6,8 +6,7 @@ namespace Briteto
     public class TeleporterStartTileArt : BaseTileArt
     {
         /// <summary>
-        /// The idle portal size as a fraction of full scale. The end tile uses the same 0.625 value
-        /// inline.
+        /// The idle portal size as a fraction of full scale. The end tile uses it too.
         /// </summary>
         public const float IDLE_PORTAL_SCALE = 0.625f;
         const float DURATION_PER_TILE_DISTANCE = 0.15f;
