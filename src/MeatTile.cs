@@ -19,11 +19,11 @@ namespace Briteto
                 FlipperAudioManager.Instance.PlaySound(collectSoundName);
             }
 
-            StartCoroutine(IncrementCakeTotal(EnergyGain));
+            StartCoroutine(IncrementFlipTotal(EnergyGain));
         }
 
         // Kick off a coroutine to increment each flip individually
-        protected IEnumerator IncrementCakeTotal(int energyGained, float incrementDuration = 0.3f)
+        protected IEnumerator IncrementFlipTotal(int energyGained, float incrementDuration = 0.3f)
         {
             var hud = UI.Instance.ScreenHUD;
 
