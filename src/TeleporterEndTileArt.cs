@@ -48,18 +48,18 @@ namespace Briteto
 
         public void InitialiseTeleporterEndTile(int TeleporterIndex)
         {
-            Color32 index = GetColourFromIndex(TeleporterIndex);
+            Color32 colour = GetColourFromIndex(TeleporterIndex);
             // UpdatePower(false) at the end takes the power count down to zero and shrinks the
             // portal closed.
             teleportersConnected++;
 
-            TeleporterStartTileArt.MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, index);
+            TeleporterStartTileArt.MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, colour);
             // Only the last material slot of each base renderer is recoloured.
-            TeleporterStartTileArt.MatchMaterialArrayToRenderers(BaseColourRenderers[0].sharedMaterials[BaseColourRenderers[0].sharedMaterials.Length - 1], BaseColourRenderers, index);
+            TeleporterStartTileArt.MatchMaterialArrayToRenderers(BaseColourRenderers[0].sharedMaterials[BaseColourRenderers[0].sharedMaterials.Length - 1], BaseColourRenderers, colour);
             
-            WarpInfluxParticles.startColor = index;
-            WarpIdleParticles.startColor = index;
-            WarpBubbleParticles.startColor = index;
+            WarpInfluxParticles.startColor = colour;
+            WarpIdleParticles.startColor = colour;
+            WarpBubbleParticles.startColor = colour;
 
             WarpInfluxParticles.Stop();
 
@@ -82,7 +82,7 @@ namespace Briteto
             {
                 startPointsWithPower++;
                 StopAllCoroutines();
-                FlipperEffectManager.ScaleTo(this, PortalObject, initialPortalSize * 0.625f, 1.0f, FlipperEffectManager.TransformData.TransitionType.Smooth);
+                FlipperEffectManager.ScaleTo(this, PortalObject, initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE, 1.0f, FlipperEffectManager.TransformData.TransitionType.Smooth);
             }
             else
             {
@@ -111,7 +111,7 @@ namespace Briteto
 
             // The portal grows from the idle 0.625 of its editor size up to full size as the
             // charge reaches 1.
-            PortalObject.transform.localScale = Vector3.Lerp(initialPortalSize * 0.625f, initialPortalSize, percentComplete);
+            PortalObject.transform.localScale = Vector3.Lerp(initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE, initialPortalSize, percentComplete);
         }
 
         public void ResetTeleportInProgress(bool didTeleport)
@@ -131,7 +131,7 @@ namespace Briteto
             WarpInfluxParticles.Stop();
             WarpBubbleParticles.Stop();
             // With no powered start left, the portal closes instead of going back to idle size.
-            Vector3 portalScale = (startPointsWithPower <= 0) ? Vector3.zero : initialPortalSize * 0.625f;
+            Vector3 portalScale = (startPointsWithPower <= 0) ? Vector3.zero : initialPortalSize * TeleporterStartTileArt.IDLE_PORTAL_SCALE;
             yield return FlipperEffectManager.ScaleTo(this, PortalObject, portalScale, duration, FlipperEffectManager.TransformData.TransitionType.Smooth);
         }
 

@@ -6,8 +6,7 @@ namespace Briteto
     public class TeleporterStartTileArt : BaseTileArt
     {
         /// <summary>
-        /// The idle portal size as a fraction of full scale. The end tile uses the same 0.625 value
-        /// inline.
+        /// The idle portal size as a fraction of full scale. The end tile uses it too.
         /// </summary>
         public const float IDLE_PORTAL_SCALE = 0.625f;
         const float DURATION_PER_TILE_DISTANCE = 0.15f;
@@ -35,16 +34,16 @@ namespace Briteto
 
         public void InitialiseTeleporterStart(int TeleporterIndex)
         {
-            Color32 index = TeleporterEndTileArt.GetColourFromIndex(TeleporterIndex);
+            Color32 colour = TeleporterEndTileArt.GetColourFromIndex(TeleporterIndex);
 
-            MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, index);
-            MatchMaterialsToRenderers(PortalTileRenderers[0].sharedMaterial, PortalTileRenderers, index);
-            MatchMaterialsToRenderers(ScrollingTextRenderers[0].sharedMaterial, ScrollingTextRenderers, index);
+            MatchMaterialsToRenderers(PortalColourRenderers[0].sharedMaterial, PortalColourRenderers, colour);
+            MatchMaterialsToRenderers(PortalTileRenderers[0].sharedMaterial, PortalTileRenderers, colour);
+            MatchMaterialsToRenderers(ScrollingTextRenderers[0].sharedMaterial, ScrollingTextRenderers, colour);
 
-            WarpInfluxParticles.startColor = index;
-            WarpIdleParticles.startColor = index;
-            WarpBubbleParticles.startColor = index;
-            TeleportTrailParticles.startColor = index;
+            WarpInfluxParticles.startColor = colour;
+            WarpIdleParticles.startColor = colour;
+            WarpBubbleParticles.startColor = colour;
+            TeleportTrailParticles.startColor = colour;
 
             WarpInfluxParticles.Stop();
 
