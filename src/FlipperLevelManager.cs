@@ -1011,7 +1011,7 @@ namespace Briteto
 
             for (int index = 0; index < menuPropGameObjects.Length; index++)
             {
-                GameObject menuProp = Instantiate(menuPropGameObjects[index], positions[index], Quaternion.Euler(0.0f, 180.0f, 0.0f)) as GameObject;
+                GameObject menuProp = Instantiate(menuPropGameObjects[index], positions[index], Quaternion.Euler(0.0f, 180.0f, 0.0f));
                 menuProp.transform.parent = PropHolder.transform;
             }
             yield return null;            
@@ -1023,7 +1023,7 @@ namespace Briteto
 
             // Indexes the menu scene list by the current theme's number, so it relies on that
             // list's order matching the theme order.
-            GameObject menuProp = Instantiate(menuPropGameObjects[(int)FlipperManager.Instance.CurrentLevelTheme], new Vector3(22.0f, 13.0f, 0.0f), Quaternion.Euler(0.0f, 180.0f, 0.0f)) as GameObject;
+            GameObject menuProp = Instantiate(menuPropGameObjects[(int)FlipperManager.Instance.CurrentLevelTheme], new Vector3(22.0f, 13.0f, 0.0f), Quaternion.Euler(0.0f, 180.0f, 0.0f));
             menuProp.transform.parent = PropHolder.transform;           
             yield return null;
         }

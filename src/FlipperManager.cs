@@ -122,11 +122,11 @@ namespace Briteto
             managersParent.transform.parent = this.transform;
 
             // Managers
-            GameObject instantiatedTorusBehaviourManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/TorusBehaviourManager")) as GameObject;
-            GameObject instantiatedTransitionManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/TransitionManager")) as GameObject;
-            GameObject instantiatedAudioManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/AudioManager")) as GameObject;
-            GameObject instantLocalisationManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/LocalisationManager")) as GameObject;
-            GameObject instantiatedIAPManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/IAPManager")) as GameObject;
+            GameObject instantiatedTorusBehaviourManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/TorusBehaviourManager"));
+            GameObject instantiatedTransitionManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/TransitionManager"));
+            GameObject instantiatedAudioManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/AudioManager"));
+            GameObject instantLocalisationManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/LocalisationManager"));
+            GameObject instantiatedIAPManager = Instantiate(Resources.Load<GameObject>("LibContent/Managers/IAPManager"));
 
             instantiatedTorusBehaviourManager.transform.parent = managersParent.transform;
             instantiatedTransitionManager.transform.parent = managersParent.transform;
@@ -143,9 +143,9 @@ namespace Briteto
             LocalisationManager.Initialise();
 
             // Flipper Managers.
-            GameObject instantiatedSaveGameManager = Instantiate(Resources.Load<GameObject>("Managers/SaveGameManager")) as GameObject;
-            GameObject instantiatedFlipperIAPManager = Instantiate(Resources.Load<GameObject>("Managers/FlipperIAPManager")) as GameObject;
-            GameObject instantiatedFlipperAudioManager = Instantiate(Resources.Load<GameObject>("Managers/FlipperAudioManager"))as GameObject;
+            GameObject instantiatedSaveGameManager = Instantiate(Resources.Load<GameObject>("Managers/SaveGameManager"));
+            GameObject instantiatedFlipperIAPManager = Instantiate(Resources.Load<GameObject>("Managers/FlipperIAPManager"));
+            GameObject instantiatedFlipperAudioManager = Instantiate(Resources.Load<GameObject>("Managers/FlipperAudioManager"));
 
             instantiatedSaveGameManager.transform.parent = managersParent.transform;
             instantiatedFlipperAudioManager.transform.parent = managersParent.transform;

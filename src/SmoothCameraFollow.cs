@@ -254,7 +254,7 @@ namespace Briteto
         /// </summary>
         public void PlayWorldIntroCutscene(FlipperLevelManager.LevelTheme world)
         { 
-            cutsceneLocator = Instantiate(this.cutsceneCameraLocatorPrefab) as GameObject;
+            cutsceneLocator = Instantiate(this.cutsceneCameraLocatorPrefab);
 
             if (!cutsceneLocator)
             {
