@@ -659,7 +659,7 @@ namespace Briteto
             {
                 // On release, an unmoved grabbed tile flips after only half the flip distance
                 // (0.05). Once it has moved, it needs 1.5 times the distance (0.15) to flip again.
-                float moveTileDistance = tileMoving ? TILE_FLIP_DISTANCE * TILE_DRAG_THRESHOLD_MULTIPLIER : TILE_FLIP_DISTANCE * 0.5f;
+                float moveTileDistance = tileMoving ? TILE_FLIP_DISTANCE * TILE_DRAG_THRESHOLD_MULTIPLIER : TILE_FLIP_DISTANCE * TILE_SWIPE_THRESHOLD_MULTIPLIER;
 
                 // Calculate the distance in viewport space, so we account for screen resolution.
                 float distanceDraggedInFinishDirection = GetDistanceInViewportSpace(mouseDownScreenPosition, Input.mousePosition);

@@ -361,7 +361,7 @@ namespace Briteto
 
                 // Duration scales with distance: 0.8 per tile at 2 units per tile. A 4-unit swipe
                 // lasts 0.8 * 2 = 1.6 seconds.
-                float swipeDuration = swipeDurationPerTile * (Vector2.Distance(myTransform.position, swipeDestWorldPosition) / 2);
+                float swipeDuration = swipeDurationPerTile * (Vector2.Distance(myTransform.position, swipeDestWorldPosition) / FlipperLevelManager.GRID_SIZE);
                 if (!handAnimator.GetCurrentAnimatorStateInfo(0).IsName("click"))
                 {
                     handAnimator.SetTrigger("restart");
@@ -399,7 +399,7 @@ namespace Briteto
 
                 // Same timing rule as the swipe: a 6-unit pan at the default 0.8 lasts 2.4
                 // seconds.
-                float swipeDuration = swipeDurationPerTile * (Vector2.Distance(startPosition, endPosition) / 2);
+                float swipeDuration = swipeDurationPerTile * (Vector2.Distance(startPosition, endPosition) / FlipperLevelManager.GRID_SIZE);
                 if (!handAnimator.GetCurrentAnimatorStateInfo(0).IsName("click"))
                 {
                     handAnimator.SetTrigger("restart");
