@@ -1388,7 +1388,7 @@ namespace Briteto
             // Only the sign of the horizontal step matters; a climb of (1,1) and a jump down of
             // (1,-2) both clamp to 1.
             Vector2 moveDirection = (nextLocation.destinationTile.TilePosition - previousTile.TilePosition);
-            Vector2 playerLocation = new Vector2(Mathf.RoundToInt(Mathf.Clamp(moveDirection.x, -1f, 1f)), 0);
+            Vector2 horizontalStep = new Vector2(Mathf.RoundToInt(Mathf.Clamp(moveDirection.x, -1f, 1f)), 0);
             Vector2 nextDestination = nextLocation.destinationTile.TilePosition + Vector2.up;
 
             List<Vector2> locations = new List<Vector2>();
@@ -1402,7 +1402,7 @@ namespace Briteto
             {
                 // A jump down also locks the cell beside the start at character height, the gap
                 // being jumped into.
-                locations.Add(previousTile.TilePosition + playerLocation + Vector2.up);
+                locations.Add(previousTile.TilePosition + horizontalStep + Vector2.up);
             }
 
             else if (nextLocation.destinationState == CharacterState.CLIMB) // Climbing up onto the ground
@@ -1894,23 +1894,23 @@ namespace Briteto
 				return;
 			}
 
-			int importantAnim;
+			int pokeAnimation;
 			// Range's upper bound is exclusive, so the index is 0 to 2, matching
 			// PokeAnimationOffsets; with three animations the loop always finds a value other than
 			// the last one.
 			do
 			{
-				importantAnim = UnityEngine.Random.Range(0, POKE_ANIMATIONS_AVAILABLE);
+				pokeAnimation = UnityEngine.Random.Range(0, POKE_ANIMATIONS_AVAILABLE);
 			}
-			while(importantAnim == lastPokeAnimation );
-			lastPokeAnimation = importantAnim;
+			while(pokeAnimation == lastPokeAnimation );
+			lastPokeAnimation = pokeAnimation;
 
 			// The animator uses 1-based poke indices, with 0 meaning no poke.
-			StartCoroutine(SetPokeIndexCoroutine(importantAnim + 1));
+			StartCoroutine(SetPokeIndexCoroutine(pokeAnimation + 1));
 
 			// The marker offset is taken from the same index as the animation, so both arrays must
 			// stay the same length.
-			flipperManager.PlaceMarkerAtLocation(CenterPosition + PokeAnimationOffsets[importantAnim]);
+			flipperManager.PlaceMarkerAtLocation(CenterPosition + PokeAnimationOffsets[pokeAnimation]);
 			animator.SetBool("skipAnims", false);
 			flipperManager.SetMoveMarkerAnimationTrigger("end");
 		}
