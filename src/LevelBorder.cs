@@ -80,8 +80,8 @@ namespace Briteto
             meshFilter.mesh = GenerateMesh(distance, 2.0f, 0.25f);
 
             borderObject.transform.position = startPosition;
-            float yRot = Mathf.Atan2(endPosition.y - startPosition.y, endPosition.x - startPosition.x) * Mathf.Rad2Deg;
-            borderObject.transform.eulerAngles = new Vector3(0, 0, yRot);
+            float zRotation = Mathf.Atan2(endPosition.y - startPosition.y, endPosition.x - startPosition.x) * Mathf.Rad2Deg;
+            borderObject.transform.eulerAngles = new Vector3(0, 0, zRotation);
 
             return borderObject;
         }
