@@ -758,7 +758,7 @@ namespace Briteto
 						animator.SetBool ("fall", true);
 					}
 
-					Vector2 playerPosition = flipperManager.CurrentLevel.GetPlayerWorldPosition();
+					Vector2 playerPosition = flipperManager.CurrentLevel.GetPlayerArrayPositionFromWorld();
 					playerPosition.y -= 1;
 					// The tile being jumped from is stored so FallUpdate ignores it when its ray
 					// still hits it.
@@ -1340,7 +1340,7 @@ namespace Briteto
         public void ResetPlayerToBelowTilePosition(float duration)
 		{
 			FlipperLevelManager currentLevel = flipperManager.CurrentLevel;
-			Vector2 tilePosition = currentLevel.GetPlayerWorldPosition() + Vector2.down;
+			Vector2 tilePosition = currentLevel.GetPlayerArrayPositionFromWorld() + Vector2.down;
 			BaseTile tile = currentLevel.GetLevelTileAtPosition(tilePosition);
 
             // Skips the snap when the tile below is missing or non-traversable, leaving

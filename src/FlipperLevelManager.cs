@@ -657,8 +657,8 @@ namespace Briteto
                 return true;
             }
 
-            Vector2 playerWorldPosition = GetPlayerWorldPosition();
-            if (Vector2.SqrMagnitude(arrayPosition - playerWorldPosition) < 0.0001f)
+            Vector2 playerArrayPositionFromWorld = GetPlayerArrayPositionFromWorld();
+            if (Vector2.SqrMagnitude(arrayPosition - playerArrayPositionFromWorld) < 0.0001f)
             {
                 return true;
             }
@@ -666,14 +666,13 @@ namespace Briteto
             return false;
         }
 
-        public Vector2 GetPlayerWorldPosition()
+        public Vector2 GetPlayerArrayPositionFromWorld()
         {
             Vector2 playerArrayWorldPosition = Vector2.zero;
 
             FlipperManager GameManager = FlipperManager.Instance;
             if (GameManager != null)
             {
-                // Gives array coordinates despite the method name.
                 playerArrayWorldPosition = WorldPosToLevelArrayPos(GameManager.PlayerCharacter.CenterPosition);
             }
 
