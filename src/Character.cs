@@ -1089,7 +1089,7 @@ namespace Briteto
 
             if (showMoveMarker)
             {
-               flipperManager.PlaceMarkerAtVisibleTileLocaiton(destinationTile);
+               flipperManager.PlaceMarkerAtVisibleTileLocation(destinationTile);
             }
 
             else

@@ -781,7 +781,7 @@ namespace Briteto
         /// travel icon looks like it is on the top of the surface.
         /// </summary>
         /// <param name="destinationTile">The tile to be marking.</param>
-        public void PlaceMarkerAtVisibleTileLocaiton(BaseTile destinationTile)
+        public void PlaceMarkerAtVisibleTileLocation(BaseTile destinationTile)
         {
             if (!destinationMarkerEnabled)
             {

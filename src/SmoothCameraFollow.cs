@@ -33,8 +33,8 @@ namespace Briteto
         private GameObject cutsceneLocator;
         private float distanceToCentreOfScreen;
 
-        private float xTrackingOffsetDistace;
-        private float yTrackingOffsetDistace;
+        private float xTrackingOffsetDistance;
+        private float yTrackingOffsetDistance;
         private Coroutine followPlayerDistanceCoroutine;
 
         public bool FollowPlayer { get; set; }
@@ -74,8 +74,8 @@ namespace Briteto
                 this.distanceToCentreOfScreen = (camToObjVec - new Vector3(0.5f, 0.5f, camToObjVec.z)).sqrMagnitude;
                 // Outside the margin band the camera stops following, so the offset keeps the
                 // player from leaving the screen.
-                if (camToObjVec.x < xTrackingOffsetDistace || camToObjVec.x > 1 - xTrackingOffsetDistace
-                    || camToObjVec.y < yTrackingOffsetDistace || camToObjVec.y > 1 - yTrackingOffsetDistace)
+                if (camToObjVec.x < xTrackingOffsetDistance || camToObjVec.x > 1 - xTrackingOffsetDistance
+                    || camToObjVec.y < yTrackingOffsetDistance || camToObjVec.y > 1 - yTrackingOffsetDistance)
                 {
                     return false;
                 }
@@ -109,16 +109,16 @@ namespace Briteto
             float timer = 0;
             while(timer < duration)
             {
-                xTrackingOffsetDistace = Mathf.Lerp(0.15f, TRACKING_OFFSET_DISTANCE_X, (timer / duration));
-                yTrackingOffsetDistace = Mathf.Lerp(0.125f, TRACKING_OFFSET_DISTANCE_Y, (timer / duration));
+                xTrackingOffsetDistance = Mathf.Lerp(0.15f, TRACKING_OFFSET_DISTANCE_X, (timer / duration));
+                yTrackingOffsetDistance = Mathf.Lerp(0.125f, TRACKING_OFFSET_DISTANCE_Y, (timer / duration));
                 yield return null;
                 // Time is advanced after the yield, so the first frame always uses the start
                 // values 0.15 and 0.125.
                 timer += Time.deltaTime;
             }
 
-            xTrackingOffsetDistace = TRACKING_OFFSET_DISTANCE_X;
-            yTrackingOffsetDistace = TRACKING_OFFSET_DISTANCE_Y;
+            xTrackingOffsetDistance = TRACKING_OFFSET_DISTANCE_X;
+            yTrackingOffsetDistance = TRACKING_OFFSET_DISTANCE_Y;
             // Clearing the handle marks that no ramp is running for the next ResetFollowPlayer.
             this.followPlayerDistanceCoroutine = null;
         }
