@@ -657,8 +657,8 @@ namespace Briteto
                 return true;
             }
 
-            Vector2 playerWorldPosition = GetPlayerWorldPosition();
-            if (Vector2.SqrMagnitude(arrayPosition - playerWorldPosition) < 0.0001f)
+            Vector2 playerArrayPositionFromWorld = GetPlayerArrayPositionFromWorld();
+            if (Vector2.SqrMagnitude(arrayPosition - playerArrayPositionFromWorld) < 0.0001f)
             {
                 return true;
             }
@@ -666,14 +666,13 @@ namespace Briteto
             return false;
         }
 
-        public Vector2 GetPlayerWorldPosition()
+        public Vector2 GetPlayerArrayPositionFromWorld()
         {
             Vector2 playerArrayWorldPosition = Vector2.zero;
 
             FlipperManager GameManager = FlipperManager.Instance;
             if (GameManager != null)
             {
-                // Gives array coordinates despite the method name.
                 playerArrayWorldPosition = WorldPosToLevelArrayPos(GameManager.PlayerCharacter.CenterPosition);
             }
 
@@ -1011,7 +1010,7 @@ namespace Briteto
 
             for (int index = 0; index < menuPropGameObjects.Length; index++)
             {
-                GameObject menuProp = Instantiate(menuPropGameObjects[index], positions[index], Quaternion.Euler(0.0f, 180.0f, 0.0f)) as GameObject;
+                GameObject menuProp = Instantiate(menuPropGameObjects[index], positions[index], Quaternion.Euler(0.0f, 180.0f, 0.0f));
                 menuProp.transform.parent = PropHolder.transform;
             }
             yield return null;            
@@ -1023,7 +1022,7 @@ namespace Briteto
 
             // Indexes the menu scene list by the current theme's number, so it relies on that
             // list's order matching the theme order.
-            GameObject menuProp = Instantiate(menuPropGameObjects[(int)FlipperManager.Instance.CurrentLevelTheme], new Vector3(22.0f, 13.0f, 0.0f), Quaternion.Euler(0.0f, 180.0f, 0.0f)) as GameObject;
+            GameObject menuProp = Instantiate(menuPropGameObjects[(int)FlipperManager.Instance.CurrentLevelTheme], new Vector3(22.0f, 13.0f, 0.0f), Quaternion.Euler(0.0f, 180.0f, 0.0f));
             menuProp.transform.parent = PropHolder.transform;           
             yield return null;
         }
