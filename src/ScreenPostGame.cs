@@ -159,8 +159,8 @@ public class ScreenPostGame : MonoBehaviour
 		// End positions are read from the scene layout before the items are moved to their start
 		// positions, so the layout must already be in its final place.
 		Vector3 BtnNextEndLocation = BtnNext.transform.localPosition;
-		Vector3 BtnQuitBtnNextEndLocation = BtnQuit.transform.localPosition;
-		Vector3 BtnRestartBtnEndLocation = BtnRestart.transform.localPosition;
+		Vector3 BtnQuitEndLocation = BtnQuit.transform.localPosition;
+		Vector3 BtnRestartEndLocation = BtnRestart.transform.localPosition;
 		Vector3 BtnPartyRoomEndLocation = BtnPartyRoom.transform.localPosition;
 
 		Vector3 titleLevelEndLocation = titleLevel.transform.localPosition;
@@ -392,8 +392,8 @@ public class ScreenPostGame : MonoBehaviour
 		FlipperEffectManager.MoveTo(this, BtnNext.gameObject, BtnNextEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 		FlipperEffectManager.Pulse(this, BtnNext.gameObject, 1.1f, 1.0f);
 
-		FlipperEffectManager.MoveTo(this, BtnQuit.gameObject, BtnQuitBtnNextEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
-		FlipperEffectManager.MoveTo(this, BtnRestart.gameObject, BtnRestartBtnEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
+		FlipperEffectManager.MoveTo(this, BtnQuit.gameObject, BtnQuitEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
+		FlipperEffectManager.MoveTo(this, BtnRestart.gameObject, BtnRestartEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 		FlipperEffectManager.MoveTo(this, BtnPartyRoom.gameObject, BtnPartyRoomEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 
 		if (displayRateUs)
