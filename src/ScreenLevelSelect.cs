@@ -830,11 +830,11 @@ namespace Briteto
                         {
                             button.LevelCompleteBadge.ShowShine(shineTime);
 
-                            Transform transform = button.LevelCompleteBadge.Icon.transform;
+                            Transform iconTransform = button.LevelCompleteBadge.Icon.transform;
 
                             TransitionManager.StartTransition(delegate (object value)
                             {
-                                transform.localScale = Vector3.one * (float)value;
+                                iconTransform.localScale = Vector3.one * (float)value;
                             },
                             badgeScales,
                             transitionTime,
@@ -853,11 +853,11 @@ namespace Briteto
                         {
                             button.CoinsCollectedBadge.ShowShine(shineTime);
 
-                            Transform transform = button.CoinsCollectedBadge.Icon.transform;
+                            Transform iconTransform = button.CoinsCollectedBadge.Icon.transform;
 
                             TransitionManager.StartTransition(delegate (object value)
                             {
-                                transform.localScale = Vector3.one * (float)value;
+                                iconTransform.localScale = Vector3.one * (float)value;
                             },
                             badgeScales,
                             transitionTime,
@@ -876,11 +876,11 @@ namespace Briteto
                         {
                             button.ParBeatenBadge.ShowShine(shineTime);
 
-                            Transform transform = button.ParBeatenBadge.Icon.transform;
+                            Transform iconTransform = button.ParBeatenBadge.Icon.transform;
 
                             TransitionManager.StartTransition(delegate (object value)
                             {
-                                transform.localScale = Vector3.one * (float)value;
+                                iconTransform.localScale = Vector3.one * (float)value;
                             },
                             badgeScales,
                             transitionTime,
@@ -1162,11 +1162,11 @@ namespace Briteto
             // buttons, and the y of the world-select button, so each moves out along its own axis.
             float yOffscreen = 1000.0f;
             // set level selects offscreen
-            for (int curPageStartIndex = levelSelectCurrentPage * LEVELS_PER_PAGE; curPageStartIndex < (levelSelectCurrentPage + 1) * LEVELS_PER_PAGE; curPageStartIndex++)
+            for (int buttonIndex = levelSelectCurrentPage * LEVELS_PER_PAGE; buttonIndex < (levelSelectCurrentPage + 1) * LEVELS_PER_PAGE; buttonIndex++)
             {
-                Vector3 pos = levelSelectButtons[curPageStartIndex].transform.localPosition;
+                Vector3 pos = levelSelectButtons[buttonIndex].transform.localPosition;
                 pos.y = yOffscreen;
-                levelSelectButtons[curPageStartIndex].transform.localPosition = pos;
+                levelSelectButtons[buttonIndex].transform.localPosition = pos;
             }
 
             ButtonLevelSelectNext.transform.localPosition = new Vector3(yOffscreen, nextPageBtnPos.y, nextPageBtnPos.z);
