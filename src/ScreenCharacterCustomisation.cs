@@ -359,9 +359,9 @@ namespace Briteto
 			// to a different item whose set is unlocked. Choosing the item already worn, or a
 			// locked item, does nothing. The unlock check only runs when the name is not "None",
 			// so itemData is not read when it is null.
-			bool sameItemAlreadyEquipped = ("None" == itemName && oldItemName != itemName || oldItemName != itemName && SaveGameManager.Active.Collectables.IsItemSetUnlocked(itemData.itemSetName, false));
+			bool shouldChangeItem = ("None" == itemName && oldItemName != itemName || oldItemName != itemName && SaveGameManager.Active.Collectables.IsItemSetUnlocked(itemData.itemSetName, false));
 			
-			if(sameItemAlreadyEquipped)
+			if(shouldChangeItem)
 			{
 				//Play a smoke animation over the area used by the player cosmetic {but don't add it to the player model)
 				if(currentCategory == (int)CharacterCustomisationCategory.Scarf)
@@ -763,9 +763,9 @@ namespace Briteto
 			// "None" entries need no resource, so they count as unlocked straight away. Every
 			// other entry is loaded asynchronously and sorted into the unlocked or locked queue
 			// when it finishes. The queues therefore hold unlocked items first.
-			for (int i = 0, indexIndex = itemIndexStart; i < numButtonsNeeded; ++i, ++indexIndex)
+			for (int i = 0, itemIndex = itemIndexStart; i < numButtonsNeeded; ++i, ++itemIndex)
 			{
-				var customisationItem = new CustomisationItem(indexIndex,  categoryItemNames[indexIndex]);
+				var customisationItem = new CustomisationItem(itemIndex,  categoryItemNames[itemIndex]);
 				customisationItem.Unlocked = ("None" == customisationItem.Name);
 				
 				if("None" == customisationItem.Name)
