@@ -366,16 +366,16 @@ namespace Briteto
 				//Play a smoke animation over the area used by the player cosmetic {but don't add it to the player model)
 				if(currentCategory == (int)CharacterCustomisationCategory.Scarf)
 				{
-					GameObject hideEffect = (GameObject)Resources.Load<GameObject>("CharacterCustomisation/VerticalPoof02");
-					hideEffect = Instantiate(hideEffect) as GameObject;
+					GameObject hideEffect = Resources.Load<GameObject>("CharacterCustomisation/VerticalPoof02");
+					hideEffect = Instantiate(hideEffect);
 					hideEffect.transform.position = player.transform.position + Vector3.up * 0.75f + Vector3.back * 3;
 					FlipperAudioManager.Instance.PlaySound("OBJ_explosion_puff");
 					yield return new WaitForSeconds(0.06f);
 				}
 				else
 				{
-					GameObject hideEffect = (GameObject)Resources.Load<GameObject>("CharacterCustomisation/SmallPoof01");
-					hideEffect = Instantiate(hideEffect) as GameObject;
+					GameObject hideEffect = Resources.Load<GameObject>("CharacterCustomisation/SmallPoof01");
+					hideEffect = Instantiate(hideEffect);
 					switch(currentCategory)
 					{
 						case (int)CharacterCustomisationCategory.Hat:
@@ -582,7 +582,7 @@ namespace Briteto
 				foreach (var itemSet in characterCustomisationSets.Values)
 				{
 					var customisationItemSet = new CustomisationItemSet(itemSet);
-					itemSetPreviewParent.StartCoroutine(customisationItemSet.Load(Instantiate(playerPreviewPrefab) as GameObject, itemSetPetOffset, previewObject => {
+					itemSetPreviewParent.StartCoroutine(customisationItemSet.Load(Instantiate(playerPreviewPrefab), itemSetPetOffset, previewObject => {
 						previewObject.transform.SetParent(itemSetPreviewParentTransform);
 					}));
 					customisationItemSets.Enqueue(customisationItemSet);
@@ -713,7 +713,7 @@ namespace Briteto
 			// frame apart to spread the cost of instantiating.
 			while (this.customisationItemButtons.Count < numCustomisationItems)
 			{
-				btn = Instantiate(CustomisationItemButtonPrefab, new Vector3(1000, 1000, 0), Quaternion.identity) as GameObject;
+				btn = Instantiate(CustomisationItemButtonPrefab, new Vector3(1000, 1000, 0), Quaternion.identity);
 				
 				if(btn == null)
 					Debug.LogError("Failed to create customisation button!");
@@ -837,11 +837,11 @@ namespace Briteto
 						//Instantiate a copy for editable button previews
 						if(itemData.previewMesh)
 						{
-							itemPreview = Instantiate(itemData.previewMesh) as GameObject;
+							itemPreview = Instantiate(itemData.previewMesh);
 						}
 						else
 						{
-							itemPreview = Instantiate(customisationItem.Item) as GameObject;
+							itemPreview = Instantiate(customisationItem.Item);
 						}
 						
 						itemPreviews.Enqueue(itemPreview);
@@ -1042,7 +1042,7 @@ namespace Briteto
 			if(itemData.previewMesh)
 			{
 				enableItemRotation = (currentCategory != (int)CharacterCustomisationCategory.Pet && currentCategory != (int)CharacterCustomisationCategory.Scarf);
-				purchaseItemPreview = Instantiate(itemData.previewMesh) as GameObject;
+				purchaseItemPreview = Instantiate(itemData.previewMesh);
 				purchaseItemPreview.transform.localScale = new Vector3(uiInverseScale, uiInverseScale, uiInverseScale) * purchaseConfirmScreenItemScale;
 				purchaseItemPreview.transform.rotation = Quaternion.Euler(itemData.previewItemRotation);					
 				
@@ -1294,7 +1294,7 @@ namespace Briteto
 		                                            Transform parent, System.Action<int, CharacterCustomisationItemSet, GameObject,
 		                                            UnityEngine.UI.Text> completeCallback)
 		{
-			GameObject foxObject = Instantiate(playerPreviewPrefab) as GameObject;
+			GameObject foxObject = Instantiate(playerPreviewPrefab);
 			foxObject.transform.SetParent(parent);
 			foxObject.name = itemSet.itemSetName + "_preview";
 			
@@ -1411,7 +1411,7 @@ namespace Briteto
 			float itemInverseScale = (2f * uiInverseScale); //Scale up 2x makes them more visible for buddy selection
 
 			//Retrieve a party pack from the pile.
-			GameObject partyPack = ((0 < partyPackPreviews.Count) ? partyPackPreviews.Dequeue() : Instantiate(partyPackPreviewObject) as GameObject);
+			GameObject partyPack = ((0 < partyPackPreviews.Count) ? partyPackPreviews.Dequeue() : Instantiate(partyPackPreviewObject));
 			partyPackPreviews.Enqueue(partyPack);
 			partyPack.SetActive(true);
 			partyPack.transform.SetParent(button.transform, false);
@@ -1546,7 +1546,7 @@ namespace Briteto
 		private IEnumerator ChangeItemSetWithEffect(string itemSetName)
 		{
 			GameObject hideEffect = Resources.Load<GameObject>("CharacterCustomisation/VerticalPoof01");
-			hideEffect = Instantiate(hideEffect) as GameObject;
+			hideEffect = Instantiate(hideEffect);
 			hideEffect.transform.position = player.transform.position + new Vector3(0, .75f, -3f);
 			FlipperAudioManager.Instance.PlaySound("OBJ_explosion_puff");
 			// The short delay lets the smoke effect cover the character before the set swaps.

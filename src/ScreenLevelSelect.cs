@@ -138,7 +138,7 @@ namespace Briteto
                 {
                     // Only horizontal movement counts. Y is zeroed so a vertical drag of any
                     // length never turns the page.
-                    Vector2 dist = (Vector2)(Vector3)Input.mousePosition - startTouchPos;
+                    Vector2 dist = (Vector2)Input.mousePosition - startTouchPos;
                     dist.y = 0;
 
                     // The threshold is compared against the squared distance, so
@@ -195,7 +195,7 @@ namespace Briteto
 
             // Page count for the fixed 60 slots: 60 / 15 = 4 pages. The division is done on ints
             // before the cast, so it only comes out right because 60 is a whole multiple of 15.
-            int numPages = (int)Mathf.Ceil((float)(numLevels / LEVELS_PER_PAGE));
+            int numPages = (int)Mathf.Ceil(numLevels / LEVELS_PER_PAGE);
             LevelSelectPages = new GameObject[numPages];
 
             float sizeScale = 0.9f;

@@ -318,7 +318,7 @@ public class ScreenPostGame : MonoBehaviour
 			if (totalCoinsGained > this.maxCoinsAtOneToOneRatio)
 			{
 				coinsToUse = this.maxCoinsAtOneToOneRatio;
-				coinsToUse += Mathf.FloorToInt((float)totalCoinsGained / (float)this.numGainedCoinsToSpawnOneCoin);
+				coinsToUse += Mathf.FloorToInt((float)totalCoinsGained / this.numGainedCoinsToSpawnOneCoin);
 			}
 			else
 			{

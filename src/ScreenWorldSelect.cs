@@ -293,7 +293,7 @@ namespace Briteto
             StopAllCoroutines();
 			UpdateWorldSelect(currentLevelTheme, false);
 			// Save world selected
-			PlayerPrefs.SetInt ("currentTheme", (int) currentLevelTheme);
+			PlayerPrefs.SetInt ("currentTheme", currentLevelTheme);
 			PlayerPrefs.Save();
 
 			FlipperBackgroundManager.Instance.ChangeToTheme(currentLevelTheme);
