@@ -543,7 +543,7 @@ namespace Briteto
 			// giving a staggered entrance.
 			categoriesSidebarParent.localPosition +=  new Vector3(600, 0, 0);
 			itemsBackgroundParent.localPosition += new Vector3(600, 0, 0);
-			quitBtnParent.localPosition += new Vector3(0, -300, 0);
+			quitBtnParent.localPosition += new Vector3(0, -OffscreenBuffer, 0);
 			titleParent.localPosition += new Vector3(0, OffscreenBuffer, 0);
 			
 			FlipperEffectManager.MoveTo(this, categoriesSidebarParent.gameObject, categorySidebarPosition, 0.25f, FlipperEffectManager.TransformData.TransitionType.Smooth, null, true, 0f);
@@ -608,7 +608,7 @@ namespace Briteto
 			Vector3 titlePosition = titleParent.localPosition;
 			
 			FlipperEffectManager.MoveTo(this, quitBtnParent.gameObject,
-			                            quitPosition + new Vector3(0, -300, 0),
+			                            quitPosition + new Vector3(0, -OffscreenBuffer, 0),
 			                            0.25f,
 			                            FlipperEffectManager.TransformData.TransitionType.Smooth, null, true, 0f);
 			FlipperEffectManager.MoveTo(this, titleParent.gameObject,

@@ -176,7 +176,7 @@ namespace Briteto
                         rect.anchorMin = (Vector2)anchor;
                     },
                     new object[] { new Vector2( -0.5f, 0.5f), new Vector2( 0.5f, 0.5f) },
-                    0.25f,
+                    duration,
                     TransitionManager.TransitionSmooth);
             TransitionManager.StartTransition(
                     (object anchor) => 
@@ -184,7 +184,7 @@ namespace Briteto
                         rect.anchorMax = (Vector2)anchor;
                     },
                     new object[] { new Vector2( -0.5f, 0.5f), new Vector2( 0.5f, 0.5f) },
-                    0.25f,
+                    duration,
                     TransitionManager.TransitionSmooth);
 
             BritetoMessagePopup popup = msgPopup.GetComponent<BritetoMessagePopup>();

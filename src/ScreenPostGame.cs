@@ -152,7 +152,7 @@ public class ScreenPostGame : MonoBehaviour
 		UpdateResultLabels(thisSaveData);
 
 		// If we have beaten our par flips this time, or if we've just got our coin badge, then it's a good time to display the rate us prompt UI.
-		bool displayRateUs = this.ShouldDisplayRateUsPrompt(results[1] == BadgeState.Collected || BadgeState.Collected == results[2]);
+		bool displayRateUs = this.ShouldDisplayRateUsPrompt(results[BADGE_INDEX_COINS] == BadgeState.Collected || BadgeState.Collected == results[BADGE_INDEX_PAR]);
 		this.rateThisAppController.gameObject.SetActive(displayRateUs);
 
 		#region Record start and end locations

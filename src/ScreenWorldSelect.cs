@@ -281,7 +281,7 @@ namespace Briteto
 			currentLevelTheme += increment;
 			// Valid worlds are 0 to 3. This range must match the arrow limits in
 			// SetArrowButtonsInteractable.
-			if (currentLevelTheme >= 4 || currentLevelTheme < 0)
+			if (currentLevelTheme >= (int)FlipperLevelManager.LevelTheme.Count || currentLevelTheme < 0)
            	{
 				TDebug.LogWarning ("We are no longer wrapping world select!");
 				return;
@@ -366,7 +366,7 @@ namespace Briteto
             var numBadgesAcquired = hasSaveDataForWorld ? SaveGameManager.Active.WorldSaveData[(int)selectedLevelTheme].GetNumberOfBadgesAcquired() : 0;
 
             //Update Level Progress Text
-			numBadges.text = numBadgesAcquired + "/" + (flipperManager.LevelCount * 3);
+			numBadges.text = numBadgesAcquired + "/" + (flipperManager.LevelCount * ScreenPostGame.BADGE_COUNT);
 
 			//Update Featuring Text
 			featuringText.text = HelperFunctions.Localise(featuringTextCodesPerWorld[worldSelected]);
