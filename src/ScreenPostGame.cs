@@ -152,15 +152,15 @@ public class ScreenPostGame : MonoBehaviour
 		UpdateResultLabels(thisSaveData);
 
 		// If we have beaten our par flips this time, or if we've just got our coin badge, then it's a good time to display the rate us prompt UI.
-		bool displayRateUs = this.ShouldDisplayRateUsPrompt(results[1] == BadgeState.Collected || BadgeState.Collected == results[2]);
+		bool displayRateUs = this.ShouldDisplayRateUsPrompt(results[BADGE_INDEX_COINS] == BadgeState.Collected || BadgeState.Collected == results[BADGE_INDEX_PAR]);
 		this.rateThisAppController.gameObject.SetActive(displayRateUs);
 
 		#region Record start and end locations
 		// End positions are read from the scene layout before the items are moved to their start
 		// positions, so the layout must already be in its final place.
 		Vector3 BtnNextEndLocation = BtnNext.transform.localPosition;
-		Vector3 BtnQuitBtnNextEndLocation = BtnQuit.transform.localPosition;
-		Vector3 BtnRestartBtnEndLocation = BtnRestart.transform.localPosition;
+		Vector3 BtnQuitEndLocation = BtnQuit.transform.localPosition;
+		Vector3 BtnRestartEndLocation = BtnRestart.transform.localPosition;
 		Vector3 BtnPartyRoomEndLocation = BtnPartyRoom.transform.localPosition;
 
 		Vector3 titleLevelEndLocation = titleLevel.transform.localPosition;
@@ -318,7 +318,7 @@ public class ScreenPostGame : MonoBehaviour
 			if (totalCoinsGained > this.maxCoinsAtOneToOneRatio)
 			{
 				coinsToUse = this.maxCoinsAtOneToOneRatio;
-				coinsToUse += Mathf.FloorToInt((float)totalCoinsGained / (float)this.numGainedCoinsToSpawnOneCoin);
+				coinsToUse += Mathf.FloorToInt((float)totalCoinsGained / this.numGainedCoinsToSpawnOneCoin);
 			}
 			else
 			{
@@ -392,8 +392,8 @@ public class ScreenPostGame : MonoBehaviour
 		FlipperEffectManager.MoveTo(this, BtnNext.gameObject, BtnNextEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 		FlipperEffectManager.Pulse(this, BtnNext.gameObject, 1.1f, 1.0f);
 
-		FlipperEffectManager.MoveTo(this, BtnQuit.gameObject, BtnQuitBtnNextEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
-		FlipperEffectManager.MoveTo(this, BtnRestart.gameObject, BtnRestartBtnEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
+		FlipperEffectManager.MoveTo(this, BtnQuit.gameObject, BtnQuitEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
+		FlipperEffectManager.MoveTo(this, BtnRestart.gameObject, BtnRestartEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 		FlipperEffectManager.MoveTo(this, BtnPartyRoom.gameObject, BtnPartyRoomEndLocation, duration, TRANSITION_EXPONENTIAL, null, true, 0.0f);
 
 		if (displayRateUs)
