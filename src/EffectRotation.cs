@@ -39,7 +39,7 @@ namespace Briteto
 
         protected override void OnEnable()
         {
-            // Updates come from BritetoBehaviourManager and not Unity's Update, so registration
+            // Updates come from TorusBehaviourManager and not Unity's Update, so registration
             // follows the enabled state.
             TorusBehaviourManager.AddUpdate(this);
         }
