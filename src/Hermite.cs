@@ -18,22 +18,22 @@ namespace Briteto
 			Vector3 m1 = tangent2 * tension;
 
 			// utility numbers
-			float t0 = t * t;
-			float t1 = t * t * t;
-			float t0x2 = t0 * 2f;
-			float t0x3 = t0 * 3f;
-			float t1x2 = t1 * 2f;
+			float t2 = t * t;
+			float t3 = t * t * t;
+			float t2x2 = t2 * 2f;
+			float t2x3 = t2 * 3f;
+			float t3x2 = t3 * 2f;
 
 			// hermite basis functions
-			float h00 = t1x2 - t0x3 + 1f;
-			// h00 and h11 blend p0 into p1; h10 and h01 are zero at both ends, so tangents bend
+			float h00 = t3x2 - t2x3 + 1f;
+			// h00 and h01 blend p0 into p1; h10 and h11 are zero at both ends, so tangents bend
 			// the path without moving its endpoints.
-			float h10 = t1 - t0x2 + t;
-			float h01 = t1 - t0;
-			float h11 = t0x3 - t1x2;
+			float h10 = t3 - t2x2 + t;
+			float h11 = t3 - t2;
+			float h01 = t2x3 - t3x2;
 
 			// return the hermite point
-			var result = h00 * p0 + h10 * m0 + h01 * m1 + h11 * p1;
+			var result = h00 * p0 + h10 * m0 + h11 * m1 + h01 * p1;
 			return result;
 		}
 	}
