@@ -33,8 +33,7 @@ namespace Briteto
 			float h01 = t2x3 - t3x2;
 
 			// return the hermite point
-			var result = h00 * p0 + h10 * m0 + h11 * m1 + h01 * p1;
-			return result;
+			return h00 * p0 + h10 * m0 + h11 * m1 + h01 * p1;
 		}
 	}
 }
