@@ -170,9 +170,8 @@ namespace Briteto
             }
             else if(useVariableIntervalSpeed)
             {
-                // Starts at int.MaxValue so the first interval count always replaces it; despite
-                // the name it ends up holding the minimum.
-                int speedScaleMax = int.MaxValue;
+                // Starts at int.MaxValue so the first interval count always replaces it.
+                int minIntervalCount = int.MaxValue;
                 speedScales = new float[hermiteSpline.CurveCount];
                 int intervalCount;
 
@@ -181,9 +180,9 @@ namespace Briteto
                 for(int i = 0; i < hermiteSpline.ControlPointCount; i++)
                 {
                     intervalCount = hermiteSpline.GetControlPointIntervalCount(i);
-                    if(intervalCount < speedScaleMax)
+                    if(intervalCount < minIntervalCount)
                     {
-                        speedScaleMax = intervalCount;
+                        minIntervalCount = intervalCount;
                     }
                 }
 
@@ -192,7 +191,7 @@ namespace Briteto
                     intervalCount = hermiteSpline.GetControlPointIntervalCount(i);
                     // A point with 6 intervals when the minimum is 3 gets a scale of 2, so its
                     // segment is traversed twice as fast. A minimum of 0 divides by zero.
-                    speedScales[i] = (float)intervalCount / speedScaleMax;
+                    speedScales[i] = (float)intervalCount / minIntervalCount;
                 }
             }
         }
