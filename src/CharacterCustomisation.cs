@@ -470,8 +470,8 @@ namespace Briteto
             }
 
             // Index 4 is read as the pet slot, and a null result clears playerPet.
-            GameObject effect = customisationItems[4] as GameObject;
-            FlipperManager.Instance.playerPet = (null != effect) ? effect.GetComponent<Pet>() : null;
+            GameObject petObject = customisationItems[4] as GameObject;
+            FlipperManager.Instance.playerPet = (null != petObject) ? petObject.GetComponent<Pet>() : null;
         }
 
         /// <summary>
@@ -494,15 +494,15 @@ namespace Briteto
         public void EquipItemSet(CharacterCustomisationItemSet itemSet)
         {
             // cache the length of the itemset array
-            var itemSetNumbers = itemSet.setItemNames;
+            var itemNames = itemSet.setItemNames;
             var itemCategories = itemSet.itemCategories;
             // When the name and category arrays differ in length, nothing is equipped at all
             // rather than a mismatched pairing.
-            var length = (itemSetNumbers.Length == itemCategories.Length) ? itemSetNumbers.Length : 0;
+            var length = (itemNames.Length == itemCategories.Length) ? itemNames.Length : 0;
 
             for (var i = 0; i < length; ++i)
             {
-                SetCharacterCustomisationItem(itemCategories[i], itemSetNumbers[i]);
+                SetCharacterCustomisationItem(itemCategories[i], itemNames[i]);
             }
         }
 
