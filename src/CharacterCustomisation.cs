@@ -177,7 +177,7 @@ namespace Briteto
 		/// <summary>
 		/// An array containing all customisation items that are to be destroyed on scene unload
 		/// </summary>
-		private UnityEngine.Object[] customisationItems = new UnityEngine.Object[5];
+		private UnityEngine.Object[] customisationItems = new UnityEngine.Object[(int)CharacterCustomisationCategory.Count];
 
         /// <summary>
         /// Cache our materials for modifying avoid continually retrieving them from lists
@@ -469,8 +469,8 @@ namespace Briteto
                 SetCharacterCustomisationItem((CharacterCustomisationCategory)i, customisationNames[i], true);
             }
 
-            // Index 4 is read as the pet slot, and a null result clears playerPet.
-            GameObject petObject = customisationItems[4] as GameObject;
+            // A null pet slot clears playerPet.
+            GameObject petObject = customisationItems[(int)CharacterCustomisationCategory.Pet] as GameObject;
             FlipperManager.Instance.playerPet = (null != petObject) ? petObject.GetComponent<Pet>() : null;
         }
 
