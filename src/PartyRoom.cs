@@ -339,7 +339,7 @@ namespace Briteto {
 			FlipperEffectManager.ScaleTo(this, nextPartyProp, propOriginalScale * propScale, 0.1f, FlipperEffectManager.TransformData.TransitionType.Linear);
 			FlipperEffectManager.MoveTo(this, nextPartyProp, nextPartyProp.transform.position + offset, 0.1f, FlipperEffectManager.TransformData.TransitionType.Linear);
 
-			yield return FlipperEffectManager.ScaleTo(this, foxSpeechBubble.gameObject, 8, 0.1f, FlipperEffectManager.TransformData.TransitionType.Linear);
+			yield return FlipperEffectManager.ScaleTo(this, foxSpeechBubble.gameObject, speechScale, 0.1f, FlipperEffectManager.TransformData.TransitionType.Linear);
 
 
 			while(playerAnimator.GetCurrentAnimatorStateInfo(0).normalizedTime < NORMALISED_TIME_TO_REMOVE_THOUGHT) {
