@@ -41,7 +41,7 @@ namespace Briteto
             {
                 for (int i = 0; i < items.Length; ++i)
                 {
-                    Transform item = Instantiate(items[i]) as Transform;
+                    Transform item = Instantiate(items[i]);
                     Vector3 position = spline.GetPoint(decorationIndex * stepSize);
                     item.transform.localPosition = position;
                     if (lookForward)

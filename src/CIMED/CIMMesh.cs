@@ -352,7 +352,7 @@ namespace Briteto.CIMED
                     material.hideFlags = HideFlags.DontSave;
                     // The palette index is baked into the material, which is why it is part of the
                     // cache key.
-                    material.SetFloat("_PaletteIndex", (float)this.paletteIndex);
+                    material.SetFloat("_PaletteIndex", this.paletteIndex);
 
                     // A fresh entry is stored because matData is reused and its materialIndex
                     // changes on every iteration.
