@@ -45,7 +45,7 @@ namespace Briteto {
 			ResourceRequest[] requests = new ResourceRequest[2];
 			MeshHolder[] meshHolders = new MeshHolder[2];
 
-			Vector3 startPosition = transform.position + new Vector3(0f,0f,0f);
+			Vector3 startPosition = transform.position;
 			Vector3 targetHeight = startPosition;
 			// Height scales with the level's mid point: with mid y of 2, the top is (8 + 2) * 3 =
 			// 30 above the base.

@@ -70,13 +70,11 @@ namespace Briteto.CIMED
         private void CleanUp()
         {
             Transform paletteGameObject;
-            CIMMesh cimMesh;
 
             int childCount = this.transform.childCount;
             while (childCount-- > 0)
             {
                 paletteGameObject = this.transform.GetChild(0);
-                cimMesh = paletteGameObject.GetComponentInChildren<CIMMesh>();
                 GameObject.DestroyImmediate(paletteGameObject.gameObject);
             }
         }
