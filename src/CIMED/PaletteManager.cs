@@ -69,13 +69,13 @@ namespace Briteto.CIMED
 
         private void CleanUp()
         {
-            Transform paletteGameObject;
+            Transform paletteTransform;
 
             int childCount = this.transform.childCount;
             while (childCount-- > 0)
             {
-                paletteGameObject = this.transform.GetChild(0);
-                GameObject.DestroyImmediate(paletteGameObject.gameObject);
+                paletteTransform = this.transform.GetChild(0);
+                GameObject.DestroyImmediate(paletteTransform.gameObject);
             }
         }
 
