@@ -557,13 +557,13 @@ namespace Briteto.CIMED
 							{
 								for(u=0;u<tileWidth;u++)
 								{
-									int pixel3=(v*tileWidth)+u;
+									int pixelIndex=(v*tileWidth)+u;
 									int j=((v+1)*texPitch)+(u+1);
 									
-									texel[j].a=(byte)((tile32.data[pixel3]>>24)&0xff);	// alpha
-									texel[j].r=(byte)((tile32.data[pixel3]>>16)&0xff);
-									texel[j].g=(byte)((tile32.data[pixel3]>>8)&0xff);
-									texel[j].b=(byte)((tile32.data[pixel3])&0xff);
+									texel[j].a=(byte)((tile32.data[pixelIndex]>>24)&0xff);	// alpha
+									texel[j].r=(byte)((tile32.data[pixelIndex]>>16)&0xff);
+									texel[j].g=(byte)((tile32.data[pixelIndex]>>8)&0xff);
+									texel[j].b=(byte)((tile32.data[pixelIndex])&0xff);
 									// Left and right border texels copy the edge column of the
 									// tile.
 									if(u==0)
@@ -610,9 +610,9 @@ namespace Briteto.CIMED
 							{
 								for(u=0;u<tileWidth;u++)
 								{
-									int pixel3=(v*tileWidth)+u;
+									int pixelIndex=(v*tileWidth)+u;
 									int j=((v+1)*width)+(u+1);
-									texels[base8+j]=tile8.data[pixel3];
+									texels[base8+j]=tile8.data[pixelIndex];
 									if(u==0)
 									{
 										texels[base8+j-1]=texels[base8+j];
