@@ -50,7 +50,7 @@ namespace Briteto.CIMED
 
         /// <summary>
         /// Shared by every CIMMesh: one material per CIM hash code, material index and palette
-        /// index. Entries are removed only by ResetMaterialDataDictionary.
+        /// index. Entries are removed only by ResetMaterialDataList.
         /// </summary>
         private static List<MaterialData> materialDataList = new List<MaterialData>();
 
@@ -259,7 +259,7 @@ namespace Briteto.CIMED
         /// Clears the cache without destroying the materials. Meshes already holding them keep
         /// using them.
         /// </summary>
-        public static void ResetMaterialDataDictionary()
+        public static void ResetMaterialDataList()
         {
             materialDataList.Clear();
         }
