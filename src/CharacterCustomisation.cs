@@ -177,7 +177,7 @@ namespace Briteto
 		/// <summary>
 		/// An array containing all customisation items that are to be destroyed on scene unload
 		/// </summary>
-		private UnityEngine.Object[] customisationItems = new UnityEngine.Object[5];
+		private UnityEngine.Object[] customisationItems = new UnityEngine.Object[(int)CharacterCustomisationCategory.Count];
 
         /// <summary>
         /// Cache our materials for modifying avoid continually retrieving them from lists
@@ -469,9 +469,9 @@ namespace Briteto
                 SetCharacterCustomisationItem((CharacterCustomisationCategory)i, customisationNames[i], true);
             }
 
-            // Index 4 is read as the pet slot, and a null result clears playerPet.
-            GameObject effect = customisationItems[4] as GameObject;
-            FlipperManager.Instance.playerPet = (null != effect) ? effect.GetComponent<Pet>() : null;
+            // A null pet slot clears playerPet.
+            GameObject petObject = customisationItems[(int)CharacterCustomisationCategory.Pet] as GameObject;
+            FlipperManager.Instance.playerPet = (null != petObject) ? petObject.GetComponent<Pet>() : null;
         }
 
         /// <summary>
@@ -494,15 +494,15 @@ namespace Briteto
         public void EquipItemSet(CharacterCustomisationItemSet itemSet)
         {
             // cache the length of the itemset array
-            var itemSetNumbers = itemSet.setItemNames;
+            var itemNames = itemSet.setItemNames;
             var itemCategories = itemSet.itemCategories;
             // When the name and category arrays differ in length, nothing is equipped at all
             // rather than a mismatched pairing.
-            var length = (itemSetNumbers.Length == itemCategories.Length) ? itemSetNumbers.Length : 0;
+            var length = (itemNames.Length == itemCategories.Length) ? itemNames.Length : 0;
 
             for (var i = 0; i < length; ++i)
             {
-                SetCharacterCustomisationItem(itemCategories[i], itemSetNumbers[i]);
+                SetCharacterCustomisationItem(itemCategories[i], itemNames[i]);
             }
         }
 

@@ -69,15 +69,13 @@ namespace Briteto.CIMED
 
         private void CleanUp()
         {
-            Transform paletteGameObject;
-            CIMMesh cimMesh;
+            Transform paletteTransform;
 
             int childCount = this.transform.childCount;
             while (childCount-- > 0)
             {
-                paletteGameObject = this.transform.GetChild(0);
-                cimMesh = paletteGameObject.GetComponentInChildren<CIMMesh>();
-                GameObject.DestroyImmediate(paletteGameObject.gameObject);
+                paletteTransform = this.transform.GetChild(0);
+                GameObject.DestroyImmediate(paletteTransform.gameObject);
             }
         }
 
