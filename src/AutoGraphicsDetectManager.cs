@@ -8,12 +8,12 @@ namespace Briteto {
         // 	The user can also pass in two parameters for a minimum and a maximum allowed quality level.
         public static void AutoDetectGraphicsQuality(int minQuality = 0, int maxQuality = 1000, bool applyExpensiveChanges = true) {
             //	make sure that our min and max quality values are defined in the working range
-            int defaultMaxQualityLevel = Mathf.Min(maxQuality, (QualitySettings.names.Length - 1));
+            int maxQualityLevel = Mathf.Min(maxQuality, (QualitySettings.names.Length - 1));
             // Holds the lowest level allowed: minQuality, but never below 0.
-            int maxAllowedQualityLevel = Mathf.Max(minQuality, 0);
+            int minQualityLevel = Mathf.Max(minQuality, 0);
 
             //	Start from the middle of the allowed range.
-            int newQualLevel = Mathf.CeilToInt((maxAllowedQualityLevel + defaultMaxQualityLevel) / 2f);
+            int newQualLevel = Mathf.CeilToInt((minQualityLevel + maxQualityLevel) / 2f);
 
             //	Adjust dynamic range based on device DPI 
             float deviceDPI = Screen.dpi;
@@ -51,22 +51,22 @@ namespace Briteto {
             if(SystemInfo.graphicsMemorySize + SystemInfo.systemMemorySize < 768) {
                 // Less than 768 MB of graphics and system memory combined drops straight to the
                 // lowest allowed level.
-                newQualLevel = maxAllowedQualityLevel;
+                newQualLevel = minQualityLevel;
             }
 
             //	Check against depth render texture support
             bool supports_ImageEffects = SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.Depth);
             if(!supports_ImageEffects) {
-                newQualLevel = maxAllowedQualityLevel;
+                newQualLevel = minQualityLevel;
             }
 
             //	Make sure that the adjustment didn't exceed our allowed range
-            newQualLevel = Mathf.Min(defaultMaxQualityLevel, newQualLevel);
+            newQualLevel = Mathf.Min(maxQualityLevel, newQualLevel);
             // Max is applied after Min, so when minQuality exceeds the top level the floor wins.
-            newQualLevel = Mathf.Max(maxAllowedQualityLevel, newQualLevel);
+            newQualLevel = Mathf.Max(minQualityLevel, newQualLevel);
 
             SetQualityLevel(newQualLevel, applyExpensiveChanges);
-            SetFrameRate(newQualLevel, maxAllowedQualityLevel, defaultMaxQualityLevel);
+            SetFrameRate(newQualLevel, minQualityLevel, maxQualityLevel);
         }
 
         public static void SetQualityLevel(int qualityLevel, bool applyExpensiveChanges) {
