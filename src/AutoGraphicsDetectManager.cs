@@ -78,7 +78,7 @@ namespace Briteto {
             if(maxQuality != minQuality) {
                 // This is the position within the allowed range; level 4 in 0..5 gives 0.8, above
                 // .66, so 60 fps. Equal bounds leave 0 and give 30 fps.
-                percFinalQualityLevel = ((float)(qualityLevel - minQuality) / (float)(maxQuality - minQuality));
+                percFinalQualityLevel = ((float)(qualityLevel - minQuality) / (maxQuality - minQuality));
             }
 
             //	Now set the frame rate
