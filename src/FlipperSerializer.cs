@@ -36,12 +36,12 @@ namespace Briteto
         public static void SerializeToFileWithPolyMorphism(object objectToSerialize, FileStream fileStream, bool useEncryption = false)
         {
             // Assume all Types are to be serialized
-            JsonSerializerSettings jSetions = new JsonSerializerSettings()
+            JsonSerializerSettings jSettings = new JsonSerializerSettings()
             {
                 TypeNameHandling = TypeNameHandling.All
             };
             
-            string outputString = JsonConvert.SerializeObject(objectToSerialize, Formatting.None, jSetions);
+            string outputString = JsonConvert.SerializeObject(objectToSerialize, Formatting.None, jSettings);
 
             if(useEncryption)
             {
@@ -110,13 +110,13 @@ namespace Briteto
                         fileString = Crypt.SimpleXOREncryptionDecryption(fileString, ENCRYPTION_KEY);
                     }
 
-                    JsonSerializerSettings jSetions = new JsonSerializerSettings()
+                    JsonSerializerSettings jSettings = new JsonSerializerSettings()
                     {
                         TypeNameHandling = TypeNameHandling.All,
                         SerializationBinder = new GameTypesBinder()
                     };
 
-                    objectToDeserialise = JsonConvert.DeserializeObject<T>(fileString, jSetions);
+                    objectToDeserialise = JsonConvert.DeserializeObject<T>(fileString, jSettings);
 
                     sReader.Close();
                 }
