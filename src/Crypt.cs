@@ -21,16 +21,16 @@ public class Crypt
     public static string SimpleXOREncryptionDecryption(string data,int key)
     {
         StringBuilder sb = new StringBuilder(data);
-        StringBuilder hexBuilder = new StringBuilder(data.Length);
+        StringBuilder resultBuilder = new StringBuilder(data.Length);
         
         for (int i = 0; i < data.Length; i++)
         {
             char c = sb[i];
             c = (char)(c ^ key);
-            hexBuilder.Append(c);
+            resultBuilder.Append(c);
         }
 
-        return hexBuilder.ToString();
+        return resultBuilder.ToString();
     }
     /// <summary>
     /// {0x0A, 0xFF} gives "0AFF".
