@@ -20,12 +20,11 @@ public class Crypt
     /// </summary>
     public static string SimpleXOREncryptionDecryption(string data,int key)
     {
-        StringBuilder sb = new StringBuilder(data);
         StringBuilder resultBuilder = new StringBuilder(data.Length);
         
         for (int i = 0; i < data.Length; i++)
         {
-            char c = sb[i];
+            char c = data[i];
             c = (char)(c ^ key);
             resultBuilder.Append(c);
         }
