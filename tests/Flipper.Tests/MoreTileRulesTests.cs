@@ -70,7 +70,7 @@ namespace Flipper.Tests
             Assert.Equal(Cell(11, 1), Fox.CurrentArrayPosition);
             // A step onto it uses one of its three uses, the stomp another.
             Assert.Equal(2, stone.UsesLeft);
-            Do("hold tile " + (11 + B) + " " + (0 + B) + " 1.2", 2f);
+            Do("hold tile " + (11 + Border) + " " + (0 + Border) + " 1.2", 2f);
             Assert.Equal(1, stone.UsesLeft);
             Assert.Same(stone, At(11, 0));
             Finish(12, 1);
@@ -140,7 +140,7 @@ namespace Flipper.Tests
             Assert.Same(death, At(9, 1));
             Assert.Equal(1, Level.CurrentFlips);
             FlipperLevelManager first = Level;
-            device.Execute("tap tile " + (10 + B) + " " + (1 + B));
+            device.Execute("tap tile " + (10 + Border) + " " + (1 + Border));
             Assert.True(RunUntil(() => Fox.State == State.DEAD, 5f), Fox.State + " at " + Fox.CurrentArrayPosition);
             Assert.True(RunUntil(() => Level != first && Fox.State == State.IDLE, 10f));
             Assert.IsType<MovableDeathTile>(At(9, 1));

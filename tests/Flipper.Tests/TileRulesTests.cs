@@ -44,10 +44,10 @@ namespace Flipper.Tests
         }
 
         /// <summary>The levels keep the editor's border of six cells: a level's own cell (x, y) is array cell (x + 6, y + 6).</summary>
-        protected const int B = 6;
+        protected const int Border = 6;
         protected BaseTile At(int x, int y)
         {
-            BaseTile tile = Level.GetLevelTileAtPosition(new Vector2(x + B, y + B));
+            BaseTile tile = Level.GetLevelTileAtPosition(new Vector2(x + Border, y + Border));
             return tile == null ? null : tile; // a destroyed tile left in the grid is none
         }
         /// <summary>A short swipe from a tile (an eighth of the screen height), so that one ending near the HUD is not taken by it.</summary>
@@ -58,9 +58,9 @@ namespace Flipper.Tests
             Vector2 to = from + way * Screen.height * 0.125f;
             Do("drag " + from.x + " " + from.y + " " + to.x + " " + to.y);
         }
-        protected Vector2 Cell(int x, int y) { return new Vector2(x + B, y + B); }
-        protected void Walk(int x, int y) { Do("tap tile " + (x + B) + " " + (y + B), 3f); }
-        protected void Hold(int x, int y, float seconds) { Do("hold tile " + (x + B) + " " + (y + B) + " " + seconds, 0.2f); }
+        protected Vector2 Cell(int x, int y) { return new Vector2(x + Border, y + Border); }
+        protected void Walk(int x, int y) { Do("tap tile " + (x + Border) + " " + (y + Border), 3f); }
+        protected void Hold(int x, int y, float seconds) { Do("hold tile " + (x + Border) + " " + (y + Border) + " " + seconds, 0.2f); }
 
         protected void Do(string command, float seconds = 1f)
         {
@@ -74,7 +74,7 @@ namespace Flipper.Tests
         {
             // A pinch zooms out, as a player does to bring the end tile onto the screen.
             Do("pinch 960 540 800 100");
-            Do("tap tile " + (x + B) + " " + (y + B));
+            Do("tap tile " + (x + Border) + " " + (y + Border));
             Assert.True(RunUntil(() => Level.IsLevelFinished), "the fox did not reach the end: " + Fox.State + " at " + Fox.CurrentArrayPosition);
         }
 
@@ -172,9 +172,9 @@ namespace Flipper.Tests
         {
             Play(2, 1);
             StoneTile stone = Assert.IsType<StoneTile>(At(4, 1));
-            Do("tap tile " + (4 + B) + " " + (2 + B), 3f);
+            Do("tap tile " + (4 + Border) + " " + (2 + Border), 3f);
             // A step onto the stone uses one of its three uses.
-            Assert.Equal(new Vector2(4 + B, 2 + B), Fox.CurrentArrayPosition);
+            Assert.Equal(new Vector2(4 + Border, 2 + Border), Fox.CurrentArrayPosition);
             Assert.Equal(2, stone.UsesLeft);
             // Let go before the stomp (0.25 s + 0.8 s): nothing.
             Hold(4, 1, 0.8f);
@@ -186,8 +186,8 @@ namespace Flipper.Tests
             Assert.Same(stone, At(4, 1));
             Hold(4, 1, 1.2f);
             Assert.True(RunUntil(() => At(4, 1) == null, 5f));
-            Assert.True(RunUntil(() => Fox.CurrentArrayPosition.y == 1 + B && Fox.State == State.IDLE, 5f));
-            Assert.Equal(new Vector2(4 + B, 1 + B), Fox.CurrentArrayPosition);
+            Assert.True(RunUntil(() => Fox.CurrentArrayPosition.y == 1 + Border && Fox.State == State.IDLE, 5f));
+            Assert.Equal(new Vector2(4 + Border, 1 + Border), Fox.CurrentArrayPosition);
             Finish(8);
             Assert.Empty(RealErrors());
         }
@@ -232,18 +232,18 @@ namespace Flipper.Tests
         {
             Play(2, 3);
             TeleporterStartTile teleporter = Assert.IsType<TeleporterStartTile>(At(3, 1));
-            Do("tap tile " + (3 + B) + " " + (2 + B), 3f);
-            Assert.Equal(new Vector2(3 + B, 2 + B), Fox.CurrentArrayPosition);
+            Do("tap tile " + (3 + Border) + " " + (2 + Border), 3f);
+            Assert.Equal(new Vector2(3 + Border, 2 + Border), Fox.CurrentArrayPosition);
             Assert.False(teleporter.IsPowered);
             Hold(3, 1, 2.5f);
             Engine.Run(2f);
-            Assert.Equal(new Vector2(3 + B, 2 + B), Fox.CurrentArrayPosition);
+            Assert.Equal(new Vector2(3 + Border, 2 + Border), Fox.CurrentArrayPosition);
             Assert.Equal(0, Level.CurrentFlips);
             // The movable conduit, flipped down, links the source to the teleporter.
             Drag(4, 2, "down");
             Assert.True(RunUntil(() => teleporter.IsPowered, 3f));
             Hold(3, 1, 2.5f);
-            Assert.True(RunUntil(() => Fox.State == State.IDLE && Fox.CurrentArrayPosition.x == 9 + B, 5f), "fox at " + Fox.CurrentArrayPosition);
+            Assert.True(RunUntil(() => Fox.State == State.IDLE && Fox.CurrentArrayPosition.x == 9 + Border, 5f), "fox at " + Fox.CurrentArrayPosition);
             Assert.Equal(2, Level.CurrentFlips);
             Finish(11);
             Assert.Empty(RealErrors());
