@@ -36,9 +36,9 @@ namespace Flipper.Tests
         {
             List<byte> pixels = new List<byte>();
             foreach (byte[] tile in tiles) pixels.AddRange(tile);
-            StringBuilder x = new StringBuilder("<CIM>\n");
-            x.Append($"<TILE_SET NumberOfTiles=\"{tiles.Length}\" TileWidth=\"{tileSize}\" TileHeight=\"{tileSize}\" Format=\"3\" Data=\"{Pack(pixels)}\"/>\n");
-            x.Append($"<FRAME_POOL NumberOfFrames=\"{frames.Length}\">\n");
+            StringBuilder xml = new StringBuilder("<CIM>\n");
+            xml.Append($"<TILE_SET NumberOfTiles=\"{tiles.Length}\" TileWidth=\"{tileSize}\" TileHeight=\"{tileSize}\" Format=\"3\" Data=\"{Pack(pixels)}\"/>\n");
+            xml.Append($"<FRAME_POOL NumberOfFrames=\"{frames.Length}\">\n");
             foreach (CimFrame f in frames)
             {
                 // Tile map: width and height in tiles, then per tile char index, palette index, hardware
@@ -54,32 +54,32 @@ namespace Flipper.Tests
                     Int(map, 0);
                 }
                 string point = f.Point == null ? "" : $"<DATA_POINT X=\"{f.Point[0]}\" Y=\"{f.Point[1]}\" Type=\"{f.Point[2]}\"/>";
-                x.Append($"<FRAME ID=\"{f.Id}\" Width=\"{f.Width}\" Height=\"{f.Height}\" CPX=\"{f.Cpx}\" CPY=\"{f.Cpy}\" Data=\"{Pack(map)}\">{point}</FRAME>\n");
+                xml.Append($"<FRAME ID=\"{f.Id}\" Width=\"{f.Width}\" Height=\"{f.Height}\" CPX=\"{f.Cpx}\" CPY=\"{f.Cpy}\" Data=\"{Pack(map)}\">{point}</FRAME>\n");
             }
-            x.Append("</FRAME_POOL>\n");
+            xml.Append("</FRAME_POOL>\n");
             if (sequence != null)
             {
-                x.Append($"<SEQUENCES NumberOfSequences=\"1\">\n<SEQUENCE Name=\"{sequence}\" Freq=\"{freq}\" NumberOfCells=\"{cells.Length}\">\n");
-                foreach (string cell in cells) x.Append($"<CELL {cell}/>\n");
-                x.Append("</SEQUENCE>\n</SEQUENCES>\n");
+                xml.Append($"<SEQUENCES NumberOfSequences=\"1\">\n<SEQUENCE Name=\"{sequence}\" Freq=\"{freq}\" NumberOfCells=\"{cells.Length}\">\n");
+                foreach (string cell in cells) xml.Append($"<CELL {cell}/>\n");
+                xml.Append("</SEQUENCE>\n</SEQUENCES>\n");
             }
-            x.Append($"<PALETTE NumberOfColours=\"{colours.Length}\">\n");
-            foreach (uint c in colours) x.Append($"<PE Colour=\"{c:X8}\"/>\n");
-            return x.Append("</PALETTE>\n</CIM>\n").ToString();
+            xml.Append($"<PALETTE NumberOfColours=\"{colours.Length}\">\n");
+            foreach (uint c in colours) xml.Append($"<PE Colour=\"{c:X8}\"/>\n");
+            return xml.Append("</PALETTE>\n</CIM>\n").ToString();
         }
 
         /// <summary>CIM's data: base64 of a 4-byte big-endian size, then a zlib stream (2-byte header, deflate,
         /// Adler-32; the reader skips header and trailer). The deflate here is stored blocks of up to 64 KB.</summary>
         static string Pack(List<byte> data)
         {
-            List<byte> o = new List<byte>();
-            Int(o, data.Count);
-            o.AddRange(new byte[] { 0x78, 0x01 });
+            List<byte> packed = new List<byte>();
+            Int(packed, data.Count);
+            packed.AddRange(new byte[] { 0x78, 0x01 });
             for (int at = 0; at == 0 || at < data.Count; at += 65535)
             {
                 int n = Math.Min(65535, data.Count - at);
-                o.AddRange(new byte[] { (byte)(at + n == data.Count ? 1 : 0), (byte)n, (byte)(n >> 8), (byte)~n, (byte)(~n >> 8) });
-                o.AddRange(data.GetRange(at, n));
+                packed.AddRange(new byte[] { (byte)(at + n == data.Count ? 1 : 0), (byte)n, (byte)(n >> 8), (byte)~n, (byte)(~n >> 8) });
+                packed.AddRange(data.GetRange(at, n));
             }
             uint a = 1, b = 0;
             foreach (byte d in data)
@@ -87,8 +87,8 @@ namespace Flipper.Tests
                 a = (a + d) % 65521;
                 b = (b + a) % 65521;
             }
-            Int(o, (int)(b << 16 | a));
-            return Convert.ToBase64String(o.ToArray());
+            Int(packed, (int)(b << 16 | a));
+            return Convert.ToBase64String(packed.ToArray());
         }
 
         /// <summary>A TextAsset of the text, as Unity's TextAsset(string) makes one.</summary>
@@ -97,9 +97,9 @@ namespace Flipper.Tests
             return (TextAsset)Activator.CreateInstance(typeof(TextAsset), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { Encoding.UTF8.GetBytes(text) }, null);
         }
 
-        static void Int(List<byte> o, int v)
+        static void Int(List<byte> bytes, int value)
         {
-            o.AddRange(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+            bytes.AddRange(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value });
         }
     }
 }
