@@ -472,9 +472,8 @@ namespace UnityEngine
         internal static void Fire(GameObject go, AnimationEvent e)
         {
             bool received = false;
-            foreach (Component c in go.GetComponents<MonoBehaviour>())
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
             {
-                MonoBehaviour mb = (MonoBehaviour)c;
                 MethodInfo m = EventMethod(mb.GetType(), e);
                 if (m == null) continue;
                 received = true;
@@ -589,8 +588,7 @@ namespace UnityEngine
                 if (!s.enabled || s.clip == null) continue;
                 float from = s.time;
                 s.time += Time.deltaTime * s.speed;
-                AnimationState playing = s;
-                Animator.FireEvents(gameObject, s.clip, from, s.time, () => playing.enabled && isActiveAndEnabled);
+                Animator.FireEvents(gameObject, s.clip, from, s.time, () => s.enabled && isActiveAndEnabled);
                 if (!s.clip.isLooping && s.time >= s.clip.length)
                 {
                     s.enabled = false;

@@ -50,8 +50,7 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 s = localScaleValue;
-                return parentValue == null ? s : Vector3.Scale(parentValue.lossyScale, s);
+                return parentValue == null ? localScaleValue : Vector3.Scale(parentValue.lossyScale, localScaleValue);
             }
         }
 
