@@ -273,8 +273,7 @@ namespace Briteto
 
         public void DestroyCutsceneLocator()
         {
-            // Smoothing time becomes 0.25, the same value as the Y constant.
-            smoothingTime = TRACKING_OFFSET_DISTANCE_Y;
+            smoothingTime = 0.25f;
 
             if (cutsceneLocator)
             {

@@ -33,7 +33,7 @@ namespace Briteto
             this.targetLocation.y = this.targetObject.position.y;
             this.targetLocation.z = -10f;
 
-            this.transform.position = Vector3.SmoothDamp(this.transform.position, this.targetLocation, ref velocity, this.smoothingTime); ;
+            this.transform.position = Vector3.SmoothDamp(this.transform.position, this.targetLocation, ref velocity, this.smoothingTime);
         }
 
         /// <summary>
