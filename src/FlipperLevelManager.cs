@@ -628,8 +628,7 @@ namespace Briteto
         {
             // Tiles stand at their index times GRID_SIZE from the world origin, whatever the
             // smallest index is.
-            Vector3 arrayPos = pos;
-            arrayPos = arrayPos / GRID_SIZE;
+            Vector3 arrayPos = pos / GRID_SIZE;
             arrayPos.x = Mathf.Round(arrayPos.x);
             arrayPos.y = Mathf.Round(arrayPos.y);
 
